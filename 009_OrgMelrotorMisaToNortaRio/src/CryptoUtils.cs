@@ -27,6 +27,7 @@ using Org.BouncyCastle.Asn1.Tsp;
 using Org.BouncyCastle.Tsp;
 using Org.Melrotor.MisaTo;
 using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
+using AttributeTable = Org.BouncyCastle.Asn1.Cms.AttributeTable;
 
 namespace Org.Melrotor.MisaTo.NortaRio {
 	public static class CryptoUtils {
@@ -107,6 +108,17 @@ namespace Org.Melrotor.MisaTo.NortaRio {
 
 		}
 		
+		/// <summary>
+		/// The value of the messageDigest attribute, or null when it is absent or not one octet
+		/// string.
+		/// </summary>
+		public static byte[] getMessageDigest(AttributeTable aTable) {
+			List<Asn1Encodable> attr = CryptoUtils.getAttributes(aTable, "messageDigest");
+			if(attr != null && attr.Count == 1 && attr[0] is Asn1OctetString)
+				return ((Asn1OctetString)attr[0]).GetOctets();
+			return null;
+		}
+
 		/// <summary>
 		/// Looks up an attribute by its name through OID.getDOI and returns its values in order.
 		/// Returns null rather than an empty list when the table, the attribute or its values are
@@ -195,13 +207,13 @@ namespace Org.Melrotor.MisaTo.NortaRio {
 		public static string getSimpleName(string nameComplete) {
 			try {
 				X509Name name = new X509Name(nameComplete);
-				ArrayList vales = name.GetValues(X509Name.CN);
+				IList vales = name.GetValueList(X509Name.CN);
 				if(vales != null && vales.Count > 0)
 					return (string)vales[0];
-				vales = name.GetValues(X509Name.OU);
+				vales = name.GetValueList(X509Name.OU);
 				if(vales != null && vales.Count > 0)
 					return (string)vales[0];
-				vales = name.GetValues(X509Name.O);
+				vales = name.GetValueList(X509Name.O);
 				if(vales != null && vales.Count > 0)
 					return (string)vales[0];
 				return nameComplete;
@@ -602,12 +614,12 @@ namespace Org.Melrotor.MisaTo.NortaRio {
 			try
 			{
 				X509Name subjectDN = x509.SubjectDN;
-				ArrayList oids = subjectDN.GetOids();
+				IList oids = subjectDN.GetOidList();
 				foreach (DerObjectIdentifier o in list)
 				{
 					if (oids.Contains(o))
 					{
-						ArrayList values = subjectDN.GetValues(o);
+						IList values = subjectDN.GetValueList(o);
 						if (values != null && values.Count > 0)
 						{
 							return (string)(values[0]);
@@ -635,12 +647,12 @@ namespace Org.Melrotor.MisaTo.NortaRio {
 						{
 							try {
 								X509Name name = (X509Name)generalName.Name;
-								oids = name.GetOids();
+								oids = name.GetOidList();
 								foreach (DerObjectIdentifier o in list)
 								{
 									if (oids.Contains(o))
 									{
-										ArrayList values = name.GetValues(o);
+										IList values = name.GetValueList(o);
 										if (values != null && values.Count > 0)
 										{
 											return (string)(values[0]);

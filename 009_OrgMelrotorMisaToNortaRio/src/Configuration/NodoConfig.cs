@@ -1,9 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Org.Melrotor.MisaTo.NortaRio.Interface;
-using Utils;
-using Org.Melrotor.MisaTo.NortaRio.Interface.GraphicControls;
+using static Org.Melrotor.MisaTo.NortaRio.Utils;
 
 namespace Org.Melrotor.MisaTo.NortaRio.Configuration
 {

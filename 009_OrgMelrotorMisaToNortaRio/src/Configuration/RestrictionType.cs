@@ -9,6 +9,12 @@ namespace Org.Melrotor.MisaTo.NortaRio.Configuration
 		NONE = 0,
 		DEFAULT = 10,
 		LOCK = 20,
-		HIDDEN = 30
+		HIDDEN = 30,
+		// Names the callers use for these levels: a theme first applied brings its defaults and
+		// locks, every later start forces only the locks.
+		THEME_RESTRICTION = DEFAULT,
+		ARCHIVE_RESTRICTION = LOCK,
+		PROTECTED = LOCK,
+		fixedAdministration = LOCK
 	}
 }
