@@ -1,15 +1,16 @@
 using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Security;
 
 namespace Org.Melrotor.MisaTo.NortaRio
 {
     /// <summary>
     /// The digest name of a digest or signature OID, as BouncyCastle's internal CmsSignedHelper
-    /// gives it; an OID it has no name for comes back unchanged.
+    /// gives it; an OID it has no name for comes back unchanged. GetDigestInstance gives the digest of a name.
     /// </summary>
-    internal class CmsSignedHelper
+    public class CmsSignedHelper
     {
-        internal string GetDigestAlgName(string oid)
+        public string GetDigestAlgName(string oid)
         {
             DerObjectIdentifier id = new DerObjectIdentifier(oid);
             string name = DigestUtilities.GetAlgorithmName(id);
@@ -23,6 +24,11 @@ namespace Org.Melrotor.MisaTo.NortaRio
                     return name.Substring(0, with);
             }
             return oid;
+        }
+
+        public IDigest GetDigestInstance(string algorithm)
+        {
+            return DigestUtilities.GetDigest(algorithm);
         }
     }
 }
