@@ -23,7 +23,9 @@ namespace Org.Melrotor.MisaTo.NortaRio
         public ThreadHelper()
         {
             mainThread = Thread.CurrentThread;
-            mainContext = SynchronizationContext.Current;
+            // Only the WinForms context runs posted code on this thread; others (or none) leave it to the
+            // RunLockForm loop.
+            mainContext = SynchronizationContext.Current as WindowsFormsSynchronizationContext;
         }
 
         /// <summary>

@@ -157,8 +157,9 @@ namespace Org.Melrotor.MisaTo.NortaRio.Configuration
 			String textoPath_local=null;
 			Environment.SpecialFolder spFolder_local=Environment.SpecialFolder.ApplicationData;
 
-			// A UNC path such as \\server\share is taken as absolute before any prefix check.
-			if (configfile.Length > 2 && configfile.Substring(0, 2) == "\\\\")
+			// A UNC path such as \\server\share, or one from the root such as /home, is taken as
+			// absolute before any prefix check.
+			if ((configfile.Length > 2 && configfile.Substring(0, 2) == "\\\\") || configfile.StartsWith("/"))
 			{
 				tipoPath_local = typePath.ABSOLUTE;
 			}
@@ -348,8 +349,11 @@ namespace Org.Melrotor.MisaTo.NortaRio.Configuration
 				matrix_path.Add("DE", Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
 				matrix_path.Add("AP", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
 				matrix_path.Add("MD", Environment.GetFolderPath(Environment.SpecialFolder.Personal));
-				// SYS is the parent of the system folder, not the system folder itself.
-				matrix_path.Add("SYS", Path.GetDirectoryName(Environment.GetFolderPath(Environment.SpecialFolder.System)));
+				// SYS is the parent of the system folder, not the system folder itself. Mono on Linux has
+				// no system folder: SYS is then left out and SYS: paths start at the root.
+				string sys = Environment.GetFolderPath(Environment.SpecialFolder.System);
+				if (sys.Length > 0)
+					matrix_path.Add("SYS", Path.GetDirectoryName(sys));
 			}
 		}
 

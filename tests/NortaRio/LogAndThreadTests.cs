@@ -1,0 +1,53 @@
+using System.IO;
+using System.Threading;
+using Org.Melrotor.MisaTo.NortaRio;
+using Xunit;
+
+namespace Security.Tests.NortaRio
+{
+    public class LogAndThreadTests
+    {
+        class InlineContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { d(state); }
+        }
+
+        [Fact]
+        public void LogIsWrittenToThePathGivenByTheDelegates()
+        {
+            string path = Path.GetTempFileName();
+            File.Delete(path);
+            LogReg.set_getPathDelegate(() => path);
+            LogReg.set_setPathDelegate(p => path = p);
+            LogReg.Log("firma correcta");
+            string file = path;
+            LogReg.active = false;
+            LogReg.set_getPathDelegate(null);
+            LogReg.set_setPathDelegate(null);
+            LogReg.active = true;
+            Assert.Contains("firma correcta\r\n", File.ReadAllText(file));
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void WorkRunsOnAnotherThreadAndNotifyOnTheCaller()
+        {
+            // A context that runs posts elsewhere (here: on the worker) must not take the notify from the caller.
+            SynchronizationContext old = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new InlineContext());
+            ThreadHelper th = new ThreadHelper();
+            SynchronizationContext.SetSynchronizationContext(old);
+            int caller = Thread.CurrentThread.ManagedThreadId, worker = caller, notified = 0;
+            bool finished = false;
+            th.RunLockInputEvents(delegate {
+                worker = Thread.CurrentThread.ManagedThreadId;
+                Thread.Sleep(50);
+                th.NotifyMainLoop(delegate { notified = Thread.CurrentThread.ManagedThreadId; });
+                finished = true;
+            });
+            Assert.True(finished);
+            Assert.NotEqual(caller, worker);
+            Assert.Equal(caller, notified);
+        }
+    }
+}
