@@ -369,8 +369,8 @@ namespace Org.Melrotor.MisaTo.PKCS11_proxy
             catch (TokenException ex)
             {
                 // PIN errors are mapped to distinct results so the caller can ask again or report
-                // a locked card; other token errors stay as Error. The session is not closed on
-                // this path.
+                // a locked card; other token errors stay as Error.
+                TryCloseSession(s);
                 switch (ex.ErrorCode)
                 {
                     case (CKR.CKR_PIN_INCORRECT):

@@ -9,11 +9,10 @@ using Org.BouncyCastle.Asn1.X9;
 using Org.BouncyCastle.Asn1;
 using Net.Sf.Pkcs11;
 using Org.BouncyCastle.Asn1.Pkcs;
-using Cryptoki;
 using Org.BouncyCastle.X509;
 using Org.BouncyCastle.Utilities;
 using System.Windows.Forms;
-using Org.Melrotor.MisaTo.NortaRio.Utils;
+using static Org.Melrotor.MisaTo.NortaRio.Utils;
 
 namespace Org.Melrotor.MisaTo.PKCS11_proxy
 {
