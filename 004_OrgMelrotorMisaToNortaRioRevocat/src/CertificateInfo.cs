@@ -8,6 +8,7 @@ using System.Text;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Asn1.Ocsp;
 using System.Security.Cryptography.X509Certificates;
+using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
 
 namespace Org.Melrotor.MisaTo.NortaRio.Revocation
 {
@@ -112,7 +113,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
         /// </summary>
         public class extraList
         {
-            public RevocationInfo.RevocationType type;
+            public _RevocationListType type;
             public string URL;
 
             /// <summary>
@@ -120,7 +121,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
             /// </summary>
             /// <param name="type">Type of list</param>
             /// <param name="URL">Associated URL</param>
-            public extraList(RevocationInfo.RevocationType type, String URL)
+            public extraList(_RevocationListType type, String URL)
             {
                 this.type = type;
                 this.URL = URL;
@@ -462,11 +463,11 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
             // downloaded by URL.
             foreach (extraList l in extraLists)
             {
-                if (l.type == RevocationInfo.RevocationType.URI)
+                if (l.type == _RevocationListType.URI)
                 {
                     listLDAPCRL.Add(new CRLRevocationInfo(l.URL));
                 }
-                else if (l.type == RevocationInfo.RevocationType.OCSP)
+                else if (l.type == _RevocationListType.OCSP)
                 {
                     listOCSP.Add(new OCSPRevocationInfo(l.URL));
                 }

@@ -24,6 +24,7 @@ using Org.BouncyCastle.Asn1.Pkcs;
 using Org.Melrotor.MisaTo.PKCS11_proxy;
 using System.Security.Cryptography;
 using Org.Melrotor.MisaTo;
+using OtherCertID = Org.BouncyCastle.Asn1.Esf.OtherCertID;
 
 namespace Org.Melrotor.MisaTo.NortaRio.Revocation
 {
@@ -365,7 +366,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
             {
                 throw new Exception("No se estableció el certificado de la cadena");
             }
-            mcc.Build(Org.Melrotor.MisaTo.CryptoUtils.X509_MS2BC(this.certificateMS));
+            mcc.Build(CryptoUtils.X509_MS2BC(this.certificateMS));
             if (mcc.ChainStatus.Count > 0)
             {
                 _chainFlagsOnNow.set(_ChainFlagsEnum.NONE);
@@ -413,7 +414,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
                     CertificateInfo ci;
                     if (i == 0)
                     {
-                        ci = new CertificateInfo(mainCert, parentCert, Org.Melrotor.MisaTo.CryptoUtils.X509_BC2MS(mcc.chain[i]), this.certificateWithKey, _checker);
+                        ci = new CertificateInfo(mainCert, parentCert, CryptoUtils.X509_BC2MS(mcc.chain[i]), this.certificateWithKey, _checker);
                     }
                     else
                     {
@@ -492,11 +493,11 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
                 {
                     if (i + 1 < mcc.ChainElements.Count)
                     {
-                        parentCert = Org.Melrotor.MisaTo.CryptoUtils.X509_MS2BC(mcc.ChainElements[i + 1].Certificate);
+                        parentCert = CryptoUtils.X509_MS2BC(mcc.ChainElements[i + 1].Certificate);
                     }
                     else
                     {
-                        Org.BouncyCastle.X509.X509Certificate cer = Org.Melrotor.MisaTo.CryptoUtils.X509_MS2BC(mcc.ChainElements[i].Certificate);
+                        Org.BouncyCastle.X509.X509Certificate cer = CryptoUtils.X509_MS2BC(mcc.ChainElements[i].Certificate);
                         if (CryptoUtils.isSelfSigned(cer))
                         {
                             parentCert = cer;
@@ -506,7 +507,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
                             parentCert = null;
                         }
                     }
-                    mainCert = Org.Melrotor.MisaTo.CryptoUtils.X509_MS2BC(mcc.ChainElements[i].Certificate);
+                    mainCert = CryptoUtils.X509_MS2BC(mcc.ChainElements[i].Certificate);
                     CertificateInfo ci;
                     if (i == 0)
                     {
@@ -776,8 +777,23 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
             if (valuesAtt != null && valuesAtt.Count == 1)
             {
                 Org.BouncyCastle.Asn1.Esf.RevocationValues r = Org.BouncyCastle.Asn1.Esf.RevocationValues.GetInstance(valuesAtt[0]);
-                ocspValues = r.GetOcspVals();
-                crlValues = r.GetCrlVals();
+                // BouncyCastle 1.9 throws on a list the attribute does not have: it is read as empty
+                try
+                {
+                    ocspValues = r.GetOcspVals();
+                }
+                catch (NullReferenceException)
+                {
+                    ocspValues = new BasicOcspResponse[0];
+                }
+                try
+                {
+                    crlValues = r.GetCrlVals();
+                }
+                catch (NullReferenceException)
+                {
+                    crlValues = new CertificateList[0];
+                }
             }
 
             if (linkCertChain.Count != 1 && linkCertChain.Count != this.chain.Length)
@@ -1383,7 +1399,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
                 X509CertificateStructure[] certValues = new X509CertificateStructure[chain.Length - 1];
                 for (int i = 1; i < chain.Length; i++)
                 {
-                    certValues[i - 1] = chain[i].certificate.c;
+                    certValues[i - 1] = chain[i].certificate.CertificateStructure;
                 }
 
                 Org.BouncyCastle.Asn1.Esf.CertificateValues v = new Org.BouncyCastle.Asn1.Esf.CertificateValues(certValues);
@@ -1418,13 +1434,13 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
                         switch (riv.type)
                         {
                             case RevocationInfo.RevocationType.CRL:
-                                crlValues.Add(((Org.BouncyCastle.X509.X509Crl)o).c);
+                                crlValues.Add(((Org.BouncyCastle.X509.X509Crl)o).CertificateList);
                                 onlyMelrotor = false;
                                 break;
                             case RevocationInfo.RevocationType.OCSP:
                                 OcspResp or = (OcspResp)o;
                                 BasicOcspResp basicR = (BasicOcspResp)or.GetResponseObject();
-                                ocspValues.Add(basicR.resp);
+                                ocspValues.Add(BasicOcspResponse.GetInstance(Asn1Object.FromByteArray(basicR.GetEncoded())));
                                 onlyMelrotor = false;
                                 break;
                         }

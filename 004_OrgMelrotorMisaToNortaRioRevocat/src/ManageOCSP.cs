@@ -1,8 +1,8 @@
 using System;
 using System.Collections;
-using Org.Melrotor.MisaTo.NortaRio.Connections;
 using Org.Melrotor.MisaTo.NortaRio.Revocation;
 using Org.BouncyCastle.Ocsp;
+using OcspRespGenerator = Org.BouncyCastle.Ocsp.OCSPRespGenerator;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.X509;
 using Org.BouncyCastle.Asn1.X509;

@@ -2,6 +2,7 @@ using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.Ocsp;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Ocsp;
+using OcspRespGenerator = Org.BouncyCastle.Ocsp.OCSPRespGenerator;
 using Org.BouncyCastle.X509;
 using System;
 

@@ -10,6 +10,7 @@ using Org.BouncyCastle.Cms;
 
 using System;
 using System.Security.Cryptography.X509Certificates;
+using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
 using System.Collections.Generic;
 
 namespace Org.Melrotor.MisaTo.NortaRio.Revocation

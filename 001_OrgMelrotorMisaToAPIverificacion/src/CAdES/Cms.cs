@@ -16,7 +16,7 @@ using Org.BouncyCastle.X509;
 using Org.BouncyCastle.X509.Store;
 using Org.Melrotor.MisaTo.API_verificacion.Common;
 using Org.Melrotor.MisaTo.API_verificacion.Interfaces;
-using Org.Melrotor.MisaTo.API_verificacion.NortaRioExp.Delegates;
+using static Org.Melrotor.MisaTo.API_verificacion.NortaRioExp.Delegates;
 using Org.Melrotor.MisaTo.NortaRio;
 
 namespace Org.Melrotor.MisaTo.API_verificacion.CAdES {
@@ -555,11 +555,11 @@ namespace Org.Melrotor.MisaTo.API_verificacion.CAdES {
         }
         private void computePDFDigests<T>(DigestsGroup<T> dg) {
             RandomAccessFileOrArray raf = pdfData.reader.SafeFile;
-            PdfArray ba = (PdfArray)PdfReader.GetPdfObject(pdfData.dictionary.Get(PdfName.BYTERANGE));
+            PdfArray ba = (PdfArray)PdfReader.GetPdfObject(pdfData.dictionary.Get(PdfName.Byterange));
             try {
                 raf.ReOpen();
                 byte[] buffer = new byte[8192];
-                ArrayList br = ba.ArrayList;
+                IList<PdfObject> br = ba.ArrayList;
                 for (int k = 0; k < br.Count; ++k) {
                     int start = ((PdfNumber)br[k]).IntValue;
                     int length = ((PdfNumber)br[++k]).IntValue;
@@ -587,7 +587,6 @@ namespace Org.Melrotor.MisaTo.API_verificacion.CAdES {
         private void CheckRecursiveObjects() {
             foreach (CmsSigner si in signers) {
                 var l = CryptoUtils.getSignedData(si.sig.UnsignedAttributes, "timeStampToken");
-                List<CmsSigner.TimeStamp> tsl = new List<CmsSigner.TimeStamp>();
                 List<CmsSignedData> allSig = new List<CmsSignedData>();
                 if (l != null)
                     allSig.AddRange(l);
@@ -633,15 +632,15 @@ namespace Org.Melrotor.MisaTo.API_verificacion.CAdES {
                     }
                 } catch {
                 }
-                PdfName subFilter = (PdfName)PdfReader.GetPdfObject(v.Get(PdfName.SUBFILTER));
+                PdfName subFilter = (PdfName)PdfReader.GetPdfObject(v.Get(PdfName.Subfilter));
                 //vemos si está en el diccionario del PDF o en los CMS
-                if (subFilter.Equals(PdfName.ADBE_X509_RSA_SHA1)) {
-                    PdfString cert = (PdfString)PdfReader.GetPdfObject(v.Get(PdfName.CERT));
+                if (subFilter.Equals(PdfName.AdbeX509RsaSha1)) {
+                    PdfString cert = (PdfString)PdfReader.GetPdfObject(v.Get(PdfName.Cert));
                     X509CertificateParser cpr = new X509CertificateParser();
                     foreach (X509Certificate x509 in cpr.ReadCertificates(cert.GetBytes())) {
                         certs.Add(x509);
                     }
-                } else if (subFilter.Equals(PdfName.ADBE_PKCS7_SHA1)) {
+                } else if (subFilter.Equals(PdfName.AdbePkcs7Sha1)) {
                     isSHA1 = true;
                     return;
                 } else if (subFilter.Equals(new PdfName("ETSI.RFC3161"))) {

@@ -292,27 +292,27 @@ namespace Org.Melrotor.MisaTo.API_verificacion.CAdES
                 epesFirmante.hasCommitment = true;
                 if (commitmentType.CommitmentTypeID.Id == CryptoUtils.OID.getDOI("proofOfOrigin").Id)
                 {
-                    epesFirmante.signerCommitment = SignerCommitments.ProofOfOrigin;//"Origen de la firma";
+                    epesFirmante.signerCommitment = SignerCommitments.proofOfOrigin;//"Origen de la firma";
                 }
                 else if (commitmentType.CommitmentTypeID.Id == CryptoUtils.OID.getDOI("proofOfReceipt").Id)
                 {
-                    epesFirmante.signerCommitment = SignerCommitments.ProofOfReceipt;//"Recibo de documento firmado";
+                    epesFirmante.signerCommitment = SignerCommitments.proofOfReceipt;//"Recibo de documento firmado";
                 }
                 else if (commitmentType.CommitmentTypeID.Id == CryptoUtils.OID.getDOI("proofOfDelivery").Id)
                 {
-                    epesFirmante.signerCommitment = SignerCommitments.ProofOfDelivery;//"Envío de documento firmado";
+                    epesFirmante.signerCommitment = SignerCommitments.proofOfDelivery;//"Envío de documento firmado";
                 }
                 else if (commitmentType.CommitmentTypeID.Id == CryptoUtils.OID.getDOI("proofOfSender").Id)
                 {
-                    epesFirmante.signerCommitment = SignerCommitments.ProofOfSender;//"Origen de documento firmado";
+                    epesFirmante.signerCommitment = SignerCommitments.proofOfSender;//"Origen de documento firmado";
                 }
                 else if (commitmentType.CommitmentTypeID.Id == CryptoUtils.OID.getDOI("proofOfApproval").Id)
                 {
-                    epesFirmante.signerCommitment = SignerCommitments.ProofOfApproval;//"Aprobación de documento firmado";
+                    epesFirmante.signerCommitment = SignerCommitments.proofOfApproval;//"Aprobación de documento firmado";
                 }
                 else if (commitmentType.CommitmentTypeID.Id == CryptoUtils.OID.getDOI("proofOfCreation").Id)
                 {
-                    epesFirmante.signerCommitment = SignerCommitments.ProofOfCreation;//"Creación de documento firmado";
+                    epesFirmante.signerCommitment = SignerCommitments.proofOfCreation;//"Creación de documento firmado";
                 }
                 else
                 {
@@ -329,16 +329,15 @@ namespace Org.Melrotor.MisaTo.API_verificacion.CAdES
                 {
                     SignaturePolicyId policyId = SignaturePolicyId.GetInstance((object)(policyAttribute.AttrValues[0]));
                     epesFirmante.policyId = policyId.SigPolicyIdentifier.Id;
-                    // Algorithms are compared by object reference, so an OID instance other than
-                    // the one FromName returns matches neither branch and policyHashAlg keeps its
+                    // Any other algorithm matches neither branch and policyHashAlg keeps its
                     // default.
-                    if ((object)policyId.SigPolicyHash.HashAlgorithm.ObjectID == (object)DigestAlgorithm.FromName("SHA1").id)
+                    if (policyId.SigPolicyHash.HashAlgorithm.ObjectID.Equals(DigestAlgorithm.FromName("SHA1").id))
                     {
-                        epesFirmante.policyHashAlg = PolicyHashAlg.sha1;
+                        epesFirmante.policyHashAlg = PolicyHashAlg.SHA1;
                     }
-                    else if ((object)policyId.SigPolicyHash.HashAlgorithm.ObjectID == (object)DigestAlgorithm.FromName("SHA256").id)
+                    else if (policyId.SigPolicyHash.HashAlgorithm.ObjectID.Equals(DigestAlgorithm.FromName("SHA256").id))
                     {
-                        epesFirmante.policyHashAlg = PolicyHashAlg.sha256;
+                        epesFirmante.policyHashAlg = PolicyHashAlg.SHA2;
                     }
                     epesFirmante.policyHashValue = Convert.ToBase64String(policyId.SigPolicyHash.GetHashValue());
                     epesFirmante.hasPolicy = true;

@@ -483,10 +483,10 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
             {
                 /* GRADO DE INTEGRIDAD */
                 ValorCRIC tIntegridad = new ValorCRIC(Estado.incierto, Lang.getString("Not available"), Lang.getString("Not available"));
-                // ALL_MATCHED and matching attributes are always required. The data digest must
+                // No match error and matching attributes are always required. The data digest must
                 // also match only for time stamps and PDFs. For a plain signature, a data mismatch
                 // is reported by correspondence instead of integrity.
-                if (elfirmante.getMatch().error == CmsSigner.ERR.ALL_MATCHED && elfirmante.getMatch().matchAttributes && ((!isTimeStamp && !tipoFirma.Equals(tipoCMS.PDF)) || elfirmante.getMatch().matchData))
+                if (elfirmante.getMatch().error == SignMatch.Error.NONE && elfirmante.getMatch().matchAttributes && ((!isTimeStamp && !tipoFirma.Equals(tipoCMS.PDF)) || elfirmante.getMatch().matchData))
                 {
                     tIntegridad.estado = Estado.correcto;
                     tIntegridad.textShort = Lang.getString("Good signature structure.");
@@ -736,32 +736,32 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
                         // available".
                         switch (epesData.signerCommitment)
                         {
-                            case SignerCommitments.ACCEPTANCE:
+                            case SignerCommitments.proofOfOrigin:
                                 {
                                     tEpes.commitmentText = Lang.getString("The signer recognizes to have created, approved, and sent the message.");
                                     break;
                                 }
-                            case SignerCommitments.CREATION:
+                            case SignerCommitments.proofOfReceipt:
                                 {
                                     tEpes.commitmentText = Lang.getString("The signer recognizes to have received the content of the message.");
                                     break;
                                 }
-                            case SignerCommitments.DELIVERY:
+                            case SignerCommitments.proofOfDelivery:
                                 {
                                     tEpes.commitmentText = Lang.getString("The TSP providing that indication has delivered a message in a local store accessible to the recipient of the message.");
                                     break;
                                 }
-                            case SignerCommitments.EMMISION:
+                            case SignerCommitments.proofOfSender:
                                 {
                                     tEpes.commitmentText = Lang.getString("The entity providing that indication has sent the message (but not necessarily created it).");
                                     break;
                                 }
-                            case SignerCommitments.RECEIPT:
+                            case SignerCommitments.proofOfApproval:
                                 {
                                     tEpes.commitmentText = Lang.getString("The signer has approved the content of the message.");
                                     break;
                                 }
-                            case SignerCommitments.REVISION:
+                            case SignerCommitments.proofOfCreation:
                                 {
                                     tEpes.commitmentText = Lang.getString("The signer has created the message (but not necessarily approved, nor sent it).");
                                     break;
@@ -909,20 +909,20 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
                 enumFlags = new EnumFlags<ManageCert._ChainFlagsEnum>();
                 // The mask is reduced to the chain flags that were raised at the signature date.
                 enumFlags.delete(enumFlags.enumValue);
-                enumFlags.add(ManageCert._ChainFlagsEnum.ENTIRE_CHAIN);
+                enumFlags.add(ManageCert._ChainFlagsEnum.ALL_OFFLINE);
                 enumFlags.intersec(firmanteExplicito.getMGCert().chainFlagsOnDate.enumValue);
 
                 /* los unicos flags importantes al comprobar la caducidad ON DATE son los de validez temporal */
-                expired = enumFlags.checkFlag(ManageCert._ChainFlagsEnum.TIME_INVALID_NORMAL | ManageCert._ChainFlagsEnum.TIME_INVALID_CURRENT, true);
+                expired = enumFlags.checkFlag(ManageCert._ChainFlagsEnum.CERT_NOT_YET_VALID | ManageCert._ChainFlagsEnum.CERT_EXPIRED, true);
 
                 /* para comprobar la correcion de la cadena de certificacion se pide que se compruebe la validez inmaculada
                  * de los certificados en la fecha ACTUAL*/
-                if (firmanteExplicito.getMGCert().chainFlagsOnNow.checkFlag(ManageCert._ChainFlagsEnum.TIME_INVALID_CURRENT))
+                if (firmanteExplicito.getMGCert().chainFlagsOnNow.checkFlag(ManageCert._ChainFlagsEnum.CERT_EXPIRED))
                 {
-                    enumFlags.add(ManageCert._ChainFlagsEnum.TIME_INVALID_CURRENT);
+                    enumFlags.add(ManageCert._ChainFlagsEnum.CERT_EXPIRED);
                 }
 
-                if (!enumFlags.checkFlag(ManageCert._ChainFlagsEnum.ENTIRE_CHAIN, true))
+                if (!enumFlags.checkFlag(ManageCert._ChainFlagsEnum.ALL_OFFLINE, true))
                 {
                     /* las flag de validez en el TIEMPO del SELLO se comprueban relajadamente de modo que nos da exito tanto
                      * si NO ERAN time_invalid y se creo la firma correctamente como si SI EXPIRARON pero cuando se creo la firma
@@ -945,13 +945,13 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
                     {
                         switch (flag)
                         {
-                            case ManageCert._ChainFlagsEnum.ISSUER_SELFSIGNED:
+                            case ManageCert._ChainFlagsEnum.CERT_SELF_SIGNED:
                                 {
 
                                     // A self-signed issuer is accepted only when it is not also
                                     // unknown. A self-signed certificate from an unknown issuer is
                                     // invalid.
-                                    if (!enumFlags.checkFlag(ManageCert._ChainFlagsEnum.ISSUER_UNKNOWN))
+                                    if (!enumFlags.checkFlag(ManageCert._ChainFlagsEnum.UNTRUSTED_ROOT))
                                     {
                                         fineChain = true;
 
@@ -965,8 +965,8 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
                                     break;
                                 }
 
-                            case ManageCert._ChainFlagsEnum.TIME_INVALID_NORMAL:
-                            case ManageCert._ChainFlagsEnum.TIME_INVALID_CURRENT:
+                            case ManageCert._ChainFlagsEnum.CERT_NOT_YET_VALID:
+                            case ManageCert._ChainFlagsEnum.CERT_EXPIRED:
                                 {
 
                                     // Time problems lower the grade only when the certificate was
@@ -996,7 +996,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
                                     }
                                     break;
                                 }
-                            case ManageCert._ChainFlagsEnum.INVALID_SIGNATURE:
+                            case ManageCert._ChainFlagsEnum.NOT_SIGNATURE_VALID:
                                 {
 
                                     tConfianza.LowToLevel(Estado.invalido);
@@ -1005,7 +1005,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
                                     break;
                                 }
 
-                            case ManageCert._ChainFlagsEnum.ISSUER_UNKNOWN:
+                            case ManageCert._ChainFlagsEnum.UNTRUSTED_ROOT:
                                 {
 
                                     tConfianza.LowToLevel(Estado.incierto);
@@ -1023,7 +1023,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
                                     break;
                                 }
 
-                            case ManageCert._ChainFlagsEnum.TIME_INVALID:
+                            case ManageCert._ChainFlagsEnum.NOT_TIME_VALID:
                                 {
 
                                     tConfianza.LowToLevel(Estado.incierto);
@@ -1040,7 +1040,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
 
                                 }
 
-                            case ManageCert._ChainFlagsEnum.NOT_DIGITAL_SIGN:
+                            case ManageCert._ChainFlagsEnum.CERT_PURPOSE_INVALID:
                                 {
                                     tConfianza.LowToLevel(Estado.invalido);
                                     bl.AppendLine(Lang.getString("Signer certificate has not digtal signature purpose."));
@@ -1120,8 +1120,8 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
 
                 /* flags actuales: cert valido + cadena valida + correcta interpretacion */
                 enumFlags = new EnumFlags<ManageCert._ChainFlagsEnum>();
-                enumFlags.add(ManageCert._ChainFlagsEnum.NODATA);
-                enumFlags.delete(ManageCert._ChainFlagsEnum.ENTIRE_CHAIN);
+                enumFlags.add(ManageCert._ChainFlagsEnum.ALL);
+                enumFlags.delete(ManageCert._ChainFlagsEnum.ALL_OFFLINE);
                 // The flags are taken from the current chain status, not the status at the
                 // signature date. The on-date flags are consulted only for the signer's
                 // revocation.
@@ -1164,14 +1164,14 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
                         switch (flag)
                         {
 
-                            case ManageCert._ChainFlagsEnum.MAIN_REVOKED:
+                            case ManageCert._ChainFlagsEnum.CERT_REVOKED:
 
                                 if (!this.origenTiempo.enumValue.Equals(origenTime.NONE))
                                 {
                                     // A revocation dated after the signature does not lower the
                                     // grade. Without any signing time, a revoked certificate is
                                     // always invalid.
-                                    if (firmanteExplicito.getMGCert().chainFlagsOnDate.checkFlag(ManageCert._ChainFlagsEnum.MAIN_REVOKED))
+                                    if (firmanteExplicito.getMGCert().chainFlagsOnDate.checkFlag(ManageCert._ChainFlagsEnum.CERT_REVOKED))
                                     {
                                         tRevocacion.LowToLevel(Estado.invalido);
                                         bl1.AppendLine(Lang.getString("Signer certificate was revoked when the signature was created."));
@@ -1193,42 +1193,42 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
 
                                 break;
 
-                            case ManageCert._ChainFlagsEnum.MAIN_UNKNOWN_CHECK:
+                            case ManageCert._ChainFlagsEnum.CERT_REV_NO_INFO:
 
                                 tRevocacion.LowToLevel(Estado.incierto);
                                 bl1.AppendLine(Lang.getString("Signer certificate has no mechanism to check revocation status."));
 
                                 break;
 
-                            case ManageCert._ChainFlagsEnum.INSUFFICIENT_DATA:
+                            case ManageCert._ChainFlagsEnum.CERT_REV_INCOMPLETE_INFO:
 
                                 tRevocacion.LowToLevel(Estado.incierto);
                                 bl1.AppendLine(Lang.getString("Signer certificate hasn't enough informatiom to check revocation status."));
 
                                 break;
 
-                            case ManageCert._ChainFlagsEnum.PEND_MAIN_REVOCATION:
+                            case ManageCert._ChainFlagsEnum.CERT_TEMP_FAIL:
 
                                 tRevocacion.LowToLevel(Estado.incierto);
                                 bl1.AppendLine(Lang.getString("Temporal failure obtaining revocation status for signer certificate."));
 
                                 break;
 
-                            case ManageCert._ChainFlagsEnum.OFFLINE_CHECKING:
+                            case ManageCert._ChainFlagsEnum.CERT_PERM_FAIL:
 
                                 tRevocacion.LowToLevel(Estado.incierto);
                                 bl1.AppendLine(Lang.getString("Can't obtain revocation status for signer certificate."));
 
                                 break;
 
-                            case ManageCert._ChainFlagsEnum.REVOKED:
+                            case ManageCert._ChainFlagsEnum.OTHER_PERM_FAIL:
 
                                 tRevocacion.LowToLevel(Estado.incierto);
                                 bl1.AppendLine(Lang.getString("Can't obtain revocation status for some certificate of the chain."));
 
                                 break;
 
-                            case ManageCert._ChainFlagsEnum.PEND_REVOKED:
+                            case ManageCert._ChainFlagsEnum.OTHER_TEMP_FAIL:
 
                                 tRevocacion.LowToLevel(Estado.incierto);
                                 bl1.AppendLine(Lang.getString("Temporal failure obtaining revocation status for some certificate of the chain."));
@@ -1237,13 +1237,13 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
 
                             // Missing revocation information for chain certificates adds text only
                             // and does not lower the grade.
-                            case ManageCert._ChainFlagsEnum.REVOCATION_UNKNOWN_CHECK:
+                            case ManageCert._ChainFlagsEnum.OTHER_INCOMPLETE_REV_INFO:
 
                                 bl1.AppendLine(Lang.getString("Some certificate of the chain has incomplete information to check revocation status."));
 
                                 break;
 
-                            case ManageCert._ChainFlagsEnum.REVOCATION_INSUFFICIENT_DATA:
+                            case ManageCert._ChainFlagsEnum.OTHER_NO_REV_INFO:
 
                                 bl1.AppendLine(Lang.getString("Some certificate of the chain has no mechanism to check revocation status."));
 
@@ -1278,7 +1278,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
                                 // The grade can stay correcto while the certificate is revoked
                                 // today, if it was not revoked at the signature date. The short
                                 // text then says so.
-                                if (firmanteExplicito.getMGCert().chainFlagsOnNow.checkFlag(ManageCert._ChainFlagsEnum.MAIN_REVOKED) && !firmanteExplicito.getMGCert().chainFlagsOnDate.checkFlag(ManageCert._ChainFlagsEnum.MAIN_REVOKED))
+                                if (firmanteExplicito.getMGCert().chainFlagsOnNow.checkFlag(ManageCert._ChainFlagsEnum.CERT_REVOKED) && !firmanteExplicito.getMGCert().chainFlagsOnDate.checkFlag(ManageCert._ChainFlagsEnum.CERT_REVOKED))
                                 {
                                     tRevocacion.textShort = Lang.getString("Certificate was revoked after the signature was created.");
                                 }

@@ -144,12 +144,12 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
         }
 
         /// <summary>
-        /// Detached CMS signatures and signed PDFs are always handled as documents, whatever
+        /// Files in no signature format and signed PDFs are always handled as documents, whatever
         /// processAsFile says.
         /// </summary>
         public bool checkProcessAsFile() {
             if (firmaAsociada != null) {
-                if (firmaAsociada.tipo == firmaContenedor.Tipo.CMSSIGN_ATT_DETACH || firmaAsociada.tipo == firmaContenedor.Tipo.PDF_SIGNED) return true;
+                if (firmaAsociada.tipo == firmaContenedor.Tipo.NONE || firmaAsociada.tipo == firmaContenedor.Tipo.PDF_SIGNED) return true;
             }
 
                 return processAsFile;

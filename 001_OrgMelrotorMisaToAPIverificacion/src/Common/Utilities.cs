@@ -85,18 +85,18 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
         }
 
         /// <summary>
-        /// Compares the file names only. A path with '\' is reduced to its last segment. A name
+        /// Compares the file names only. A path with a directory separator is reduced to its last segment. A name
         /// equal to the signature name with its extension removed always matches.
         /// </summary>
         public static bool checkFileCoincidence(string nameSign, string nameFile, bool tryStrict)
         {
 
             string nombre_f;
-            if (nameSign.IndexOf('\\') == -1) nombre_f = nameSign;
+            if (nameSign.IndexOf(System.IO.Path.DirectorySeparatorChar) == -1) nombre_f = nameSign;
             else nombre_f = new System.IO.FileInfo(nameSign).Name;
 
             string nombre_m;
-            if (nameFile.IndexOf('\\') == -1) nombre_m = nameFile;
+            if (nameFile.IndexOf(System.IO.Path.DirectorySeparatorChar) == -1) nombre_m = nameFile;
             else nombre_m = new System.IO.FileInfo(nameFile).Name;
 
 

@@ -15,8 +15,8 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
         /// </summary>
         static public bool checkFileCoincidence(String nameSign, String nameFile, bool tryStrict)
         {
-            String fname1 = (nameSign.IndexOf('\\') == -1) ? nameSign : (new FileInfo(nameSign).Name);
-            String fname2 = (nameFile.IndexOf('\\') == -1) ? nameFile : (new FileInfo(nameFile).Name);
+            String fname1 = (nameSign.IndexOf(Path.DirectorySeparatorChar) == -1) ? nameSign : (new FileInfo(nameSign).Name);
+            String fname2 = (nameFile.IndexOf(Path.DirectorySeparatorChar) == -1) ? nameFile : (new FileInfo(nameFile).Name);
 
             String name1 = chopExtension(fname1);
 
@@ -81,7 +81,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
         }
         private static String getExtension(String file)
         {
-            Regex regex = new Regex("/^.*[.]([^.]+)$/", RegexOptions.Compiled);
+            Regex regex = new Regex("^.*[.]([^.]+)$", RegexOptions.Compiled);
             Match m = regex.Match(file);
             if (m.Groups.Count >= 2)
             {

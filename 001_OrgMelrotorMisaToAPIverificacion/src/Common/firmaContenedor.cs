@@ -311,7 +311,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
             try
             {
                 AcroFields af = pdf.AcroFields;
-                ArrayList names = af.GetSignatureNames();
+                IList<string> names = af.GetSignatureNames();
                 if (names.Count == 0)
                 {
                     return;
@@ -327,14 +327,14 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
                     // Stored per signature, so each Cms knows whether its own signature covers the
                     // whole document.
                     signedAll = af.SignatureCoversWholeDocument(name);
-                    PdfName subFilter = (PdfName)PdfReader.GetPdfObject(dic.Get(PdfName.SUBFILTER));
-                    PdfString pdfContents = (PdfString)PdfReader.GetPdfObject(dic.Get(PdfName.CONTENTS));
+                    PdfName subFilter = (PdfName)PdfReader.GetPdfObject(dic.Get(PdfName.Subfilter));
+                    PdfString pdfContents = (PdfString)PdfReader.GetPdfObject(dic.Get(PdfName.Contents));
                     // This subfilter stores a raw PKCS#1 signature plus certificates rather than a
                     // CMS, so a CMS SignedData is assembled around it, with the first certificate
                     // of the chain as signer.
-                    if (subFilter.Equals(PdfName.ADBE_X509_RSA_SHA1))
+                    if (subFilter.Equals(PdfName.AdbeX509RsaSha1))
                     {
-                        PdfString pdfCert = (PdfString)PdfReader.GetPdfObject(dic.Get(PdfName.CERT));
+                        PdfString pdfCert = (PdfString)PdfReader.GetPdfObject(dic.Get(PdfName.Cert));
                         X509CertificateParser x509parser = new X509CertificateParser();
                         ArrayList chain = new ArrayList();
                         foreach (X509Certificate cert in x509parser.ReadCertificates(pdfCert.GetBytes()))
@@ -347,14 +347,15 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
                         AlgorithmIdentifier aie2 = new AlgorithmIdentifier(
                             OiwObjectIdentifiers.Sha1WithRsa);
                         Asn1OctetString octetString = (Asn1OctetString)Asn1Object.FromByteArray(pdfContents.GetBytes());
-                        SignerInformation informationsd1 = new SignerInformation(new SignerInfo(SIDsd, aie1, null, aie2, octetString, null), aie2.ObjectID, null, null);
-                        CmsSignedDataGenerator sgen1 = new CmsSignedDataGenerator();
-                        ArrayList collectionssd1 = new ArrayList();
-                        IX509Store certificatesdStore1 = X509StoreFactory.Create("CERTIFICATE/COLLECTION", new X509CollectionStoreParameters(chain));
-                        collectionssd1.Add(informationsd1);
-                        sgen1.AddCertificates(certificatesdStore1);
-                        sgen1.AddSigners(new SignerInformationStore(collectionssd1));
-                        signedData = sgen1.Generate(null, false);
+                        SignerInfo informationsd1 = new SignerInfo(SIDsd, aie1, (Asn1Set)null, aie2, octetString, (Asn1Set)null);
+                        Asn1EncodableVector certificatesd1 = new Asn1EncodableVector();
+                        foreach (X509Certificate cert in chain)
+                        {
+                            certificatesd1.Add(X509CertificateStructure.GetInstance(Asn1Object.FromByteArray(cert.GetEncoded())));
+                        }
+                        SignedData sd1 = new SignedData(new DerSet(aie1), new ContentInfo(CmsObjectIdentifiers.Data, null),
+                            new DerSet(certificatesd1), null, new DerSet(informationsd1));
+                        signedData = new CmsSignedData(new ContentInfo(CmsObjectIdentifiers.SignedData, sd1));
                     }
                     else
                     {

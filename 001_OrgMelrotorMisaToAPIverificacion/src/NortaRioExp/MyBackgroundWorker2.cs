@@ -179,11 +179,11 @@ namespace Org.Melrotor.MisaTo.API_verificacion.NortaRioExp
                 // sent to the window is dropped.
                 if (ignoreMSG)
                 {
-                    if (mess.msg == WinCalls.MyMessages.WM_QUIT)
+                    if (mess.msg == WinCalls.WM_QUIT)
                     {
                         break;
                     }
-                    if ((mess.msg == WinCalls.MyMessages.WM_PAINT) || (mess.msg == WinCalls.MyMessages.WM_TIMER))
+                    if ((mess.msg == WinCalls.WM_PAINT) || (mess.msg == WinCalls.WM_TIMER))
                     {
                         WinCalls.TranslateMessage(ref mess);
                         WinCalls.DispatchMessage(ref mess);

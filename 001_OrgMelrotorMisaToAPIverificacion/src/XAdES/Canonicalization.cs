@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using Org.Melrotor.MisaTo.API_verificacion.XAdES.MS.Core;
+using System.Security.Cryptography.Xml;
 using Org.Melrotor.MisaTo.NortaRio;
 
 namespace Org.Melrotor.MisaTo.API_verificacion.XAdES
@@ -111,7 +111,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES
         }
         private String inclusiveNamespacePrefixList;
 
-        private MS.Core.Transform transform;
+        private Transform transform;
 
         private const int MAX_BUFFER = 65536;
 

@@ -5,6 +5,7 @@ using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.X9;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Security;
+using Org.Melrotor.MisaTo.NortaRio;
 using System.Collections.Generic;
 using System.Xml;
 
@@ -14,7 +15,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES
     {
         public SignatureConf signatureConf;
 
-        private Dictionary<string, SignatureConf> SigAsoc = new Dictionary<string, SignatureConf> {
+        internal Dictionary<string, SignatureConf> SigAsoc = new Dictionary<string, SignatureConf> {
             {
 				"http://www.w3.org/2000/09/xmldsig#rsa-sha1",
                 new SignatureConf(OiwObjectIdentifiers.Sha1WithRsa)

@@ -19,7 +19,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using System.Windows.Forms;
-using Org.Melrotor.MisaTo.API_verificacion.NortaRioExp.Delegates;
+using static Org.Melrotor.MisaTo.API_verificacion.NortaRioExp.Delegates;
 namespace Org.Melrotor.MisaTo.API_verificacion.XAdES {
     /// <summary>
     /// Class for manage Signature.
@@ -722,12 +722,12 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES {
                 // unchanged.
                 if (sig == null) return;
                 if (sig.signatureConf == null) throw new Exception("Unsupported signature algorithm");
-                if (sig.signatureConf.signatureType == SignatureMethod.SignatureType.RS) {
+                if (sig.signatureConf.signatureType == SignatureMethod.SignatureType.RSA) {
                     RsaKeyParameters param = signer.getRSAKey();
                     // SignedInfo is canonicalised with its own CanonicalizationMethod; a missing
                     // method leaves canon null and the check ends in the error branch.
                     Digest digest = canon.DoCanonicalizationDigest(SignedInfo, new DigestAlgorithm(sig.signatureConf.digestAlgorithm));
-                    if (sig.signatureConf.paddingType == SignatureMethod.PaddingType.PKCS1_5) {
+                    if (sig.signatureConf.paddingType == SignatureMethod.PaddingType.PKCS1) {
                         BufferedAsymmetricBlockCipher engine = new BufferedAsymmetricBlockCipher(new Pkcs1Encoding(new RsaBlindedEngine()));
                         engine.Init(false, param);
                         // PKCS#1 v1.5 decryption yields a DigestInfo structure holding the
