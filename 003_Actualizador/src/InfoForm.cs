@@ -13,6 +13,7 @@ using System.Security.Policy;
 using System.Security;
 using System.Text.RegularExpressions;
 using System.Diagnostics;
+using Org.Melrotor.MisaTo.NortaRio;
 
 
 
@@ -252,6 +253,7 @@ namespace Actualizador {
                 }
                 try {
                     strLocal.Close();
+                    webResponse.Close();
                 }
                 catch (Exception e) {
                     exceptionMsg = e.Message;

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using System.Reflection;
+using Org.Melrotor.MisaTo.NortaRio;
 
 namespace Actualizador {
     public class Language {
