@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Imaging;
 
-namespace Org.Melrotor.MisaTo.Firma {
+namespace Org.Melrotor.MisaTo.API_Firma {
 	/// <summary>
 	/// Wait popup that appears only if the wait outlasts WaitForEnable and, once shown, stays up at
 	/// least WaitForDisable before a hide takes effect.
@@ -221,7 +221,7 @@ namespace Org.Melrotor.MisaTo.Firma {
 			// pictureBox1
 			// 
 			this.pictureBox1.Dock = System.Windows.Forms.DockStyle.Fill;
-			this.pictureBox1.Image = global::Org.Melrotor.MisaTo.Firma.Properties.Resources.comprobandoelestadodelfiche;
+			this.pictureBox1.Image = global::Org.Melrotor.MisaTo.API_Firma.Properties.Resources.comprobandoelestadodelfiche;
 			this.pictureBox1.Location = new System.Drawing.Point(0, 0);
 			this.pictureBox1.Name = "pictureBox1";
 			this.pictureBox1.Size = new System.Drawing.Size(431, 73);

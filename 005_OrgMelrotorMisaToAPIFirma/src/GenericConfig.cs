@@ -1,7 +1,6 @@
 using System;
 using Org.Melrotor.MisaTo.NortaRio;
 using Org.Melrotor.MisaTo.NortaRio.Configuration;
-using Org.Melrotor.MisaTo.NortaRio.Exceptions;
 
 namespace Org.Melrotor.MisaTo.API_Firma
 {
@@ -47,7 +46,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
 		{
 			get
 			{
-				if (Utils.isEmpty(pathCarpetaSalida))
+				if (NortaRio.Utils.isEmpty(pathCarpetaSalida))
 				{
 					exprSalida = CustomPath.FromCustomString("MD:MisaTo");
 				}
@@ -64,7 +63,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
 			set
 			{
 				string r = value;
-				if (Utils.isEmpty(r))
+				if (NortaRio.Utils.isEmpty(r))
 				{
 					r = (string)CustomPath.FromCustomString("MD:MisaTo");
 				}
@@ -81,7 +80,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
 		{
 			get
 			{
-				if (Utils.isEmpty(pathRegistroSalida))
+				if (NortaRio.Utils.isEmpty(pathRegistroSalida))
 				{
 					exprRegistroSalida = CustomPath.FromCustomString("MD:MisaTo.csv");
 				}
@@ -97,7 +96,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
 			}
 			set
 			{
-				if (Utils.isEmpty(value))
+				if (NortaRio.Utils.isEmpty(value))
 				{
 					pathRegistroSalida = CustomPath.CalculateCompressedPath("MD:MisaTo.csv");
 				}
@@ -143,7 +142,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
 
 		internal void SetDefaultValues()
 		{
-			modoDeSalida = new ModoDeSalida(defaultValues: true);
+			modoDeSalida = new ModoDeSalida(doDefaultInitialization: true);
 			useXsig_FacturaE = true;
 			PathCarpetaSalida = (string)CustomPath.FromCustomString("MD:MisaTo");
 			PathRegistroSalida = (string)CustomPath.FromCustomString("MD:MisaTo.csv");
@@ -158,7 +157,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
 		{
 			if (modoDeSalida == null)
 			{
-				modoDeSalida = new ModoDeSalida(defaultValues: true);
+				modoDeSalida = new ModoDeSalida(doDefaultInitialization: true);
 			}
 			if (PathCarpetaSalida == null)
 			{

@@ -185,7 +185,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
                 {
                     Org.Melrotor.MisaTo.NortaRio.fonts.FontUtil fontUtilParagraph = 
                         Org.Melrotor.MisaTo.NortaRio.fonts.FontUtil.getFontDefaultPath(
-                            (Org.Melrotor.MisaTo.NortaRio.Lang.getLanguage().requireExtendedFont || Org.Melrotor.MisaTo.NortaRio.fonts.FontUtil.getTextRequireExtendedFont(text)));
+                            (Lang.getLanguage().requireExtendedFont || Org.Melrotor.MisaTo.NortaRio.fonts.FontUtil.getTextRequireExtendedFont(text)));
                     // This expects fontUtilParagraph to be non-null, because getCodePage is called
                     // on it unconditionally.
                     iTextSharp.text.pdf.BaseFont baseFont =

@@ -232,7 +232,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
             // Uses the last certificate of the chain as the root. It returns empty when the chain
             // is flagged as revoked on the signing date.
             CertificateInfo[] chain = mgr.GetChain();
-            if (mgr.chainFlagsOnDate.checkFlag(ManageCert._ChainFlagsEnum.Revoqued))
+            if (mgr.chainFlagsOnDate.checkFlag(ManageCert._ChainFlagsEnum.CERT_REVOKED))
             {
                 return string.Empty;
             }

@@ -178,7 +178,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
         private string _PDF_imagePath;
         public bool hasImage()
         {
-            if (Utils.isEmpty(_PDF_imagePath))
+            if (NortaRio.Utils.isEmpty(_PDF_imagePath))
                 return false;
             else return true;
         }

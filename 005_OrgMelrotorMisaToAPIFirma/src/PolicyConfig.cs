@@ -1,7 +1,6 @@
 using System;
 using Org.Melrotor.MisaTo.NortaRio;
 using Org.Melrotor.MisaTo.NortaRio.Configuration;
-using Org.Melrotor.MisaTo.NortaRio.Exceptions;
 using Org.Melrotor.MisaTo.NortaRio.Revocation;
 
 namespace Org.Melrotor.MisaTo.API_Firma

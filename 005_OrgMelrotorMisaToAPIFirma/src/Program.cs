@@ -27,8 +27,8 @@ namespace Org.Melrotor.MisaTo.API_Firma
             // mgr_p11 is always null here, so the store manager runs without a PKCS#11 control.
             StoreManager aux_mgr = new StoreManager(mgr_p11);
             // Returns early with a message unless a certificate was actually loaded.
-            int selcertR=aux_mgr.selCert(null, null, true);
-            if (selcertR != (int)StoreManager.certLoad.LOADED) {
+            int selcertR=(int)aux_mgr.selCert(null, null, true);
+            if (selcertR != (int)StoreManager.SelResult.OK) {
                 MessageBox.Show("Problema con certificado");
                 return;
             }

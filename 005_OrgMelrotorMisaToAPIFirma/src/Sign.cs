@@ -3,14 +3,10 @@ using System.Windows.Forms;
 using System.Text;
 using Org.Melrotor.MisaTo.NortaRio;
 
-using Org.Melrotor.MisaTo.NortaRio.Operations;
 using Org.Melrotor.MisaTo.NortaRio.Revocation;
-using Org.Melrotor.MisaTo.NortaRio.tsclient;
 
-using Org.Melrotor.MisaTo.API_Verify;
 using Org.Melrotor.MisaTo.NortaRio.Configuration;
 using System.IO;
-using Org.Melrotor.MisaTo.NortaRio.Log;
 using Org.Melrotor.MisaTo.API_Firma.Crypto;
 using Org.Melrotor.MisaTo.PKCS11_proxy;
 

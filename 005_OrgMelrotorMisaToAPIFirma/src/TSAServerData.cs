@@ -345,7 +345,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
 			Dictionary<string, TSAServerData> dictionary = new Dictionary<string, TSAServerData>();
 			try
 			{
-				if (!Utils.isEmpty(valorServidores))
+				if (!NortaRio.Utils.isEmpty(valorServidores))
 				{
 					foreach (TSAServerData item in MyDeSerialize(valorServidores))
 					{
@@ -393,7 +393,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
 			}
 			foreach (KeyValuePair<string, TSAServerData> listaServidore in ListaServidores)
 			{
-				if (listaServidore.Value.ElElegido && !Utils.isEmpty(listaServidore.Value.Url))
+				if (listaServidore.Value.ElElegido && !NortaRio.Utils.isEmpty(listaServidore.Value.Url))
 				{
 					tSAServerData = listaServidore.Value;
 					break;

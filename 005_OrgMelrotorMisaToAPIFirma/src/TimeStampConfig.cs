@@ -1,7 +1,6 @@
 using System;
 using Org.Melrotor.MisaTo.NortaRio;
 using Org.Melrotor.MisaTo.NortaRio.Configuration;
-using Org.Melrotor.MisaTo.NortaRio.Exceptions;
 
 namespace Org.Melrotor.MisaTo.API_Firma
 {

@@ -30,6 +30,7 @@ using Org.Melrotor.MisaTo.PKCS11_proxy;
 
 using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
 using Attribute = Org.BouncyCastle.Asn1.Cms.Attribute;
+using AttributeTable = Org.BouncyCastle.Asn1.Cms.AttributeTable;
 
 namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 	public class CMSSignatureEngine {
@@ -192,9 +193,9 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 							sign.LogReg.Log("Estableciendo algoritmo " + calcdHashed.digestAlg.GetName());
 							formatter.SetHashAlgorithm(calcdHashed.digestAlg.GetName());
 							byte[] hash_bytes = calcdHashed.getHash();
-							sign.LogReg.Log("Firmando Hash " + hash_bytes.ToHex());
+							sign.LogReg.Log("Firmando Hash " + NortaRio.Utils.ToHex(hash_bytes));
 							hashSigned = formatter.CreateSignature(hash_bytes);
-							sign.LogReg.Log("Retornado " + hashSigned.ToHex());
+							sign.LogReg.Log("Retornado " + NortaRio.Utils.ToHex(hashSigned));
 						}
 					} else {
 						// DSA
@@ -303,7 +304,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 						// itself; its output is verified with the public key just like the CSP
 						// path.
 						var q = pkcs11_control.operations.DoPKCS1(mgr.Token, mgr.BC, dinfoaux.GetEncoded());
-						if (q.result == signingOperationResult.enumResult.ok && q.data is byte[]) {
+						if (q.result == signingOperationResult.enumResult.OK && q.data is byte[]) {
 							byte[] o = q.data as byte[];
 
 							IBufferedCipher bc = CipherUtilities.GetCipher("RSA//PKCS1Padding");
@@ -436,7 +437,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 				bool checkRevocations = false;
 				// Timestamp and Facturae detached signatures never trigger revocation checking,
 				// even for CAdES-C or XL.
-				if(sign.signatureType != SignatureType.TimeStampDetached && sign.signatureType != SignatureType.FacturaeDetached) {
+				if(sign.signatureType != SignatureType.TimeStampDetached && sign.signatureType != SignatureType.XMLSignature) {
 					if (sign.cmstype == CMSType.CAdES_C || sign.cmstype == CMSType.CAdES_XL) {
 						checkRevocations = true;
 					}
@@ -445,7 +446,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 
 				IX509Store x509Chain = X509StoreFactory.Create("Certificate/Collection", new X509CollectionStoreParameters(x509ChainAux));
 
-				CmsSignedDataGenerator.cryptDelegate del = new CmsSignedDataGenerator.cryptDelegate(cryptHash);
+				CryptHashSignatureFactory.cryptDelegate del = new CryptHashSignatureFactory.cryptDelegate(cryptHash);
 
 				Hashtable firmados = null;
 				Hashtable noFirmados = null;
@@ -464,7 +465,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 
 					{
 						Attribute attrAux = new Attribute(CmsAttributes.MessageDigest, new DerSet(new DerOctetString(calcdDigest.getHash())));
-						lastHashCrypted = calcdDigest.getHash().ToHex();
+						lastHashCrypted = NortaRio.Utils.ToHex(calcdDigest.getHash());
 						firmados.Add(CryptoUtils.OID.getDOI("messageDigest"), attrAux);
 					}
 
@@ -522,33 +523,33 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 
 					// 062 - politica
 					// Solo lo agregamos cuando la política está activa.
-					if (sign.policyConfig != null && sign.policyConfig.enableCommitment && sign.policyConfig.signerCommit != SignerCommitments.NoCommit) {
+					if (sign.policyConfig != null && sign.policyConfig.enableCommitment && sign.policyConfig.signerCommit != SignerCommitments.Undefined) {
 						CommitmentTypeIndication cti = null;
 
 						// A commitment value without a case leaves cti null, and the DerSet is
 						// then built from null.
 						switch (sign.policyConfig.signerCommit) {
-							case SignerCommitments.ProofOfOrigin:
+							case SignerCommitments.proofOfOrigin:
 								cti = new CommitmentTypeIndication(CryptoUtils.OID.getDOI("proofOfOrigin"));
 								break;
 
-							case SignerCommitments.ProofOfReceipt:
+							case SignerCommitments.proofOfReceipt:
 								cti = new CommitmentTypeIndication(CryptoUtils.OID.getDOI("proofOfReceipt"));
 								break;
 
-							case SignerCommitments.ProofOfDelivery:
+							case SignerCommitments.proofOfDelivery:
 								cti = new CommitmentTypeIndication(CryptoUtils.OID.getDOI("proofOfDelivery"));
 								break;
 
-							case SignerCommitments.ProofOfSender:
+							case SignerCommitments.proofOfSender:
 								cti = new CommitmentTypeIndication(CryptoUtils.OID.getDOI("proofOfSender"));
 								break;
 
-							case SignerCommitments.ProofOfApproval:
+							case SignerCommitments.proofOfApproval:
 								cti = new CommitmentTypeIndication(CryptoUtils.OID.getDOI("proofOfApproval"));
 								break;
 
-							case SignerCommitments.ProofOfCreation:
+							case SignerCommitments.proofOfCreation:
 								cti = new CommitmentTypeIndication(CryptoUtils.OID.getDOI("proofOfCreation"));
 								break;
 						}
@@ -571,7 +572,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 									hashAlgOid = DigestAlgorithm.FromName("SHA1").id;
 									break;
 
-								case PolicyHashAlg.SHA256:
+								case PolicyHashAlg.SHA2:
 									hashAlgOid = DigestAlgorithm.FromName("SHA256").id;
 									break;
 							}
@@ -674,7 +675,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 						signedAttr = new SimpleAttributeTableGenerator(new AttributeTable(firmados));
 					} else {
 
-						lastHashCrypted = calcdDigest.getHash().ToHex();
+						lastHashCrypted = NortaRio.Utils.ToHex(calcdDigest.getHash());
 					}
 
 					SimpleAttributeTableGenerator unsignedAttr = null;
@@ -700,7 +701,10 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 					}
 
 					CmsSignedDataGenerator sData = new CmsSignedDataGenerator();
-					sData.AddSigner(mgr.BC, encryptOID, encAlg.id.Id, signedAttr, unsignedAttr, del);
+					// Without signed attributes the signer is direct: cryptHash then signs the content digest.
+					sData.AddSignerInfoGenerator(new SignerInfoGeneratorBuilder().SetDirectSignature(signedAttr == null)
+						.WithSignedAttributeGenerator(signedAttr).WithUnsignedAttributeGenerator(unsignedAttr)
+						.Build(new CryptHashSignatureFactory(del, encryptOID, encAlg.id.Id, signedAttr == null), mgr.BC));
 					sData.AddCertificates(x509Chain);
 
 					CmsSignedData inputData = sData.Generate(payload, detachedAux);

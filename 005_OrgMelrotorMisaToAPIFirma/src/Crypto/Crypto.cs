@@ -10,9 +10,6 @@ using Org.Melrotor.MisaTo.NortaRio.Revocation;
 using Org.Melrotor.MisaTo.NortaRio;
 using Org.Melrotor.MisaTo.PKCS11_proxy;
 using System.Security.Cryptography.Xml;
-using Org.Melrotor.MisaTo.NortaRio.Timestamp;
-using Org.Melrotor.MisaTo.NortaRio.ASN1;
-using Org.Melrotor.MisaTo.NortaRio.Encoders;
 using Org.Melrotor.MisaTo.NortaRio.Configuration;
 
 namespace Org.Melrotor.MisaTo.API_Firma.Crypto
@@ -87,7 +84,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
             }
             // The input stream is closed here, but the output streams are left open for the caller
             // to finish and close.
-            Utils.tryClose(inStream);
+            NortaRio.Utils.tryClose(inStream);
             return digest;
 
         }
@@ -118,7 +115,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
             EnumFlags<ManageCert._ChainFlagsEnum> chainFlagsOnNowFlags = sign.certConfig.mgr.chainFlagsOnNow;
             // Any one of the four revocation-unknown flags is enough to abort when
             // cancelIfNoRevocation is set.
-            if (sign.certConfig.cancelIfNoRevocation && (chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.CERT_CHAIN_PCY_REVOCATION_STATUS_UNKNOWN) | chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.CERT_CHAIN_CTL_REVOCATION_STATUS_UNKNOWN) | chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.CERT_CHAIN_OCSP_REVOCATION_STATUS_UNKNOWN) | chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.CERT_CHAIN_CRL_REVOCATION_STATUS_UNKNOWN)))
+            if (sign.certConfig.cancelIfNoRevocation && (chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.CERT_PERM_FAIL) | chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.CERT_TEMP_FAIL) | chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.OTHER_TEMP_FAIL) | chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.OTHER_PERM_FAIL)))
             {
                 throw new SignException(Lang.getString("Can't obtaing revocation values or references for the signature."));
             }
@@ -127,15 +124,15 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                 // CERT_TRUST_IS_NOT_TIME_NESTED is reported here as "expired", and
                 // CERT_TRUST_IS_NOT_TIME_VALID as "not yet valid"; the messages are tied to these
                 // flags as they stand.
-                if (chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.CERT_TRUST_IS_NOT_TIME_NESTED))
+                if (chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.CERT_EXPIRED))
                 {
                     throw new SignException(Lang.getString("Selected cert is expired."));
                 }
-                if (chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.CERT_TRUST_IS_NOT_TIME_VALID))
+                if (chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.CERT_NOT_YET_VALID))
                 {
                     throw new SignException(Lang.getString("Selected certificate has not yet entered into its validity interval. "));
                 }
-                if (chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.CERT_CHAIN_IS_NOT_TIME_VALID))
+                if (chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.NOT_TIME_VALID))
                 {
                     throw new SignException(Lang.getString("Some cert on chain does not fulfil time requirements."));
                 }
@@ -143,16 +140,16 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
             if (sign.certConfig.cancelIfCertRevoked)
             {
                 // A revoked end certificate and a revoked chain both produce the same message.
-                if (chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.CERT_TRUST_IS_REVOKED))
+                if (chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.CERT_REVOKED))
                 {
                     throw new SignException(Lang.getString("Selected cert is revoked."));
                 }
-                if (chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.CERT_CHAIN_IS_REVOKED))
+                if (chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.OTHER_REVOKED))
                 {
                     throw new SignException(Lang.getString("Selected cert is revoked."));
                 }
             }
-            if (sign.certConfig.cancelIfBadPurpose && chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.CERT_TRUST_IS_NOT_VALID_FOR_USAGE))
+            if (sign.certConfig.cancelIfBadPurpose && chainFlagsOnNowFlags.checkFlag(ManageCert._ChainFlagsEnum.CERT_PURPOSE_INVALID))
             {
                 throw new SignException(Lang.getString("Selected cert has not digital signature purpose."));
             }
@@ -245,7 +242,8 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                 X509Store NetStore = new X509Store("MY", StoreLocation.CurrentUser);
                 NetStore.Open(OpenFlags.OpenExistingOnly);
                 X509Certificate2Collection certs = new X509Certificate2Collection();
-                certs = NetStore.Certificates;
+                // Copied: Mono's store empties its own collection on Close.
+                certs.AddRange(NetStore.Certificates);
                 NetStore.Close();
 
                 certs4Collection = new CertWithKeyCollection();
@@ -621,85 +619,85 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
         {
             DialogResult result = DialogResult.Yes;
             //Cert with no purpose "Document Signature"
-            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_TRUST_IS_NOT_VALID_FOR_USAGE))
+            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_PURPOSE_INVALID))
             {
                 result = CheckFlagsMsg(owner, "Selected cert has not digital signature purpose.", isCritical);
                 if (result == DialogResult.No) return false;
             }
             //Cert is expired
-            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_TRUST_IS_NOT_TIME_NESTED))
+            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_EXPIRED))
             {
                 result = CheckFlagsMsg(owner, "Selected cert is expired.", isCritical);
                 if (result == DialogResult.No) return false;
             }
             //Revocated cert
-            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_TRUST_IS_REVOKED))
+            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_REVOKED))
             {
                 result = CheckFlagsMsg(owner, "Selected cert is revoked.", isCritical);
                 if (result == DialogResult.No) return false;
             }
             //No online can check cert revocation status 
-            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_CHAIN_CTL_REVOCATION_STATUS_UNKNOWN)||flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_CHAIN_PCY_REVOCATION_STATUS_UNKNOWN))
+            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_TEMP_FAIL)||flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_PERM_FAIL))
             {
                 result = CheckFlagsMsg(owner, "There was a problem obtaining revocation information of selected certificate.", isCritical);
                 if (result == DialogResult.No) return false;
             }
             //Cert is not yet valid
-            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_TRUST_IS_NOT_TIME_VALID))
+            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_NOT_YET_VALID))
             {
                 result = CheckFlagsMsg(owner, "Selected certificate has not yet entered into its validity interval. ", isCritical);
                 if (result == DialogResult.No) return false;
             }
             //Some cert on the chain is out of its validity interval
-            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_CHAIN_IS_NOT_TIME_VALID))
+            if (flags.checkFlag(ManageCert._ChainFlagsEnum.NOT_TIME_VALID))
             {
                 result = CheckFlagsMsg(owner, "Some cert on chain does not fulfil time requirements.", isCritical);
                 if (result == DialogResult.No) return false;
             }
             //SelfSigned Cert
-            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_TRUST_IS_SELF_SIGNED))
+            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_SELF_SIGNED))
             {
                 result = CheckFlagsMsg(owner, "Selected cert is a selfsigned certificate and would not be recognized for a third authority.", isCritical);
                 if (result == DialogResult.No) return false;
             }
             //Untrusted root, not self signed
-            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_TRUST_IS_UNTRUSTED_ROOT) && !flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_TRUST_IS_SELF_SIGNED))
+            if (flags.checkFlag(ManageCert._ChainFlagsEnum.UNTRUSTED_ROOT) && !flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_SELF_SIGNED))
             {
                 result = CheckFlagsMsg(owner, "Selected cert is endorsed by a not recognized authority.", isCritical);
                 if (result == DialogResult.No) return false;
             }
             //Gap in the chain, not all certs are known
-            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_CHAIN_IS_PARTIAL))
+            if (flags.checkFlag(ManageCert._ChainFlagsEnum.PARTIAL_CHAIN))
             {
                 result = CheckFlagsMsg(owner, "Selected cert is part of a chain that can not be completed.", isCritical);
                 if (result == DialogResult.No) return false;
             }
             //No revocation Reference data
-            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_CHAIN_REVOCATION_CHECK_CHAIN_EXCLUDE_ROOT))
+            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_REV_INCOMPLETE_INFO))
             {
                 result = CheckFlagsMsg(owner, "Selected cert has an incomplete source data for obtaining revocation info. Revoked status can not be stablished.", isCritical);
                 if (result == DialogResult.No) return false;
             }
             //No revocation Reference data
-            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_TRUST_REVOCATION_STATUS_UNKNOWN))
+            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_REV_NO_INFO))
             {
                 result = CheckFlagsMsg(owner, "Selected cert has not revocation source available. Revoked status can not be stablished.", isCritical);
                 if (result == DialogResult.No) return false;
             }
             //Cert has an invalid signature
-            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_TRUST_IS_NOT_SIGNATURE_VALID))
+            if (flags.checkFlag(ManageCert._ChainFlagsEnum.NOT_SIGNATURE_VALID))
             {
                 result = CheckFlagsMsg(owner, "Selected cert has an invalid digital signature.", isCritical);
                 if (result == DialogResult.No) return false;
             }
             //No revocation info for some cert in the chain
-            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_CHAIN_CRL_REVOCATION_STATUS_UNKNOWN) || flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_CHAIN_OCSP_REVOCATION_STATUS_UNKNOWN))
+            if (flags.checkFlag(ManageCert._ChainFlagsEnum.OTHER_PERM_FAIL) || flags.checkFlag(ManageCert._ChainFlagsEnum.OTHER_TEMP_FAIL))
             {
                 result = CheckFlagsMsg(owner, "There was a problem obtaining revocation information of some certificate in certificate chain.", isCritical);
                 if (result == DialogResult.No) return false;
             }
             //Revocated cert in chain
-            if (flags.checkFlag(ManageCert._ChainFlagsEnum.CERT_CHAIN_IS_REVOKED))
+            if (flags.checkFlag(ManageCert._ChainFlagsEnum.OTHER_REVOKED))
             {
                 result = CheckFlagsMsg(owner, "Some certificate in certificate chain is revoked.", isCritical);
             }
@@ -812,7 +810,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
             {
                 // An empty subject gives a fixed English placeholder, which is not passed through
                 // Lang.
-                if (Utils.isEmpty(sName)) return "There is not a preselected certificate";
+                if (NortaRio.Utils.isEmpty(sName)) return "There is not a preselected certificate";
                 return sName;
             }
         }

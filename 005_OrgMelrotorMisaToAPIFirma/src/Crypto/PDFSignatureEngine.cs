@@ -1,3 +1,4 @@
+extern alias BC2;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Org.BouncyCastle.Asn1.X509;
@@ -8,11 +9,9 @@ using Org.BouncyCastle.X509;
 using Org.Melrotor.MisaTo.API_Firma;
 using Org.Melrotor.MisaTo.API_Firma.Crypto;
 using Org.Melrotor.MisaTo.API_Firma.Util.IO;
-using Org.Melrotor.MisaTo.API_Firma.Util.logreg;
-using Org.Melrotor.MisaTo.API_Firma.Util.modoSalida;
-using Org.Melrotor.MisaTo.API_Firma.Util.pkcs11;
 using Org.Melrotor.MisaTo.PKCS11_proxy;
 using Org.Melrotor.MisaTo.NortaRio;
+using Org.Melrotor.MisaTo.NortaRio.fonts;
 using Org.Melrotor.MisaTo.NortaRio.Revocation;
 using System;
 using System.Collections;
@@ -95,7 +94,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                     bool xl2Check = false;
                     // The stricter chain check applies to CAdES-C and CAdES-XL only when the
                     // signature is neither detached nor a detached timestamp.
-                    if (sign.signatureType != SignatureType.TimeStampDetached && sign.signatureType != SignatureType.Detached)
+                    if (sign.signatureType != SignatureType.TimeStampDetached && sign.signatureType != SignatureType.CmsDetached)
                     {
                         if (sign.cmstype == CMSType.CAdES_C || sign.cmstype == CMSType.CAdES_XL)
                         {
@@ -148,11 +147,11 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                     return new ResultDetailed(ResultDetailed.Result.FAIL, Lang.getString("Certified PDF. These documents can't be modified."));
                 }
 
-                PdfDictionary perms = (PdfDictionary)PdfReader.GetPdfObject(reader.Catalog.Get(PdfName.PERMS));
+                PdfDictionary perms = (PdfDictionary)PdfReader.GetPdfObject(reader.Catalog.Get(PdfName.Perms));
                 bool PDFA_subset_rules = PdfUtil.getPDFAConformance(reader);
                 // Documents carrying usage rights (/Perms with /UR) are refused because an added
                 // signature would invalidate those rights.
-                if (perms != null && perms.Get(PdfName.UR) != null)
+                if (perms != null && perms.Get(PdfName.Ur) != null)
                 {
                     sign.change_status(data.FileName, status.ERROR, Lang.getString("PDF with Usage Rights cannot be modified."));
                     data.outStreams.EraseAllOpen();
@@ -172,8 +171,8 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                     } else {
                         samePart = CryptoUtils.getSimpleName(sign.certConfig.mgr.GetCertificateBC().SubjectDN.ToString(true, X509Name.DefaultSymbols));
                     }
-                    int reasonLen = Utils.isEmpty(conf.reason) ? 0 : conf.reason.Length;
-                    int locationLen = Utils.isEmpty(conf.location) ? 0 : conf.location.Length;
+                    int reasonLen = NortaRio.Utils.isEmpty(conf.reason) ? 0 : conf.reason.Length;
+                    int locationLen = NortaRio.Utils.isEmpty(conf.location) ? 0 : conf.location.Length;
 
                     bool isCentered = false;
 
@@ -214,7 +213,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                     PdfNumber userUnit = null;
                     if (pagedic != null)
                     {
-                        userUnit = pagedic.GetAsNumber(PdfName.USERUNIT);
+                        userUnit = pagedic.GetAsNumber(PdfName.Userunit);
                     }
 
 
@@ -236,8 +235,6 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                     double y2 = 0;
                     int flip_angle = 0;
                     conf.getPosition(ref x1, ref y1, ref x2, ref y2, ref flip_angle, ref isCentered, cropbox, userUnit);
-
-                    sap.FlipAngle = flip_angle;
 
                     // The configured position is a percentage of the crop box; with a 595-wide box
                     // and x1 = 10, llx is 59.5. These values replace the defaults computed above.
@@ -345,7 +342,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                         stb.setNameCert(samePart);
                         stb.setReason(conf.reason);
                         stb.setSignConfig(sign);
-                        stb.setType(conf.hasCustomText ? PDFSignatureTextBuilder.Type.PATTERN : PDFSignatureTextBuilder.Type.DEFAULT);
+                        stb.setType(conf.hasCustomText ? PDFSignatureTextBuilder.Type.CUSTOM : PDFSignatureTextBuilder.Type.DEFAULT);
                         // An extended font is chosen when the language or the built text needs
                         // characters outside the default font; without a font path iTextSharp's
                         // default font is used.
@@ -358,19 +355,24 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                             font.Subset = true;
                             sap.Layer2Font = new iTextSharp.text.Font(font, -1);
                         }
-                        sap.MaxFontSignature = mfs;
                         sap.Layer2Text = stb.getString();
                     }
                     else
                     {
                         sap.Layer2Text = "";
                     }
+                    // Turned boxes (side strips) and a font cap above the A4 one are drawn here;
+                    // otherwise iTextSharp draws the same layer itself.
+                    if (flip_angle != 0 || mfs > 1)
+                    {
+                        drawLayer2(sap, flip_angle, mfs);
+                    }
                 }
 
-                Org.BouncyCastle.X509.X509Certificate[] certificateChain = null;
+                BC2::Org.BouncyCastle.X509.X509Certificate[] certificateChain = null;
                 if (!doTS)
                 {
-                    certificateChain = sign.certConfig.mgr.GetSimpleChain();
+                    certificateChain = Array.ConvertAll(sign.certConfig.mgr.GetSimpleChain(), c => new BC2::Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(c.GetEncoded()));
                 }
 
                 sap.SetCrypto(null, certificateChain, null, null);
@@ -387,9 +389,8 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                 if (conf.validityCheck)
                 {
                     sap.Acro6Layers = false;
-                    sap.disableN1 = false;
-                    sap.disableN3 = false;
-                    sap.disableN4 = true;
+                    // Layers n1 and n3 (validity marks) are drawn; n4 (the status text) is left empty.
+                    sap.GetLayer(4);
                 }
                 else
                 {
@@ -404,7 +405,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                 bool pkcs7sha1 = false;
                 if (doTS)
                 {
-                    signature = new PdfSignature(PdfName.ADOBE_PPKMS, new PdfName("ETSI.RFC3161"));
+                    signature = new PdfSignature(PdfName.AdobePpkms, new PdfName("ETSI.RFC3161"));
                     signature.Put(PdfName.TYPE, new PdfName("DocTimeStamp"));
                 }
                 else
@@ -412,25 +413,25 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                     // Legacy adbe.pkcs7.sha1 is used only with SHA1, the PKCS7 type and the
                     // pkcs7sha1 option all set; in that mode only the SHA-1 digest of the byte
                     // ranges is signed.
-                    if (shaName == "SHA1" && sign.pdfConfig.Type == PdfConfig.PAdESType.PKCS7)
+                    if (shaName == "SHA1" && sign.pdfConfig.Type == PdfConfig.PAdESType.CMS)
                     {
                         pkcs7sha1 = sign.pdfConfig.pkcs7sha1;
                     }
 
-                    if (sign.pdfConfig.Type == PdfConfig.PAdESType.PKCS7)
+                    if (sign.pdfConfig.Type == PdfConfig.PAdESType.CMS)
                     {
                         if (pkcs7sha1)
                         {
-                            signature = new PdfSignature(PdfName.ADOBE_PPKMS, PdfName.ADBE_PKCS7_SHA1);
+                            signature = new PdfSignature(PdfName.AdobePpkms, PdfName.AdbePkcs7Sha1);
                         }
                         else
                         {
-                            signature = new PdfSignature(PdfName.ADOBE_PPKMS, PdfName.ADBE_PKCS7_DETACHED);
+                            signature = new PdfSignature(PdfName.AdobePpkms, PdfName.AdbePkcs7Detached);
                         }
                     }
                     else
                     {
-                        signature = new PdfSignature(PdfName.ADOBE_PPKMS, new PdfName("ETSI.CAdES.detached"));
+                        signature = new PdfSignature(PdfName.AdobePpkms, new PdfName("ETSI.CAdES.detached"));
                     }
                 }
 
@@ -441,7 +442,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                 }
                 else
                 {
-                    signature.Name = PdfPKCS7.GetSubjectFields(sign.certConfig.mgr.GetCertificateBC()).GetField("CN");
+                    signature.Name = PdfPkcs7.GetSubjectFields(new BC2::Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(sign.certConfig.mgr.GetCertificateBC().GetEncoded())).GetField("CN");
                 }
 
                 if (sap.Reason != null)
@@ -456,15 +457,23 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
 
                 sap.CryptoDictionary = signature;
 
-                if (conf.allPagesMark)
+                if (conf.allPagesMark && !sap.IsInvisible())
                 {
-                    sap.AllPages = true;
+                    // The other pages get the same stamp, drawn into their content at the same place.
+                    PdfTemplate mark = sap.GetAppearance();
+                    for (int p = 1; p <= reader.NumberOfPages; p++)
+                    {
+                        if (p != sap.Page)
+                        {
+                            stp.GetOverContent(p).AddTemplate(mark, sap.Rect.Left, sap.Rect.Bottom);
+                        }
+                    }
                 }
 
                 // We sign the document
                 byte[] pkcs7 = null;
                 byte[] cont = null;
-                Hashtable exc = new Hashtable();
+                System.util.NullValueDictionary<PdfName, int> exc = new System.util.NullValueDictionary<PdfName, int>();
 
                 // This section goes at the end to ensure that no error is thrown before the Close()
                 if (!doTS)
@@ -503,7 +512,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                 // The /Contents placeholder is written as hex, two characters per byte, plus the
                 // two angle brackets; for size 8000 that reserves 16002 characters, and the
                 // signature bytes placed later must not exceed size.
-                exc[PdfName.CONTENTS] = size * 2 + 2;
+                exc[PdfName.Contents] = size * 2 + 2;
                 // PreClose fixes the byte ranges with the placeholder size from exc, so size must
                 // not change after this call; cont below is allocated with the same size.
                 sap.PreClose(exc);
@@ -576,12 +585,12 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                     }
                 }
                 Array.Copy(pkcs7, 0, cont, 0, pkcs7.Length);
-                dic2.Put(PdfName.CONTENTS, new PdfString(cont).SetHexWriting(true));
+                dic2.Put(PdfName.Contents, new PdfString(cont).SetHexWriting(true));
 
                 // Close writes the signed file; the LTV step reopens the same output file
                 // afterwards, so the output stream must be closed first.
                 sap.Close(dic2);
-                Utils.tryClose(outStream);
+                NortaRio.Utils.tryClose(outStream);
 
                 // LTV Process
                 if (!doTS && sign.pdfConfig.Type == PdfConfig.PAdESType.LTV)
@@ -728,7 +737,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
             Exception preException = null;
 
             // Enable PdfReader to open the password protected files with owner permission.
-            PdfReader.allowOpenWithUserPass = true;
+            PdfReader.AllowOpenWithFullPermissions = true;
 
 
             if (password != null)
@@ -781,7 +790,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                 throw preException;
             }
 
-            if (!Utils.isEmpty(pdfConfig.prevpass4PDF))
+            if (!NortaRio.Utils.isEmpty(pdfConfig.prevpass4PDF))
             {
                 try
                 {
@@ -802,7 +811,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
 
             inputStream.Seek(0, SeekOrigin.Begin);
 
-            if (!Utils.isEmpty(pdfConfig.pass4PDF))
+            if (!NortaRio.Utils.isEmpty(pdfConfig.pass4PDF))
             {
                 try
                 {
@@ -888,7 +897,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
             // error reading permissions, is reported as a bad password.
             try
             {
-                if (reader.ownerPasswordUsed) { return; }
+                if (reader.ComputeUserPassword() != null) { return; }
                 int perms = reader.Permissions;
                 if (perms == 0) { return; }
                 if ((perms & PdfWriter.ALLOW_FILL_IN) != 0) { return; }
@@ -1036,8 +1045,8 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                 bool anyRev = false;
                 foreach (RevocationInfo ri in ci.GetAllList())
                 {
-                    // Entries in the NOT_REVOKED state are skipped and are not embedded.
-                    if (ri.state == RevocationInfo._status.NOT_REVOKED)
+                    // Entries with no status obtained (UNKNOWN) are skipped and are not embedded.
+                    if (ri.state == RevocationInfo._status.UNKNOWN)
                     {
                         continue;
                     }
@@ -1082,18 +1091,69 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
 
             // The VRI entry is keyed by the uppercase hex digest of the signature contents and
             // lists only the data added in this pass.
-            vri.Put(new PdfName(Utils.ToHex(hash)), (PdfObject)stpi.AddToBody(vrivalue, false).IndirectReference);
+            vri.Put(new PdfName(NortaRio.Utils.ToHex(hash)), (PdfObject)stpi.AddToBody(vrivalue, false).IndirectReference);
             dss.Put(new PdfName("VRI"), stpi.AddToBody(vri, false).IndirectReference);
             if (addcrl) { dss.Put(new PdfName("CRLs"), stpi.AddToBody(crl, false).IndirectReference); }
             if (addocsp) { dss.Put(new PdfName("OCSPs"), stpi.AddToBody(ocsp, false).IndirectReference); }
             if (certs.ArrayList.Count > 0) { dss.Put(new PdfName("Certs"), stpi.AddToBody(certs, false).IndirectReference); }
             catalog.Put(new PdfName("DSS"), stpi.AddToBody(dss, false).IndirectReference);
 
-            //Mark changes
-            stpi.MarkUsed(catalog);
+            //Mark changes: the catalog is written again under its own number in this update
+            stpi.AddToBody(catalog, ((PrIndirectReference)stp.Reader.Trailer.Get(PdfName.Root)).Number, false);
 
             //Close
             stp.Close();
+        }
+
+        /// <summary>
+        /// Draws layer 2 (image, then text) as iTextSharp does for SignatureRender.Description, but
+        /// turned by flipAngle degrees (the box is read sideways, so width and height swap) and with
+        /// the fitted font size capped at 12 * maxFont points instead of 12.
+        /// </summary>
+        private void drawLayer2(PdfSignatureAppearance sap, int flipAngle, float maxFont)
+        {
+            Rectangle r = sap.Rect;
+            PdfTemplate n2 = sap.GetLayer(2);
+            float w = r.Width;
+            float h = r.Height;
+            if (flipAngle == 90)
+            {
+                n2.ConcatCtm(0, 1, -1, 0, r.Width, 0);
+                w = r.Height;
+                h = r.Width;
+            }
+            Image im = sap.Image;
+            if (im != null)
+            {
+                float scale = sap.ImageScale;
+                if (scale == 0)
+                {
+                    n2.AddImage(im, w, 0, 0, h, 0, 0);
+                }
+                else
+                {
+                    if (scale < 0)
+                    {
+                        scale = Math.Min(w / im.Width, h / im.Height);
+                    }
+                    float iw = im.Width * scale;
+                    float ih = im.Height * scale;
+                    n2.AddImage(im, iw, 0, 0, ih, (w - iw) / 2, (h - ih) / 2);
+                }
+            }
+            iTextSharp.text.Font font = sap.Layer2Font == null ? new iTextSharp.text.Font() : new iTextSharp.text.Font(sap.Layer2Font);
+            // Margin (2) and top section (0.3 of the height, kept for layer 4) as iTextSharp uses them.
+            const float m = 2;
+            Rectangle dataRect = new Rectangle(m, m, w - m, h * (1 - 0.3f) - m);
+            float size = font.Size;
+            if (size <= 0)
+            {
+                size = PdfSignatureAppearance.FitText(font, sap.Layer2Text, new Rectangle(dataRect.Width, dataRect.Height), 12 * maxFont, sap.RunDirection);
+            }
+            ColumnText ct = new ColumnText(n2);
+            ct.RunDirection = sap.RunDirection;
+            ct.SetSimpleColumn(new Phrase(sap.Layer2Text, font), dataRect.Left, dataRect.Bottom, dataRect.Right, dataRect.Top, size, Element.ALIGN_LEFT);
+            ct.Go();
         }
 
         /// <summary>

@@ -1,28 +1,20 @@
 using System;
 using System.IO;
-using Org.NortaRio;
 using Org.BouncyCastle.X509;
-using Org.NortaRio.Revocation;
 using Org.BouncyCastle.Cms;
 using System.Security.Cryptography.X509Certificates;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Utilities;
-using API_verificacion;
-using PKCS11_proxy;
 using Org.BouncyCastle.X509.Extension;
 using Org.BouncyCastle.Asn1.X509.Qualified;
 using Org.BouncyCastle.Asn1.Cms.Ecc;
 using Org.BouncyCastle.Utilities.Collections;
 using Org.Melrotor.MisaTo.API_Firma;
 using Org.Melrotor.MisaTo.NortaRio;
-using PdfSigner;
 using Org.BouncyCastle.Tsp;
-using Org.NortaRio.revInteractions;
 using Org.BouncyCastle.Asn1.Icao;
-using Org.BouncyCastle.Asn1.Sigi;
-using Org.NortaRio.revInteractions.ocsp;
 
 namespace Org.Melrotor.MisaTo.API_Firma.Crypto
 {
@@ -49,7 +41,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                 TSAServerData server = sign.timeStampConfig.server;
                 // An empty URL raises SignException, which the catch below turns into a FAIL
                 // result.
-                if (Utils.isEmpty(url))
+                if (NortaRio.Utils.isEmpty(url))
                 {
                     throw new SignException();
                 }
@@ -62,7 +54,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                 TimeStampRequestGenerator reqgen = new TimeStampRequestGenerator();
                 // Asks the authority to put its certificate in the reply.
                 reqgen.SetCertReq(true);
-                if (!Utils.isEmpty(server.PolicyId))
+                if (!NortaRio.Utils.isEmpty(server.PolicyId))
                     reqgen.SetReqPolicy(server.PolicyId);
                 BigInteger nonce = null;
                 if (server.IncludeNonce)
@@ -119,7 +111,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                 }
 
                 // Recorded only after validation passes.
-                this.lastHashCrypted = Utils.ToHex(digest.getHash());
+                this.lastHashCrypted = NortaRio.Utils.ToHex(digest.getHash());
                 result = ResultDetailed.Result.OK;
                 return response; // este es el TimeStampResponse
             }

@@ -23,16 +23,9 @@ using Org.Melrotor.MisaTo.NortaRio.Revocation;
 using System.Collections;
 using Org.Melrotor.MisaTo.PKCS11_proxy;
 
-using Org.Melrotor.MisaTo.API_verificacion.Utils;
-using Org.Melrotor.MisaTo.API_verificacion.Datos.Objetos.Opciones;
-using Org.Melrotor.MisaTo.API_verificacion.Logging;
-using Org.Melrotor.MisaTo.API_verificacion.SignTypes;
 using Org.Melrotor.MisaTo.API_verificacion.XAdES;
 using Org.Melrotor.MisaTo.API_verificacion.XAdES.MS;
-using Org.Melrotor.MisaTo.NortaRio.Conf;
-using Org.Melrotor.MisaTo.API_verificacion.SignTypes.XadES;
 
-using static Org.Melrotor.MisaTo.API_Firma.IdiomasGUI.Traduccion;
 
 
 namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
@@ -91,10 +84,10 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 				}
 			} catch (IOException ex) {
 				sign.LogReg.Log(ex);
-				sign.change_status(data.FileName, processConf.Status.status.ERROR, ex.Message);
+				sign.change_status(data.FileName, status.ERROR, ex.Message);
 				return new ResultDetailed(ResultDetailed.Result.FAIL, ex.Message);
 			}
-			sign.change_status(data.FileName, processConf.Status.status.PROCESSING);
+			sign.change_status(data.FileName, status.PROCESSING);
 
 			try {
 				/* Cargamos el documento XML original */
@@ -111,21 +104,21 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 				doc.Load(xmlReader);
 				XMLSignatureFormat format = getFormat(doc);
 				if (format==null) {
-					sign.change_status(data.FileName, processConf.Status.status.ERROR, Lang.getString("Unrecognized XML format."));
+					sign.change_status(data.FileName, status.ERROR, Lang.getString("Unrecognized XML format."));
 					return new ResultDetailed(ResultDetailed.Result.FAIL, Lang.getString("Unrecognized XML format."));
 				}
 				XmlNamespaceManager manager = getNamespaceManager(doc, format);
 
 				// si hay firmas anteriores salimos
 				if (this.hasOlderSignatures(format, doc, manager)) {
-					sign.change_status(data.FileName, processConf.Status.status.ERROR, Lang.getString("XML document already signed."));
+					sign.change_status(data.FileName, status.ERROR, Lang.getString("XML document already signed."));
 					return new ResultDetailed(ResultDetailed.Result.FAIL, Lang.getString("XML document already signed."));
 				}
 
 				/* Generamos la firma final y la escribimos en el fichero de salida */
 				BuildSignature(format, doc, manager, sign, streams);
 
-				sign.change_status(data.FileName, processConf.Status.status.FINISHED);
+				sign.change_status(data.FileName, status.FINISHED);
 
 				// Streams are closed only on success. On an exception they are left for the
 				// caller.
@@ -133,7 +126,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 				return ResultDetailed.Result.OK;
 			}
 			catch (Exception ex) {
-				sign.change_status(data.FileName, processConf.Status.status.ERROR, ex.Message);
+				sign.change_status(data.FileName, status.ERROR, ex.Message);
 				return new ResultDetailed(ResultDetailed.Result.FAIL, ex.Message);
 			}
 		}
@@ -739,7 +732,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 					// it must be requested after the SignatureValue text is appended. If the
 					// time-stamp request does not return OK, EncapsulatedTimeStamp is still
 					// appended, but empty.
-					byte[] signatureNode = new Canonicalization(Canonicalization.canonType.Required_C14n_WithComments).DoCanonicalization(firmaNodo.SelectNodes(XMLUtilities.CompletePath(".")));
+					byte[] signatureNode = new Canonicalization(Canonicalization.canonType.XML_COMM_C14N_20010315).DoCanonicalization(firmaNodo.SelectNodes(XMLUtilities.CompletePath(".")));
 					TimeStampEngine timeStEngine = new TimeStampEngine();
 					DataToSign dataTSR = new DataToSign(signatureNode);
 					ResultDetailed rd;
@@ -763,7 +756,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 			// is also replaced by the BOM-less form, so the header is the first text in the file.
 			if (doc.ChildNodes[0].NodeType == XmlNodeType.XmlDeclaration) {
 				xmldecl = (XmlDeclaration)doc.ChildNodes[0];
-				if (!Utils.isEmpty(xmldecl.Encoding)) {
+				if (!NortaRio.Utils.isEmpty(xmldecl.Encoding)) {
 					try {
 						encoding = Encoding.GetEncoding(xmldecl.Encoding);
 					}
@@ -782,7 +775,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 
 			// The file is written as canonical XML with comments, and the signed content is hashed
 			// with C14N too. Writing the tree any other way could change the signed bytes.
-			Canonicalization canon=new Canonicalization(Canonicalization.canonType.Required_C14n_WithComments);
+			Canonicalization canon=new Canonicalization(Canonicalization.canonType.XML_COMM_C14N_20010315);
 			byte[] docCanon=canon.DoCanonicalization(doc.SelectNodes(XMLUtilities.CompletePath(".")));
 			string CanonicalizedString=System.Text.Encoding.UTF8.GetString(docCanon);
 			// For a non-UTF-8 target, characters the encoding cannot hold go through
@@ -844,9 +837,9 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 						sign.LogReg.Log("Estableciendo algoritmo " + digest.digestAlg.GetName());
 						signer.SetHashAlgorithm(digest.digestAlg.GetName());
 						byte[] hash = digest.getHash();
-						sign.LogReg.Log("Firmando Hash " + Utils.ToHex(hash));
+						sign.LogReg.Log("Firmando Hash " + NortaRio.Utils.ToHex(hash));
 						signedBytes = signer.CreateSignature(hash);
-						sign.LogReg.Log("Retornado " + Utils.ToHex(signedBytes));
+						sign.LogReg.Log("Retornado " + NortaRio.Utils.ToHex(signedBytes));
 					} else {
 						throw new Exception(Lang.getString("DSA not supported in XML signature"));
 					}

@@ -106,7 +106,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                 // Errors from Close are swallowed so that the file stream is still closed.
                 try { xmlReader.Close(); }
                 catch { }
-                Utils.tryClose(f);
+                NortaRio.Utils.tryClose(f);
                 return format != null;
             }
             catch (Exception) { };
