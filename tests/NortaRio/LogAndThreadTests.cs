@@ -17,6 +17,8 @@ namespace Security.Tests.NortaRio
         {
             string path = Path.GetTempFileName();
             File.Delete(path);
+            LogReg.active = false; // closes a log another part's test may have opened
+            LogReg.active = true;
             LogReg.set_getPathDelegate(() => path);
             LogReg.set_setPathDelegate(p => path = p);
             LogReg.Log("firma correcta");
