@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Org.Melrotor.MisaTo.NortaRio.Configuration;
-using Org.Melrotor.MisaTo.NortaRio.Utils;
+using static Org.Melrotor.MisaTo.NortaRio.Utils;
 using System;
 using System.Windows.Forms;
 using System.Drawing;

@@ -451,6 +451,7 @@ namespace Org.Melrotor.MisaTo.ACenter {
 				
 				if(oldValues.ContainsKey("uniqueID")) {
 					settings.gconfig.uniqueID = (string)oldValues["uniqueID"];
+					save_settings = true;
 				}
 			}catch{}
 		}
@@ -581,10 +582,13 @@ namespace Org.Melrotor.MisaTo.ACenter {
 		
 		Configuration appConfigDefaultSources =   ConfigurationManager.OpenMappedExeConfiguration(config, ConfigurationUserLevel.PerUserRoamingAndLocal);
 
-		foreach (ConfigurationSectionGroup sectionGroup in appConfigDefaultSources.SectionGroups)
+		// Mono's collection enumerates the group names and leaves the group's Name null, so the
+		// groups are taken by their key.
+		foreach (string groupName in appConfigDefaultSources.SectionGroups.Keys)
 		{
+		  ConfigurationSectionGroup sectionGroup = appConfigDefaultSources.SectionGroups[groupName];
 		  #region  userSettings
-		  if (sectionGroup.Name.Equals("userSettings"))
+		  if (groupName.Equals("userSettings"))
 		  {
 			foreach (ConfigurationSection section in sectionGroup.Sections)
 			{

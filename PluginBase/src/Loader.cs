@@ -79,10 +79,13 @@ namespace Org.Melrotor.MisaTo.PluginBase
             string name = new AssemblyName(args.Name).Name;
             foreach (string dir in searchDirs)
             {
-                string file = Path.Combine(dir, name + ".dll");
-                if (File.Exists(file))
+                foreach (string ext in new string[] { ".dll", ".exe" })
                 {
-                    return Assembly.LoadFrom(file);
+                    string file = Path.Combine(dir, name + ext);
+                    if (File.Exists(file))
+                    {
+                        return Assembly.LoadFrom(file);
+                    }
                 }
             }
             return null;
