@@ -6,15 +6,8 @@ using System.Windows.Forms;
 using Org.Melrotor.MisaTo.Firma;
 using Org.Melrotor.MisaTo.NortaRio;
 using Org.Melrotor.MisaTo.NortaRio.Configuration;
-using Org.Melrotor.MisaTo.NortaRio.X509;
-using Org.Melrotor.MisaTo.NortaRio.Certificados;
-using Org.Melrotor.MisaTo.NortaRio.Utils;
+using static Org.Melrotor.MisaTo.NortaRio.Utils;
 using Org.Melrotor.MisaTo.Firma.Properties;
-using Org.Melrotor.MisaTo.Firma.BD;
-using Org.Melrotor.MisaTo.NortaRio.PKCS11.Extern;
-using Org.Melrotor.MisaTo.NortaRio.PKCS11;
-using Org.Melrotor.MisaTo.NortaRio.PKCS11.Utils;
-using Org.Melrotor.MisaTo.NortaRio.XMLDsigNs;
 
 namespace Org.Melrotor.MisaTo.Firma {
    public class Configurator : Form

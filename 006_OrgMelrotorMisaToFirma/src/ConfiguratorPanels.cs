@@ -406,16 +406,16 @@ namespace Org.Melrotor.MisaTo.Firma
 		}
 		internal void setCmsTypeRadioButtons(API_Firma.CMSType t){
 			switch( t ) {
-				case API_Firma.CMSType.CMS_BASIC:
+				case API_Firma.CMSType.CAdES_BES:
 					this.basicSignRadio.Checked = true;
 					break;
-				case API_Firma.CMSType.CMS_ONLY_REFERENCES:
+				case API_Firma.CMSType.CAdES_C:
 					this.onlyReferencesSigRadio.Checked = true;
 					break;
-				case API_Firma.CMSType.CMS_TYPE:
+				case API_Firma.CMSType.CAdES_XL:
 					this.extendedSignRadio.Checked = true;
 					break;
-				// Any unknown CMS type is shown as the extended form, the same as CMS_TYPE.
+				// Any unknown CMS type is shown as the extended form, the same as CAdES_XL.
 				default:
 					this.extendedSignRadio.Checked = true;
 					break;
@@ -430,10 +430,10 @@ namespace Org.Melrotor.MisaTo.Firma
 			config.cancNoRevocBox.Checked = config.sc_temp.certConfig.cancelIfNoRevocation;
 			config.cancNoStamp.Checked = config.sc_temp.timeStampConfig.cancelIfBadTimeStamp;
 			// PAdES LTV can only be chosen on top of a non-basic PAdES type, so its checkbox is
-			// disabled for PAdES_BASIC.
-			config.checkPadesLTV.Enabled = config.sc_temp.pdfConfig.Type != API_Firma.PdfConfig.PAdESType.PAdES_BASIC;
-			config.checkPadesLTV.Checked = config.sc_temp.pdfConfig.Type == API_Firma.PdfConfig.PAdESType.PAdES_LTV;
-			config.checkPadesBes.Checked= (config.sc_temp.pdfConfig.Type != API_Firma.PdfConfig.PAdESType.PAdES_BASIC);
+			// disabled for CMS.
+			config.checkPadesLTV.Enabled = config.sc_temp.pdfConfig.Type != API_Firma.PdfConfig.PAdESType.CMS;
+			config.checkPadesLTV.Checked = config.sc_temp.pdfConfig.Type == API_Firma.PdfConfig.PAdESType.LTV;
+			config.checkPadesBes.Checked= (config.sc_temp.pdfConfig.Type != API_Firma.PdfConfig.PAdESType.CMS);
 			config.cb_pdfTST.Checked = config.fc_temp.usePDF_TS_ByDefault;
 			config.cb_facturae.Checked = config.fc_temp.useFacturaE_Sign_XML;
 		}
@@ -442,9 +442,9 @@ namespace Org.Melrotor.MisaTo.Firma
 			usarServ.Checked = sc_default.timeStampConfig.useTS;
 			cancNoRevocBox.Checked = sc_default.certConfig.cancelIfNoRevocation;
 			cancNoStamp.Checked = sc_default.timeStampConfig.cancelIfBadTimeStamp;
-			checkPadesLTV.Enabled = sc_default.pdfConfig.Type != API_Firma.PdfConfig.PAdESType.PAdES_BASIC;
-			checkPadesLTV.Checked = sc_default.pdfConfig.Type == API_Firma.PdfConfig.PAdESType.PAdES_LTV;
-			checkPadesBes.Checked = (sc_default.pdfConfig.Type != API_Firma.PdfConfig.PAdESType.PAdES_BASIC);
+			checkPadesLTV.Enabled = sc_default.pdfConfig.Type != API_Firma.PdfConfig.PAdESType.CMS;
+			checkPadesLTV.Checked = sc_default.pdfConfig.Type == API_Firma.PdfConfig.PAdESType.LTV;
+			checkPadesBes.Checked = (sc_default.pdfConfig.Type != API_Firma.PdfConfig.PAdESType.CMS);
 			cb_pdfTST.Checked = fc_default.usePDF_TS_ByDefault;
 			cb_facturae.Checked = fc_default.useFacturaE_Sign_XML;
 		}
@@ -494,22 +494,22 @@ namespace Org.Melrotor.MisaTo.Firma
 			rb_creation.Checked = false;
 			rb_approval.Checked = false;
 			switch(signerCommit) {
-				case SignerCommitments.ORIGIN:
+				case SignerCommitments.proofOfOrigin:
 					rb_origin.Checked = true;
 					break;
-				case SignerCommitments.RECEIPT:
+				case SignerCommitments.proofOfReceipt:
 					rb_receipt.Checked = true;
 					break;
-				case SignerCommitments.DELIVERY:
+				case SignerCommitments.proofOfDelivery:
 					rb_delivery.Checked = true;
 					break;
-				case SignerCommitments.SENDER:
+				case SignerCommitments.proofOfSender:
 					rb_sender.Checked = true;
 					break;
-				case SignerCommitments.APPROVAL:
+				case SignerCommitments.proofOfApproval:
 					rb_approval.Checked = true;
 					break;
-				case SignerCommitments.CREATION:
+				case SignerCommitments.proofOfCreation:
 					rb_creation.Checked = true;
 					break;
 			}
@@ -710,6 +710,439 @@ namespace Org.Melrotor.MisaTo.Firma
 			config.update_advPDFButton();
 			config.update_advPagePos();
 			config.fieldPDF_tb.Text = config.sc_temp.pdfConfig.namefield;
+		}
+		internal void resetWidgPdf() {
+			// The appearance and the advanced position go back to the defaults too, since both are
+			// set from this panel.
+			API_Firma.PdfConfig pc = sc_temp.pdfConfig, def = sc_default.pdfConfig;
+			pc.showStampSign = def.showStampSign;
+			pc.forceValidPDFA = def.forceValidPDFA;
+			pc.validityCheck = def.validityCheck;
+			pc.Position = def.Position;
+			pc.Page = def.Page;
+			pc.pageSpecific = def.pageSpecific;
+			pc.namefield = def.namefield;
+			pc.imagePath = def.imagePath;
+			pc.excludeDateTime = def.excludeDateTime;
+			pc.onlyImage = def.onlyImage;
+			pc.textInImg = def.textInImg;
+			pc.hasCustomText = def.hasCustomText;
+			pc.customText = def.customText;
+			pc.positionType = def.positionType;
+			pc.cornerDocument = def.cornerDocument;
+			pc.cornerSignature = def.cornerSignature;
+			pc.x = def.x;
+			pc.y = def.y;
+			pc.w = def.w;
+			pc.h = def.h;
+			initWidgPdf(this);
+		}
+		/// <summary>
+		/// The rectangle can be placed by hand only for the advanced position.
+		/// </summary>
+		internal void update_advPDFButton() {
+			advPDFButton.Enabled = sc_temp.pdfConfig.Position == API_Firma.PdfConfig.sigPosition.ADVANCED;
+		}
+		/// <summary>
+		/// The page number is typed only for a specific page.
+		/// </summary>
+		internal void update_advPagePos() {
+			pageBox.Enabled = sc_temp.pdfConfig.Page == API_Firma.PdfConfig.sigPage.Position.SPECIFIC;
+		}
+		private void positionsOp_SelectedIndexChanged(object sender, EventArgs e) {
+			if( sc_temp == null || positionsOp.SelectedIndex < 0 ) return;
+			int pos;
+			// Items without a "#n" value keep their index as the position.
+			if( !asocPositions.TryGetValue(positionsOp.SelectedIndex, out pos) ) pos = positionsOp.SelectedIndex;
+			sc_temp.pdfConfig.Position = API_Firma.PdfConfig.getSigPos(pos);
+			update_advPDFButton();
+			changed();
+		}
+		private void pagePosBox_SelectedIndexChanged(object sender, EventArgs e) {
+			if( sc_temp == null || pagePosBox.SelectedIndex < 0 ) return;
+			sc_temp.pdfConfig.Page = API_Firma.PdfConfig.sigPage.getPosition(pagePosBox.SelectedIndex);
+			update_advPagePos();
+			changed();
+		}
+		/// <summary>
+		/// Shows the first page of the first PDF to sign (or a blank page of the configured size)
+		/// and keeps the rectangle the user draws on it as the advanced position.
+		/// </summary>
+		private void advPDFButton_Click(object sender, EventArgs e) {
+			Configurator conf = me as Configurator;
+			PdfSigPosition psp = new PdfSigPosition(sc_temp.pdfConfig, conf != null ? conf.getFirstPDFFile() : null);
+			if( psp.ShowDialog(me) == DialogResult.OK ) {
+				changed();
+			}
+		}
+		private void pdfimageButton_Click(object sender, EventArgs e) {
+			PdfSigContentConfig psc = new PdfSigContentConfig(sc_temp, enableApply);
+			psc.ShowDialog(me);
+		}
+		#endregion
+
+		#region Opciones avanzadas PDF
+		internal static void initAdvPDF( object myRef ) {
+			ConfiguratorPanels config = (ConfiguratorPanels)myRef;
+			config.cb_cancelSpecialPDF.Checked = config.sc_temp.pdfConfig.cancelSpecialPDF;
+			config.cb_autoRotate.Checked = config.sc_temp.pdfConfig.autoRotateText;
+			config.cb_allPages.Checked = config.sc_temp.pdfConfig.allPagesMark;
+		}
+		internal void resetAdvPDF() {
+			cb_cancelSpecialPDF.Checked = sc_default.pdfConfig.cancelSpecialPDF;
+			cb_autoRotate.Checked = sc_default.pdfConfig.autoRotateText;
+			cb_allPages.Checked = sc_default.pdfConfig.allPagesMark;
+		}
+		#endregion
+
+		#region Carpeta de salida
+		internal static void initDirOut( object myRef ) {
+			ConfiguratorPanels config = (ConfiguratorPanels)myRef;
+			config.textCarp.Text = config.sc_temp.genericConfig.PathCarpetaSalida;
+		}
+		internal void resetDirOut() {
+			sc_temp.genericConfig.PathCarpetaSalida = sc_default.genericConfig.PathCarpetaSalida;
+			textCarp.Text = sc_temp.genericConfig.PathCarpetaSalida;
+		}
+		private void confCarp_Click(object sender, EventArgs e) {
+			FolderBrowserDialog fbd = new FolderBrowserDialog();
+			fbd.SelectedPath = textCarp.Text;
+			if( fbd.ShowDialog(me) != DialogResult.OK ) return;
+			sc_temp.genericConfig.PathCarpetaSalida = fbd.SelectedPath;
+			textCarp.Text = sc_temp.genericConfig.PathCarpetaSalida;
+			changed();
+		}
+		/// <summary>
+		/// Opens the folder in the desktop's file manager; a missing folder or manager does nothing.
+		/// </summary>
+		private void seeCarpet_Click(object sender, EventArgs e) {
+			try {
+				System.Diagnostics.Process.Start(textCarp.Text);
+			} catch { }
+		}
+		#endregion
+
+		#region Modo de salida
+		internal static void initModeOut( object myRef ) {
+			ConfiguratorPanels config = (ConfiguratorPanels)myRef;
+			API_Firma.ModoDeSalida mds = config.sc_temp.genericConfig.modoDeSalida;
+			switch( mds.modeExpression ) {
+				case API_Firma.ModoDeSalida.modeExpressionValues.SIMPLE: config.radioModeSimple.Checked = true; break;
+				case API_Firma.ModoDeSalida.modeExpressionValues.AUTHEN: config.radioModeAuthen.Checked = true; break;
+				case API_Firma.ModoDeSalida.modeExpressionValues.CUSTODY: config.radioModeCustody.Checked = true; break;
+				case API_Firma.ModoDeSalida.modeExpressionValues.CUSTOM: config.radioModeCustom.Checked = true; break;
+				default: config.radioModeDefault.Checked = true; break;
+			}
+			config.textExpression.Text = mds.expression;
+			config.textExpression.Enabled = config.radioModeCustom.Checked;
+		}
+		internal void resetModeOut() {
+			API_Firma.ModoDeSalida def = sc_default.genericConfig.modoDeSalida;
+			// Setting the expression also selects the custom mode.
+			if( def.modeExpression == API_Firma.ModoDeSalida.modeExpressionValues.CUSTOM ) {
+				sc_temp.genericConfig.modoDeSalida.expression = def.expression;
+			} else {
+				sc_temp.genericConfig.modoDeSalida.modeExpression = def.modeExpression;
+			}
+			initModeOut(this);
+		}
+		private void modeRadio_CheckedChanged(object sender, EventArgs e) {
+			if( sc_temp == null || !((RadioButton)sender).Checked ) return;
+			API_Firma.ModoDeSalida mds = sc_temp.genericConfig.modoDeSalida;
+			if( sender == radioModeSimple ) mds.modeExpression = API_Firma.ModoDeSalida.modeExpressionValues.SIMPLE;
+			else if( sender == radioModeAuthen ) mds.modeExpression = API_Firma.ModoDeSalida.modeExpressionValues.AUTHEN;
+			else if( sender == radioModeCustody ) mds.modeExpression = API_Firma.ModoDeSalida.modeExpressionValues.CUSTODY;
+			else if( sender == radioModeCustom ) mds.modeExpression = API_Firma.ModoDeSalida.modeExpressionValues.CUSTOM;
+			else mds.modeExpression = API_Firma.ModoDeSalida.modeExpressionValues.DEFAULT;
+			textExpression.Text = mds.expression;
+			textExpression.Enabled = radioModeCustom.Checked;
+			changed();
+		}
+		/// <summary>
+		/// A custom expression is kept only when FileDataIO accepts it; otherwise its message is
+		/// shown and the box goes back to the expression in use.
+		/// </summary>
+		private void textExpression_Validating(object sender, CancelEventArgs e) {
+			if( sc_temp == null || !radioModeCustom.Checked ) return;
+			API_Firma.ModoDeSalida mds = sc_temp.genericConfig.modoDeSalida;
+			if( textExpression.Text == mds.expression ) return;
+			FileDataIO.expressionResult result = new FileDataIO().validateExpression(textExpression.Text);
+			if( result.value != FileDataIO.expressionResult.expResultValue.OK ) {
+				MessageBox.Show(me, result.info, Lang.getString("Output mode"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				textExpression.Text = mds.expression;
+				return;
+			}
+			mds.expression = textExpression.Text;
+			changed();
+		}
+		#endregion
+
+		#region Registro de firmas
+		internal static void initRegAdv( object myRef ) {
+			ConfiguratorPanels config = (ConfiguratorPanels)myRef;
+			config.enableLogSig.Checked = config.sc_temp.genericConfig.enableLogFirma;
+			config.rutaLogFirma.Text = config.sc_temp.genericConfig.PathRegistroSalida;
+			config.rutaLogFirma.Enabled = config.enableLogSig.Checked;
+		}
+		internal void resetRegAdv() {
+			enableLogSig.Checked = sc_default.genericConfig.enableLogFirma;
+			rutaLogFirma.Text = sc_default.genericConfig.PathRegistroSalida;
+		}
+		#endregion
+
+		#region Otras opciones
+		internal static void initOtherAdv( object myRef ) {
+			ConfiguratorPanels config = (ConfiguratorPanels)myRef;
+			config.csizeConf.Text = config.sc_temp.pdfConfig.csizeConf.ToString();
+		}
+		internal void resetOtherAdv() {
+			csizeConf.Text = sc_default.pdfConfig.csizeConf.ToString();
+		}
+		#endregion
+
+		#region Manejadores
+		/// <summary>
+		/// Tells the Configurator that something changed, so Apply is enabled.
+		/// </summary>
+		private void changed() {
+			if( enableApply != null ) enableApply();
+		}
+
+		/// <summary>
+		/// Each panel's "Restore defaults" button.
+		/// </summary>
+		private void resetButton_Click(object sender, EventArgs e) {
+			if( sender == restabBut ) resetSelCert();
+			else if( sender == button1 ) resetResCert();
+			else if( sender == button3 ) resetFormFirma();
+			else if( sender == resetSigOpt ) resetPrefFirma();
+			else if( sender == button5 ) resetPolicFirma();
+			else if( sender == button4 ) resetAdvFirma();
+			else if( sender == resetDefTS ) { resetServSello(); storeTSAServers(getSelectedTSA()); }
+			else if( sender == resetDefPDF ) resetTextPdf();
+			else if( sender == resetDefApp ) resetWidgPdf();
+			else if( sender == resetAdvPDFbutton ) resetAdvPDF();
+			else if( sender == restabCarp ) resetDirOut();
+			else if( sender == resetDefOutMode ) resetModeOut();
+			else if( sender == resetDefSigLog ) resetRegAdv();
+			else if( sender == restabAdvanced ) resetOtherAdv();
+			changed();
+		}
+
+		/// <summary>
+		/// Copies every checkbox of the panels into the configuration being edited.
+		/// </summary>
+		private void checkBox_CheckedChanged(object sender, EventArgs e) {
+			if( sc_temp == null ) return;
+			bool v = ((CheckBox)sender).Checked;
+			if( sender == cancRevCertBox ) sc_temp.certConfig.cancelIfCertRevoked = v;
+			else if( sender == cancExpiredCertBox ) sc_temp.certConfig.cancelIfCertExpired = v;
+			else if( sender == useOnlySignPurposeBox ) sc_temp.certConfig.cancelIfBadPurpose = v;
+			else if( sender == checkStart ) fc_temp.checkOnStart = v;
+			else if( sender == activChecks ) fc_temp.onlineChecksOnCertSel = v;
+			else if( sender == defNativ ) fc_temp.usePDF_Sign_ByDefault = v;
+			else if( sender == cb_pdfTST ) fc_temp.usePDF_TS_ByDefault = v;
+			else if( sender == cb_facturae ) fc_temp.useFacturaE_Sign_XML = v;
+			else if( sender == usarServ ) sc_temp.timeStampConfig.useTS = v;
+			else if( sender == cancNoStamp ) sc_temp.timeStampConfig.cancelIfBadTimeStamp = v;
+			else if( sender == cancNoRevocBox ) sc_temp.certConfig.cancelIfNoRevocation = v;
+			else if( sender == checkPadesBes || sender == checkPadesLTV ) {
+				// LTV builds on BES, so it is offered only while BES is chosen.
+				if( sender == checkPadesBes ) {
+					checkPadesLTV.Enabled = v;
+					if( !v ) checkPadesLTV.Checked = false;
+				}
+				sc_temp.pdfConfig.Type = !checkPadesBes.Checked ? API_Firma.PdfConfig.PAdESType.CMS : checkPadesLTV.Checked ? API_Firma.PdfConfig.PAdESType.LTV : API_Firma.PdfConfig.PAdESType.BES;
+			}
+			else if( sender == cb_insertCommit ) { sc_temp.policyConfig.enableCommitment = v; panelCommits.Enabled = v; }
+			else if( sender == cb_insertPolicy ) { sc_temp.policyConfig.enablePolicy = v; panelPolicies.Enabled = v; }
+			else if( sender == cb_pkcs7sha1 ) { if( cb_pkcs7sha1.Enabled ) sc_temp.pdfConfig.pkcs7sha1 = v; }
+			else if( sender == cb_compatPDFMixedFilter ) sc_temp.pdfConfig.attachDigestOnDetached = v;
+			else if( sender == cb_xsigExtension ) sc_temp.genericConfig.useXsig_FacturaE = v;
+			else if( sender == showSign ) { sc_temp.pdfConfig.showStampSign = v; panelPDF.Enabled = v; }
+			else if( sender == cb_forceValidPDFA ) sc_temp.pdfConfig.forceValidPDFA = v;
+			else if( sender == cb_pdfTick ) sc_temp.pdfConfig.validityCheck = v;
+			else if( sender == cb_cancelSpecialPDF ) sc_temp.pdfConfig.cancelSpecialPDF = v;
+			else if( sender == cb_autoRotate ) sc_temp.pdfConfig.autoRotateText = v;
+			else if( sender == cb_allPages ) sc_temp.pdfConfig.allPagesMark = v;
+			else if( sender == enableLogSig ) { sc_temp.genericConfig.enableLogFirma = v; rutaLogFirma.Enabled = v; }
+			changed();
+		}
+
+		/// <summary>
+		/// Copies every text box of the panels into the configuration being edited; a number that
+		/// does not parse is not copied.
+		/// </summary>
+		private void textBox_TextChanged(object sender, EventArgs e) {
+			if( sc_temp == null ) return;
+			string t = ((TextBox)sender).Text;
+			int n;
+			if( sender == timeCacheBox ) { if( Int32.TryParse(t, out n) ) fc_temp.timeCache = n; }
+			else if( sender == tb_policyId ) sc_temp.policyConfig.policyData.policyId = t;
+			else if( sender == tb_policyHValue ) sc_temp.policyConfig.policyData.policyHashValue = t;
+			else if( sender == tb_policyURI ) sc_temp.policyConfig.policyData.policyUri = t;
+			else if( sender == mPDF ) sc_temp.pdfConfig.reason = t;
+			else if( sender == lPDF ) sc_temp.pdfConfig.location = t;
+			else if( sender == passPDFBox ) sc_temp.pdfConfig.pass4PDF = t;
+			else if( sender == pageBox ) { if( Int32.TryParse(t, out n) ) sc_temp.pdfConfig.pageSpecific = n; }
+			else if( sender == fieldPDF_tb ) sc_temp.pdfConfig.namefield = t;
+			else if( sender == rutaLogFirma ) sc_temp.genericConfig.PathRegistroSalida = t;
+			else if( sender == csizeConf ) { if( Int32.TryParse(t, out n) ) sc_temp.pdfConfig.csizeConf = n; }
+			changed();
+		}
+
+		private void cmsTypeRadio_CheckedChanged(object sender, EventArgs e) {
+			if( sc_temp == null || !((RadioButton)sender).Checked ) return;
+			if( basicSignRadio.Checked ) sc_temp.cmstype = API_Firma.CMSType.CAdES_BES;
+			else if( onlyReferencesSigRadio.Checked ) sc_temp.cmstype = API_Firma.CMSType.CAdES_C;
+			else sc_temp.cmstype = API_Firma.CMSType.CAdES_XL;
+			changed();
+		}
+
+		private void algRadio_CheckedChanged(object sender, EventArgs e) {
+			if( sc_temp == null || !((RadioButton)sender).Checked ) return;
+			sc_temp.signAlgorithm = sender == sha256rb ? "SHA256" : sender == sha384rb ? "SHA384" : sender == sha512rb ? "SHA512" : "SHA1";
+			setCheckedFilterAdobe();
+			changed();
+		}
+
+		private void commitRadio_CheckedChanged(object sender, EventArgs e) {
+			if( sc_temp == null || !((RadioButton)sender).Checked ) return;
+			SignerCommitments sc = SignerCommitments.proofOfOrigin;
+			if( sender == rb_receipt ) sc = SignerCommitments.proofOfReceipt;
+			else if( sender == rb_delivery ) sc = SignerCommitments.proofOfDelivery;
+			else if( sender == rb_sender ) sc = SignerCommitments.proofOfSender;
+			else if( sender == rb_approval ) sc = SignerCommitments.proofOfApproval;
+			else if( sender == rb_creation ) sc = SignerCommitments.proofOfCreation;
+			sc_temp.policyConfig.signerCommit = sc;
+			changed();
+		}
+
+		private void comboHashAlg_SelectedIndexChanged(object sender, EventArgs e) {
+			if( sc_temp == null || comboHashAlg.SelectedIndex < 0 ) return;
+			sc_temp.policyConfig.policyData.policyHashAlg = (PolicyHashAlg)comboHashAlg.SelectedIndex;
+			changed();
+		}
+
+		/// <summary>
+		/// Chooses a certificate from the stores and tokens, checks it as the restrictions say, and
+		/// keeps it as the preselected one.
+		/// </summary>
+		private void confCert_Click(object sender, EventArgs e) {
+			API_Firma.Crypto.StoreManager store = new API_Firma.Crypto.StoreManager(Principal.pkcs11Control);
+			store.LogReg = new API_Firma.LogReg(PluginBase.PluginConnect.Log);
+			store.extraStore = Principal.globalCertStores;
+			if( helper.SelCertificate(store, false, me, sc_temp, fc_temp) != API_Firma.Crypto.StoreManager.SelResult.OK ) return;
+			sc_temp.certConfig.mgr = store.mgr;
+			fc_temp.infoCert = API_Firma.Crypto.StoreManager.preloadInfo.GetInstanceFromCertKey(store.mgr.GetCertificateWithKey());
+			initSelCert(this);
+			changed();
+		}
+
+		private void verCerti_Click(object sender, EventArgs e) {
+			if( sc_temp.certConfig.mgr == null ) initShowSelCert(false);
+			if( sc_temp.certConfig.mgr == null ) return;
+			MessageBox.Show(me, sc_temp.certConfig.mgr.GetCertificateMS().ToString(true), Lang.getString("Certificate"));
+		}
+		#endregion
+
+		#region Alta y edición de servidores TSA
+		/// <summary>
+		/// Text of the info resources; the key itself when the plugin has not loaded them.
+		/// </summary>
+		private static string infoText(string key) {
+			return Principal.resmgr != null ? Principal.resmgr.GetString(key) : key;
+		}
+
+		private TSAServerData getSelectedTSA() {
+			TSAServerData tsa = null;
+			if( cb_listaServidores.SelectedItem != null ) this.TsaByName.TryGetValue(cb_listaServidores.SelectedItem.ToString(), out tsa);
+			return tsa;
+		}
+
+		/// <summary>
+		/// The user servers of the list become the configuration's, with selected as the active
+		/// one; system servers are never stored.
+		/// </summary>
+		private void storeTSAServers(TSAServerData selected) {
+			fc_temp.TSAServers = new TSAServerData.GrupoServidores(this.TsaByName);
+			this.TsaServers = fc_temp.TSAServers;
+			if( selected != null ) this.TsaServers.setStablishedTSA(selected);
+			changed();
+		}
+
+		private void cb_listaServidores_SelectedIndexChanged(object sender, EventArgs e) {
+			TSAServerData tsa = getSelectedTSA();
+			if( tsa == null || tsa.uniq == TsaServers.TsaActive.uniq ) return;
+			sURL.Text = "";
+			sUser.Text = "";
+			sPass.Text = "";
+			checkAuth.Checked = false;
+			FillTSAValue(tsa);
+			TsaServers.setStablishedTSA(tsa);
+			changed();
+		}
+
+		/// <summary>
+		/// Adds a server, or edits the selected one when it is the user's; system servers can't be
+		/// edited, so for them the dialog starts empty.
+		/// </summary>
+		private void button2_Click(object sender, EventArgs e) {
+			TSAServerData tsa = getSelectedTSA();
+			if( tsa != null && tsa.DeSistema ) tsa = null;
+			TSAServerData edited = editTSA(tsa);
+			if( edited == null ) return;
+			if( tsa != null ) this.TsaByName.Remove(tsa.Nombre);
+			this.TsaByName.Add(edited.Nombre, edited);
+			storeTSAServers(edited);
+			FillComboTSA();
+		}
+
+		/// <summary>
+		/// Asks for name, URL and credentials until they are complete, well formed and the name is
+		/// not taken by another server. Returns null on cancel.
+		/// </summary>
+		private TSAServerData editTSA(TSAServerData tsa) {
+			Form f = new Form();
+			f.Text = Lang.getString("Timestamp server");
+			f.FormBorderStyle = FormBorderStyle.FixedDialog;
+			f.MaximizeBox = false;
+			f.MinimizeBox = false;
+			f.ShowInTaskbar = false;
+			f.StartPosition = FormStartPosition.CenterParent;
+			f.ClientSize = new System.Drawing.Size(420, 200);
+			add(f, new Label(), "lName", "Name:", 10, 13, 110, 20);
+			TextBox tName = add(f, new TextBox(), "tName", tsa != null ? tsa.Nombre : "", 125, 10, 285, 22);
+			add(f, new Label(), "lUrl", "URL:", 10, 43, 110, 20);
+			TextBox tUrl = add(f, new TextBox(), "tUrl", tsa != null ? tsa.Url : "", 125, 40, 285, 22);
+			CheckBox cAuth = add(f, new CheckBox(), "cAuth", "The server requires user and password", 10, 70, 400, 22);
+			cAuth.Checked = tsa != null && tsa.Autenticado;
+			add(f, new Label(), "lUser", "User:", 10, 100, 110, 20);
+			TextBox tUser = add(f, new TextBox(), "tUser", tsa != null ? tsa.Usuario : "", 125, 97, 200, 22);
+			add(f, new Label(), "lPass", "Password:", 10, 130, 110, 20);
+			TextBox tPass = add(f, new TextBox(), "tPass", tsa != null ? tsa.Password : "", 125, 127, 200, 22);
+			tPass.PasswordChar = '*';
+			Button ok = add(f, new Button(), "ok", "Accept", 230, 163, 85, 28);
+			ok.DialogResult = DialogResult.OK;
+			add(f, new Button(), "cancel", "Cancel", 325, 163, 85, 28).DialogResult = DialogResult.Cancel;
+			f.AcceptButton = ok;
+			Lang.changeFormLang(f);
+			while( f.ShowDialog(me) == DialogResult.OK ) {
+				string name = tName.Text.Trim(), url = tUrl.Text.Trim();
+				Uri uri;
+				TSAServerData other;
+				if( Utils.isEmpty(name) || Utils.isEmpty(url) || (cAuth.Checked && Utils.isEmpty(tUser.Text)) ) {
+					MessageBox.Show(f, infoText("adviseTSAIncomplete"));
+				} else if( !Uri.TryCreate(url, UriKind.Absolute, out uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps) ) {
+					MessageBox.Show(f, infoText("malformedURItsa"));
+				} else if( this.TsaByName.TryGetValue(name, out other) && other != tsa ) {
+					MessageBox.Show(f, infoText("adviseTSARepeatedName"));
+				} else {
+					return new TSAServerData(name, tsa != null ? tsa.uniq : TSAServerData.genUUID(), url, tUser.Text, tPass.Text, cAuth.Checked, false, tsa != null ? tsa.PolicyId : null,
+						tsa != null ? tsa.tsaHashAlg : TSAServerData.TSAHashAlg.SHA1, tsa != null && tsa.Preemptive, tsa != null && tsa.IncludeNonce);
+				}
+			}
+			return null;
 		}
 		#endregion
 	}

@@ -19,6 +19,10 @@ namespace Org.Melrotor.MisaTo.Firma
         public DataGridViewWithBars()
         {
             InitializeComponent();
+            // Mono's grid lays its bars out again on every paint, so forcing them from these
+            // events repaints without end (and Application.DoEvents never returns); there the
+            // grid keeps its own bars.
+            if (Type.GetType("Mono.Runtime") != null) return;
             // The bar is forced visible, and every change to it repositions it again.
             VerticalScrollBar.Visible = true;
             VerticalScrollBar.VisibleChanged += new EventHandler(VerticalScrollBar_VisibleChanged);

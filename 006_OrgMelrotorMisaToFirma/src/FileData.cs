@@ -84,12 +84,12 @@ namespace Org.Melrotor.MisaTo.Firma {
 		private void update_status_work()
 		{
 			// Maps the status to a text and an icon. A status not listed here keeps the previous
-			// text and icon. In WORKING the error detail replaces the progress text, and ERROR
+			// text and icon. In PROCESSING the error detail replaces the progress text, and ERROR
 			// texts are not localized.
-			if (_status == status.PENDING) {
+			if (_status == status.START) {
 				state = Lang.getString("Waiting for signature / stamp");
 				result = blank;
-			} else if (_status == status.WORKING) {
+			} else if (_status == status.PROCESSING) {
 				if (_error == null) state = Lang.getString("Processing...");
 				else state = _error;
 				result = Properties.Resources.espera;
@@ -100,7 +100,7 @@ namespace Org.Melrotor.MisaTo.Firma {
 			} else if (_status == status.SIGNING) {
 				state = Lang.getString("Signing...");
 				result = Properties.Resources.espera;
-			} else if (_status == status.ENDED) {
+			} else if (_status == status.FINISHED) {
 				state = Lang.getString("Signature / Stamp completed");
 				result = Properties.Resources.si;
 			}

@@ -4,13 +4,7 @@ using System.Security.Cryptography.Pkcs;
 using System.IO;
 using System.Windows.Forms;
 using System.Security.Cryptography.X509Certificates;
-using Org.Melrotor.MisaTo.Firma.FiledataFolders;
-using Org.Melrotor.MisaTo.API_Firma.Business.PAdES;
 using Org.Melrotor.MisaTo.API_Firma;
-using Org.Melrotor.MisaTo.API_Firma.Business;
-using Org.Melrotor.MisaTo.API_Firma.Constants;
-using Org.Melrotor.MisaTo.API_Firma.AdministrationModule;
-using Org.Melrotor.MisaTo.API_Firma.Context;
 
 namespace Org.Melrotor.MisaTo.Firma {
     /// <summary>

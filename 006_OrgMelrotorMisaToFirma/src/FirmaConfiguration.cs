@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Org.Melrotor.MisaTo.API_Firma.Configuration;
 using Org.Melrotor.MisaTo.API_Firma.Crypto;
-using Org.Melrotor.MisaTo.API_Firma.Constants;
-using Org.Melrotor.MisaTo.API_Firma.Context;
-using Org.Melrotor.MisaTo.API_Firma.AdministrationModule;
 using Org.Melrotor.MisaTo.NortaRio.Configuration;
 
 namespace Org.Melrotor.MisaTo.Firma {

@@ -34,16 +34,16 @@ namespace Org.Melrotor.MisaTo.Firma
             sc.pdfConfig.csizeConf = s.csizeConf;
             // extendedSignature takes precedence over onlyReferencesSignature. With neither set,
             // the enveloping type is used.
-            sc.cmstype = s.extendedSignature == true ? CMSType.ENVELOING_LONG_D_TYPE : s.onlyReferencesSignature == true ? CMSType.REF_DETACHED_TYPE : CMSType.ENVELOPING_TYPE;
+            sc.cmstype = s.extendedSignature == true ? CMSType.CAdES_XL : s.onlyReferencesSignature == true ? CMSType.CAdES_C : CMSType.CAdES_BES;
             fc.infoCert.hCert = s.hashCert;
             sc.pdfConfig.location = s.locatPDF;
             sc.genericConfig.PathRegistroSalida = s.logSignPath;
             // The legacy flag is negated: noSignLog set to true disables the signing log.
             sc.genericConfig.enableLogFirma = !(s.noSignLog);
             sc.genericConfig.modoDeSalida.modeExpression = (ModoDeSalida.modeExpressionValues)s.modeExpression;
-            // The expression is migrated only for CUSTOM_CERT_NAME; other modes leave it as it
+            // The expression is migrated only for CUSTOM; other modes leave it as it
             // was.
-            if (sc.genericConfig.modoDeSalida.modeExpression == ModoDeSalida.modeExpressionValues.CUSTOM_CERT_NAME)
+            if (sc.genericConfig.modoDeSalida.modeExpression == ModoDeSalida.modeExpressionValues.CUSTOM)
             {
                 sc.genericConfig.modoDeSalida.expression = s.expression;
             }
@@ -79,7 +79,7 @@ namespace Org.Melrotor.MisaTo.Firma
                 // Any exception from here or from deserialization is swallowed. Entries added
                 // before the failure are kept, and an empty group is created if none were added.
                 Principal.MigrateTimeStamp();
-                foreach (Org.Melrotor.MisaTo.Firma.Migration.TSAServerData dd in Org.Melrotor.MisaTo.Firma.Migration.TSAServerData.MyDeSerialize(s.tsaValues))
+                foreach (API_Firma.TSAServerData dd in API_Firma.TSAServerData.MyDeSerialize(s.tsaValues))
                 {
                     // System entries are not migrated, only user-added servers.
                     if (dd.DeSistema == false)

@@ -129,12 +129,12 @@ namespace Org.Melrotor.MisaTo.Firma
             this.ignoreMSG = false;
             this.inside_notify = true;
             this.callback_delegate.DynamicInvoke(this.callback_params);
-            // Only NotifyLock sets releaseLock. Releasing once and then clearing the flag keeps
-            // the semaphore within its maximum of 1 and wakes the waiting worker.
+            // Only NotifyLock sets releaseLock. The flag is cleared before the release, because
+            // the woken worker may set it again at once for its next NotifyLock.
             if (this.releaseLock)
             {
-                this.mylock.Release(1);
                 this.releaseLock = false;
+                this.mylock.Release(1);
             }
             this.inside_notify = false;
         }

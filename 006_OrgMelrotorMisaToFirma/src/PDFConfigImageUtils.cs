@@ -5,6 +5,7 @@ using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Org.Melrotor.PDFRender;
 using Org.Melrotor.MisaTo.NortaRio;
+using Org.Melrotor.MisaTo.NortaRio.fonts;
 // Paquetes de clases usados
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -77,7 +78,10 @@ namespace Org.Melrotor.MisaTo.Firma
             PdfTemplate tmpl = writer.DirectContent.CreateTemplate((float)signatureWidth, (float)signatureHeight);
             if (image != null)
             {
-                iTextSharp.text.Image signatureImage = iTextSharp.text.Image.GetInstance(image, iTextSharp.text.Color.WHITE);
+                // iTextSharp takes bitmaps as SkiaSharp's SKBitmap, so the image goes over as PNG.
+                System.IO.MemoryStream png = new System.IO.MemoryStream();
+                image.Save(png, ImageFormat.Png);
+                iTextSharp.text.Image signatureImage = iTextSharp.text.Image.GetInstance(SkiaSharp.SKBitmap.Decode(png.ToArray()), iTextSharp.text.BaseColor.White);
                 // Width and height in the matrix draw the image at one point per pixel, offset to
                 // centre it.
                 tmpl.AddImage(signatureImage, image.Width, 0, 0, image.Height, (float)centerXImg, (float)centerYImg);

@@ -131,7 +131,7 @@ namespace Org.Melrotor.MisaTo.Firma
         {
             PDFSignatureTextBuilder psb = PDFSignatureTextBuilder.createCustomDefault(sc, mgc);
 
-            psb.setType(hasCustomText ? PDFSignatureTextBuilder.Type.CUSTOM : PDFSignatureTextBuilder.Type.DEFAULT_BOTH);
+            psb.setType(hasCustomText ? PDFSignatureTextBuilder.Type.CUSTOM : PDFSignatureTextBuilder.Type.DEFAULT);
             psb.setExcludeDateTime(excludeDateTime);
             psb.setCustomMacro(customText);
             return psb.getString();

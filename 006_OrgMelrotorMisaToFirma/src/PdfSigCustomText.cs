@@ -163,7 +163,7 @@ namespace Org.Melrotor.MisaTo.Firma
             }, delegate
             {
                 // Finally method
-            }, null);
+            });
         }
 
         private void buttonAccept_Click(object sender, EventArgs e)

@@ -184,7 +184,7 @@ namespace Org.Melrotor.MisaTo.Firma
                     Principal.idThemeProduct = (string)value;
                     break;
                 case "setDirConfig":
-                    if (value is string) { Principal.setDirConfig = (string)value; }
+                    if (value is string) { Principal.setDirConfig = (string)value; Principal.setupConfigPath(Principal.setDirConfig); }
                     break;
                 case "setVersion":
                     Principal.xsVersion = (string)value;
@@ -202,6 +202,8 @@ namespace Org.Melrotor.MisaTo.Firma
                     break;
                 case "setGlobalConfigPath":
                     Principal.globalConfigPath = (string)value;
+                    // Same folder as setDirConfig, but it arrives before upgradeConfig saves.
+                    Principal.setupConfigPath(Principal.globalConfigPath);
                     break;
             }
 
@@ -259,7 +261,8 @@ namespace Org.Melrotor.MisaTo.Firma
         }
 
         /// <summary>
-        /// A null property name means the host has finished migrating, so the settings are saved.
+        /// A null property name means the host has finished migrating, so the V1 settings are
+        /// migrated into the configuration and saved.
         /// Otherwise the setting with that name is set by reflection. Unknown names and null data
         /// are ignored, and a value of the wrong type makes SetValue throw.
         /// </summary>
@@ -267,7 +270,12 @@ namespace Org.Melrotor.MisaTo.Firma
         {
             if (property == null)
             {
-                Properties.Settings.Default.Save();
+                // The V1 values now in the settings go into the new configuration.
+                Properties.Settings s = Properties.Settings.Default;
+                if (s.Configuration == null || s.Configuration.signConfig == null) s.Configuration = new Configuration(true);
+                if (s.FirmaConfiguration == null) s.FirmaConfiguration = FirmaConfiguration.getDefaultInstance();
+                MigrateConfig.migrate(s.Configuration.signConfig, s.FirmaConfiguration);
+                s.Save();
                 return;
             }
             try

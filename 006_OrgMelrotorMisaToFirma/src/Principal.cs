@@ -5,13 +5,12 @@ using System.Security.Cryptography.X509Certificates;
 using Org.Melrotor.MisaTo.NortaRio.Revocation;
 using Org.Melrotor.MisaTo.PKCS11_proxy;
 using System.Windows.Forms;
-using Org.Melrotor.MisaTo.PKCS11_proxy.Wrappers;
 using Org.Melrotor.MisaTo.Firma.Properties;
 using Org.Melrotor.MisaTo.NortaRio;
 using Org.Melrotor.MisaTo.NortaRio.Configuration;
 using Org.Melrotor.MisaTo.NortaRio.Graphic;
 using Org.Melrotor.MisaTo.PluginBase;
-using Org.Melrotor.MisaTo.NortaRio.Utils;
+using static Org.Melrotor.MisaTo.NortaRio.Utils;
 using Org.Melrotor.MisaTo.API_Firma;
 using Org.Melrotor.MisaTo.API_Firma.Crypto;
 using System.Resources;
@@ -39,8 +38,8 @@ namespace Org.Melrotor.MisaTo.Firma
         internal static string globalConfigPath = null;
 
         /// <summary>
-        /// Turns the old single-server TSA settings into a TSAServerData entry, but only while
-        /// migrateTSA is set.
+        /// Turns the old single-server TSA settings into the user's TSA list of the firma
+        /// configuration, only while migrateTSA is set; it is cleared afterwards.
         /// </summary>
         public static void MigrateTimeStamp()
         {
@@ -69,11 +68,15 @@ namespace Org.Melrotor.MisaTo.Firma
                     // A null or empty URL migrates nothing.
                     if (!Utils.isEmpty(tsauri))
                     {
-                        TSAServerData tsasd = new TSAServerData(descTsa, TSAServerData.genUUID(), tsauri, pass, tsaUsuario, needpass, false, null, TSAServerData.TSAHashAlg.SHA1, false, false);
+                        TSAServerData tsasd = new TSAServerData(descTsa, TSAServerData.genUUID(), tsauri, tsaUsuario, pass, needpass, false, null, TSAServerData.TSAHashAlg.SHA1, false, false);
                         List<TSAServerData> list = new List<TSAServerData>();
                         list.Add(tsasd);
                         SystemTSA.initSystemTSA();
+                        FirmaConfiguration fc = Settings.Default.FirmaConfiguration ?? FirmaConfiguration.getDefaultInstance();
+                        fc.TSAServers = new TSAServerData.GrupoServidores(list);
+                        Settings.Default.FirmaConfiguration = fc;
                     }
+                    Settings.Default.migrateTSA = false;
                 }
             }
             catch (Exception ex)
@@ -81,6 +84,18 @@ namespace Org.Melrotor.MisaTo.Firma
                 // Failures are only logged, so upgradeConfig still goes on to save.
                 PluginBase.PluginConnect.Log(String.Concat(DateTime.Now.ToString(), " : ", ex.Message.ToString()));
             }
+        }
+
+        /// <summary>
+        /// Binds the plugin settings to sign.xml in the suite's configuration folder and reads it,
+        /// so the values the host migrates and the dialogs change are kept there. Binding the same
+        /// folder again changes nothing.
+        /// </summary>
+        internal static void setupConfigPath(string dir)
+        {
+            CustomXmlSettingsProvider.SetConfigutarionAssemblies(Settings.Default, new List<System.Reflection.Assembly>() { typeof(Principal).Assembly });
+            CustomXmlSettingsProvider.SetConfigutarionPath(Settings.Default, System.IO.Path.Combine(dir, "sign.xml"));
+            Settings.Default.Reload();
         }
 
         /// <summary>
@@ -104,8 +119,8 @@ namespace Org.Melrotor.MisaTo.Firma
                 // asking again.
                 switch (status)
                 {
-                    case PKCS11Operations.PinStatus.Incorrect: msgBadPin = "Invalid PIN. Please try again"; break;
-                    case PKCS11Operations.PinStatus.Blocked: msgBadPin = "Blocked PIN. Use the smart card tools to unblock your card."; break;
+                    case PKCS11Operations.PinStatus.BAD_PIN: msgBadPin = "Invalid PIN. Please try again"; break;
+                    case PKCS11Operations.PinStatus.PIN_LOCKED: msgBadPin = "Blocked PIN. Use the smart card tools to unblock your card."; break;
                 }
                 if (msgBadPin != null)
                 {

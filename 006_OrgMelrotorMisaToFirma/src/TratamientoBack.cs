@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.ComponentModel;
-using Org.Melrotor.MisaTo.NortaRio.Utils;
+using static Org.Melrotor.MisaTo.NortaRio.Utils;
 
 namespace Org.Melrotor.MisaTo.Firma
 {

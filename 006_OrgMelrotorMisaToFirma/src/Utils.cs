@@ -5,7 +5,6 @@ using Org.Melrotor.MisaTo.API_Firma.Crypto;
 using Org.Melrotor.MisaTo.NortaRio;
 using Org.Melrotor.MisaTo.NortaRio.Graphic;
 using Org.Melrotor.MisaTo.NortaRio.Revocation;
-using Org.Melrotor.MisaTo.NortaRio.Utils;
 using System;
 using System.Collections;
 using System.Text;
@@ -14,8 +13,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Globalization;
 using System.Threading;
 using System.Security.Cryptography;
-using iTextSharp.text.pdf.qrcode;
-using Org.Melrotor.MisaTo.API_Firma.EnterDocuments;
 
 namespace Org.Melrotor.MisaTo.Firma
 {
@@ -75,29 +72,29 @@ namespace Org.Melrotor.MisaTo.Firma
         }
         /// <summary>
         /// With onlyCheck no dialog opens, and the certificate already in the store is checked. A
-        /// selection that is not ok is returned as is; a failed check turns ok into error.
+        /// selection that is not OK is returned as is; a failed check turns OK into NoValidCerts.
         /// </summary>
         public StoreManager.SelResult SelCertificate(StoreManager store, Boolean onlyCheck, System.Windows.Forms.Form f, SignConfig sc, FirmaConfiguration fc)
         {
             Boolean valida = false;
             StoreManager.SelResult okSel;
             if (!onlyCheck) { okSel = store.selCert(f, null, fc.onlineChecksOnCertSel); }
-            else { okSel = StoreManager.SelResult.ok; }
-            if (okSel == StoreManager.SelResult.ok)
+            else { okSel = StoreManager.SelResult.OK; }
+            if (okSel == StoreManager.SelResult.OK)
             {
                 //Comprobando los flags de cancelación del certificado
                 ManageCert._ChainFlagsEnum flags = ManageCert._ChainFlagsEnum.NONE;
                 // Each cancel option in the sign configuration adds its chain flags; with none
                 // set, flags stay NONE.
                 if (sc.certConfig.cancelIfCertExpired)
-                { flags |= ManageCert._ChainFlagsEnum.revNotTime | ManageCert._ChainFlagsEnum.certNotTime; }
+                { flags |= ManageCert._ChainFlagsEnum.NOT_TIME_VALID | ManageCert._ChainFlagsEnum.CERT_EXPIRED | ManageCert._ChainFlagsEnum.CERT_NOT_YET_VALID; }
                 if (sc.certConfig.cancelIfCertRevoked)
-                { flags |= ManageCert._ChainFlagsEnum.revocated | ManageCert._ChainFlagsEnum.revocationChk; }
+                { flags |= ManageCert._ChainFlagsEnum.CERT_REVOKED | ManageCert._ChainFlagsEnum.OTHER_REVOKED; }
                 if (sc.certConfig.cancelIfBadPurpose)
-                { flags |= ManageCert._ChainFlagsEnum.purposeCheck; }
+                { flags |= ManageCert._ChainFlagsEnum.CERT_PURPOSE_INVALID; }
                 var cancNoRev = Settings.Default.cancNoRev;
                 if (sc.certConfig.cancelIfNoRevocation)
-                { flags |= ManageCert._ChainFlagsEnum.noValRev; }
+                { flags |= ManageCert._ChainFlagsEnum.CERT_TEMP_FAIL | ManageCert._ChainFlagsEnum.CERT_PERM_FAIL | ManageCert._ChainFlagsEnum.OTHER_TEMP_FAIL | ManageCert._ChainFlagsEnum.OTHER_PERM_FAIL; }
                 ManageCert._ChainFlagsEnum flagscheck;
                 if (fc.onlineChecksOnCertSel) { flagscheck = (ManageCert._ChainFlagsEnum)0x3FFFFFFF; }//ALL without chainins errors. necesary to allow incomplete chains
                 else { flagscheck = (ManageCert._ChainFlagsEnum)0xFFF; } //only trust store
@@ -111,7 +108,7 @@ namespace Org.Melrotor.MisaTo.Firma
             {
                 return okSel;
             }
-            else { return StoreManager.SelResult.error; }
+            else { return StoreManager.SelResult.NoValidCerts; }
         }
         /// <summary>
         /// Spaces and dots become '_', and the characters Windows forbids in file names are
@@ -138,7 +135,7 @@ namespace Org.Melrotor.MisaTo.Firma
         }
         /// <summary>
         /// A missing infoCert falls back to empty preload info. Each call builds a new StoreManager
-        /// and returns its mgr, or null unless selection was ok.
+        /// and returns its mgr, or null unless selection was OK.
         /// </summary>
         public Org.Melrotor.MisaTo.NortaRio.Revocation.ManageCert preLoadCert(FirmaConfiguration firmaConfiguration, Form f, bool activeChecks)
         {
@@ -151,7 +148,7 @@ namespace Org.Melrotor.MisaTo.Firma
             store.LogReg = new API_Firma.LogReg(PluginConnect.Log);
             store.extraStore = Principal.globalCertStores;
             var result = store.selCert(f, prl, activeChecks);
-            if (result != StoreManager.SelResult.ok) { return null; }
+            if (result != StoreManager.SelResult.OK) { return null; }
             return store.mgr;
         }
         public string getCertName()

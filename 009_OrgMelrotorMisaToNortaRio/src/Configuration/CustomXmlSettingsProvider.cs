@@ -437,7 +437,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Configuration {
                     XmlAttribute propertyAttr = xdoc.CreateAttribute("name");
                     propertyAttr.Value = s2.Key;
                     propertyNode.Attributes.Append(propertyAttr);
-                    Object sValue = CustomSerializable.Serialize(s2.Value.Value, xdoc);
+                    Object sValue = s2.Value.Value == null ? null : CustomSerializable.Serialize(s2.Value.Value, xdoc);
                     if (sValue is string) {
                         propertyNode.InnerText = (string)sValue;
                     } else if (sValue is XmlNode) {
