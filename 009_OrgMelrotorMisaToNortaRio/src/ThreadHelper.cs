@@ -16,16 +16,21 @@ namespace Org.Melrotor.MisaTo.NortaRio
         public delegate void THCodeDel();
 
         private readonly Thread mainThread;
-        private readonly SynchronizationContext mainContext;
+        private readonly Control mainContext;
         private readonly Queue<KeyValuePair<Delegate, ManualResetEvent>> mainQueue = new Queue<KeyValuePair<Delegate, ManualResetEvent>>();
         private bool lockInput = false;
 
         public ThreadHelper()
         {
             mainThread = Thread.CurrentThread;
-            // Only the WinForms context runs posted code on this thread; others (or none) leave it to the
-            // RunLockForm loop.
-            mainContext = SynchronizationContext.Current as WindowsFormsSynchronizationContext;
+            // On a WinForms thread, code is handed to it through a control of its own (Mono's
+            // WinForms context posts to the first UI thread of the process, not to this one); on
+            // other threads the RunLockForm loop runs it.
+            if (SynchronizationContext.Current is WindowsFormsSynchronizationContext)
+            {
+                mainContext = new Control();
+                IntPtr handle = mainContext.Handle; // made here, so the control belongs to this thread
+            }
         }
 
         /// <summary>
@@ -129,7 +134,7 @@ namespace Org.Melrotor.MisaTo.NortaRio
                 lock (mainQueue)
                     mainQueue.Enqueue(new KeyValuePair<Delegate, ManualResetEvent>(code, ran));
                 if (mainContext != null)
-                    mainContext.Post(delegate { runQueue(); }, null);
+                    mainContext.BeginInvoke(new MethodInvoker(runQueue));
                 ran.WaitOne();
             }
         }

@@ -32,6 +32,25 @@ namespace Security.Tests.NortaRio
         }
 
         [Fact]
+        public void RunNotifiesAWinFormsThreadThatIsNotTheFirstOne()
+        {
+            // Mono's WinForms context posts to the first thread that used WinForms; end one here.
+            Thread first = new Thread(() => { new System.Windows.Forms.Form().Dispose(); });
+            first.Start();
+            first.Join();
+            bool notified = false;
+            Thread ui = new Thread(() => {
+                new System.Windows.Forms.Form().Dispose();
+                ThreadHelper th = new ThreadHelper();
+                th.Run(delegate { th.NotifyMainLoop(delegate { notified = true; }); });
+                for (int i = 0; i < 500 && !notified; i++) { System.Windows.Forms.Application.DoEvents(); Thread.Sleep(10); }
+            });
+            ui.Start();
+            ui.Join();
+            Assert.True(notified);
+        }
+
+        [Fact]
         public void WorkRunsOnAnotherThreadAndNotifyOnTheCaller()
         {
             // A context that runs posts elsewhere (here: on the worker) must not take the notify from the caller.
