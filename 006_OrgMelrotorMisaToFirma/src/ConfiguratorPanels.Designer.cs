@@ -258,19 +258,6 @@ namespace Org.Melrotor.MisaTo.Firma
 			add(otherAdv, this.csizeConf = new TextBox(), "csizeConf", null, 325, 72, 100, 22);
 			add(otherAdv, this.label11 = new Label(), "label11", "Increase it if the signature does not fit in the PDF document.", 20, 105, 460, 40);
 
-			// Not shown: panels left from an earlier layout.
-			this.panel4 = new Panel();
-			this.panel5 = new Panel();
-			this.panel6 = new Panel();
-			add(panel5, this.label1 = new Label(), "label1", null, 0, 0, 100, 20);
-			add(panel5, this.radioButton1 = new RadioButton(), "radioButton1", null, 0, 20, 100, 22);
-			add(panel5, this.radioButton2 = new RadioButton(), "radioButton2", null, 0, 44, 100, 22);
-			add(panel5, this.radioButton3 = new RadioButton(), "radioButton3", null, 0, 68, 100, 22);
-			add(panel6, this.label26 = new Label(), "label26", null, 0, 0, 100, 20);
-			add(panel6, this.radioButton4 = new RadioButton(), "radioButton4", null, 0, 20, 100, 22);
-			add(panel6, this.radioButton5 = new RadioButton(), "radioButton5", null, 0, 44, 100, 22);
-			add(panel6, this.radioButton6 = new RadioButton(), "radioButton6", null, 0, 68, 100, 22);
-
 			add(this, this.applyBut = new Button(), "applyBut", "Apply", 200, 425, 97, 28);
 			add(this, this.aceptaBut = new Button(), "aceptaBut", "Accept", 305, 425, 97, 28);
 			add(this, this.cancelBut = new Button(), "cancelBut", "Cancel", 410, 425, 97, 28);
