@@ -1308,7 +1308,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
                     else
                     {
                         IssuerSerial s = new IssuerSerial(new GeneralNames(new GeneralName(chain[i + 1].certificate.SubjectDN))
-                                , new DerInteger(chain[i + 1].certificate.SerialNumber));
+                                , new DerInteger(chain[i].certificate.SerialNumber));
                         certRefValues[i - 1] = new OtherCertID(refCheck, s);
                     }
                 }

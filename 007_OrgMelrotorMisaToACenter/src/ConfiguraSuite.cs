@@ -148,9 +148,11 @@ namespace Org.Melrotor.MisaTo.ACenter
 
         private void addLib_Click(object sender, EventArgs e)
         {
-            Pk11LibEdit edit = new Pk11LibEdit(takenNames(null));
-            if (edit.ShowDialog(me) != DialogResult.OK) return;
-            gc_temp.libreriasP11.Add(edit.getConfiguredLibrary());
+            using (Pk11LibEdit edit = new Pk11LibEdit(takenNames(null)))
+            {
+                if (edit.ShowDialog(me) != DialogResult.OK) return;
+                gc_temp.libreriasP11.Add(edit.getConfiguredLibrary());
+            }
             fillLibs();
             changed();
         }
@@ -160,9 +162,11 @@ namespace Org.Melrotor.MisaTo.ACenter
             ComboBoxItem item = libList.SelectedItem as ComboBoxItem;
             if (item == null) return;
             PKCS11Library lib = item.getObject<PKCS11Library>();
-            Pk11LibEdit edit = new Pk11LibEdit(lib, takenNames(lib));
-            if (edit.ShowDialog(me) != DialogResult.OK) return;
-            gc_temp.libreriasP11[gc_temp.libreriasP11.IndexOf(lib)] = edit.getConfiguredLibrary();
+            using (Pk11LibEdit edit = new Pk11LibEdit(lib, takenNames(lib)))
+            {
+                if (edit.ShowDialog(me) != DialogResult.OK) return;
+                gc_temp.libreriasP11[gc_temp.libreriasP11.IndexOf(lib)] = edit.getConfiguredLibrary();
+            }
             fillLibs();
             changed();
         }

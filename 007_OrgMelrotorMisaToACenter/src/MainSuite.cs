@@ -170,9 +170,11 @@ namespace Org.Melrotor.MisaTo.ACenter
             onShown = (s, e) =>
             {
                 this.Shown -= onShown;
-                RequestUpdate ru = new RequestUpdate();
-                ru.ShowDialog(this);
-                if (!ru.readyForClose) return;
+                using (RequestUpdate ru = new RequestUpdate())
+                {
+                    ru.ShowDialog(this);
+                    if (!ru.readyForClose) return;
+                }
                 if (startUpdater(updater)) this.Close();
             };
             this.Shown += onShown;
@@ -290,11 +292,14 @@ namespace Org.Melrotor.MisaTo.ACenter
         /// </summary>
         private void configButton_Click(object sender, EventArgs e)
         {
-            Configurator conf = new Configurator();
-            conf.InitValues("initRoot", Program.settings.gconfig, GlobalConfig.getDefaultInstance());
-            if (conf.ShowDialog(this) != DialogResult.OK) return;
+            GlobalConfig future;
+            using (Configurator conf = new Configurator())
+            {
+                conf.InitValues("initRoot", Program.settings.gconfig, GlobalConfig.getDefaultInstance());
+                if (conf.ShowDialog(this) != DialogResult.OK) return;
+                future = conf.GC_FutureConfig;
+            }
             GlobalConfig old = Program.settings.gconfig;
-            GlobalConfig future = conf.GC_FutureConfig;
             // LogReg compares with the path still in use, so it switches files before gconfig
             // changes.
             LogReg.path = future.PathLOG;

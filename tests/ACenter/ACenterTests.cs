@@ -3,6 +3,7 @@ using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -169,6 +170,26 @@ namespace Security.Tests.ACenter
             Assert.Equal("0.0.0.0", info.version);
             Assert.Empty(info.data);
             Directory.Delete(dir, true);
+        }
+    }
+
+    public class ConfiguraSuiteTests
+    {
+        /// <summary>The library editor is disposed once closed: under Mono the finalizer of an undisposed modal form kills the suite.</summary>
+        [Fact]
+        public void LibraryEditorIsDisposedWhenClosed()
+        {
+            using (Form me = new Form())
+            {
+                me.Show();
+                ConfiguraSuite c = new ConfiguraSuite(me, new GlobalConfig(true), GlobalConfig.getDefaultInstance(), null);
+                Pk11LibEdit edit = null;
+                EventHandler close = (s, e) => { Pk11LibEdit f = Application.OpenForms.OfType<Pk11LibEdit>().FirstOrDefault(); if (f != null) (edit = f).Close(); };
+                Application.Idle += close;
+                typeof(ConfiguraSuite).GetMethod("addLib_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { null, EventArgs.Empty });
+                Application.Idle -= close;
+                Assert.True(edit.IsDisposed);
+            }
         }
     }
 

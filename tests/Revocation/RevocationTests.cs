@@ -82,11 +82,11 @@ namespace Security.Tests.Revocation
             }
         }
 
-        private BcCert Issue(long serial, string subject, AsymmetricKeyParameter key, int ocspAt)
+        public BcCert Issue(long serial, string subject, AsymmetricKeyParameter key, int ocspAt, string issuer = "CN=Revocation Test CA", AsymmetricKeyParameter signer = null)
         {
             X509V3CertificateGenerator gen = new X509V3CertificateGenerator();
             gen.SetSerialNumber(BigInteger.ValueOf(serial));
-            gen.SetIssuerDN(new X509Name("CN=Revocation Test CA"));
+            gen.SetIssuerDN(new X509Name(issuer));
             gen.SetSubjectDN(new X509Name(subject));
             gen.SetNotBefore(DateTime.UtcNow.AddDays(-1));
             gen.SetNotAfter(DateTime.UtcNow.AddDays(30));
@@ -104,7 +104,7 @@ namespace Security.Tests.Revocation
                 gen.AddExtension(X509Extensions.CrlDistributionPoints, false, new CrlDistPoint(new[] { new DistributionPoint(
                     new DistributionPointName(new GeneralNames(new GeneralName(GeneralName.UniformResourceIdentifier, "http://127.0.0.1:" + crlPort + "/ca.crl"))), null, null) }));
             }
-            return gen.Generate(new Asn1SignatureFactory("SHA256WithRSA", caKey.Private));
+            return gen.Generate(new Asn1SignatureFactory("SHA256WithRSA", signer ?? caKey.Private));
         }
 
         /// <summary>A CRL revoking serials 3 and 5, signed with the given key.</summary>
@@ -189,6 +189,25 @@ namespace Security.Tests.Revocation
             ManageCert mgr = Chain(cert);
             mgr.GetRevocation4Chain(true);
             return mgr;
+        }
+
+        /// <summary>Each certificateRefs entry names the serial of the certificate it references.</summary>
+        [Fact]
+        public void CertificateRefsNameEachCertificatesOwnSerial()
+        {
+            BcCert inter = pki.Issue(2001, "CN=Intermediate", pki.eeKey.Public, 0);
+            BcCert leaf = pki.Issue(3001, "CN=Leaf", pki.eeKey.Public, pki.deadPort, "CN=Intermediate", pki.eeKey.Private);
+            ManageCert mgr = new ManageCert();
+            GlobalCertStores stores = new GlobalCertStores();
+            stores.extra.Add(pki.ca);
+            stores.extra.Add(inter);
+            mgr.ExtraStore = stores.getAllMsCollection();
+            mgr.SetCertificate(CryptoUtils.X509_BC2MS(leaf));
+            mgr.BuildChain();
+            Assert.Equal(3, mgr.GetChain().Length);
+            Org.BouncyCastle.Asn1.Esf.OtherCertID[] refs = Org.BouncyCastle.Asn1.Esf.CompleteCertificateRefs.GetInstance(mgr.GetCertificateRefs().AttrValues[0]).GetOtherCertIDs();
+            Assert.Equal(inter.SerialNumber, refs[0].IssuerSerial.Serial.Value);
+            Assert.Equal(pki.ca.SerialNumber, refs[1].IssuerSerial.Serial.Value);
         }
 
         [Fact]

@@ -151,6 +151,17 @@ namespace Security.Tests.Verification
         }
 
         [Fact]
+        public void DetachedCadesWithACorruptedSignatureValueFailsIntegrity()
+        {
+            byte[] cms = f.Cades(Doc, false);
+            cms[cms.Length - 20] ^= 0xff; // inside the signature value, the last field
+            string doc = Write("doc.txt", Doc);
+            string sig = Write("doc.txt.p7b", cms);
+            DatosVerificacion d = Only(new Verifier().DoSmartVerification(sig, doc).fileResults[sig], typeResult.Sign, 1).data[0];
+            Assert.Equal(Estado.invalido, d.gradoIntegridad.estado);
+        }
+
+        [Fact]
         public void PdfWithTwoSignaturesGivesBoth()
         {
             byte[] pdf = f.SignPdf(f.SignPdf(SampleFiles.Pdf("Hola"), "adbe.pkcs7.detached"), "adbe.pkcs7.detached");

@@ -353,7 +353,8 @@ namespace Org.Melrotor.MisaTo.API_verificacion.CAdES {
         private void CheckExternalMatch() {
             DigestsGroup<CmsSigner> dg = new DigestsGroup<CmsSigner>();
             foreach (CmsSigner ics in signers) {
-                dg.addDigest(ics, ics.match.dataDigest.digestAlg);
+                if (ics.match.dataDigest != null)
+                    dg.addDigest(ics, ics.match.dataDigest.digestAlg);
             }
             if (isCmsChild()) {
                 if (originalCMS.SignedContent != null) {
@@ -407,7 +408,8 @@ namespace Org.Melrotor.MisaTo.API_verificacion.CAdES {
 
                     fdr.callback = callback;
                     foreach (CmsSigner c in signers) {
-                        fdr.addDigest(c.match.dataDigest, c);
+                        if (c.match.dataDigest != null)
+                            fdr.addDigest(c.match.dataDigest, c);
                     }
                     externalFileReferences.Add(fdr);
                 }
@@ -418,6 +420,8 @@ namespace Org.Melrotor.MisaTo.API_verificacion.CAdES {
         private bool tryMatches(DigestsGroup<CmsSigner> dg) {
             bool found = false;
             foreach (CmsSigner cs in signers) {
+                if (cs.match.dataDigest == null)
+                    continue;
                 bool ok = cs.match.dataDigest.compare(dg[cs]);
                 cs.match.matchData = ok;
                 if (ok) {
