@@ -176,13 +176,17 @@ namespace Org.Melrotor.MisaTo.NortaRio
         }
 
         /// <summary>
-        /// Drops keyboard and mouse messages.
+        /// Drops keyboard and mouse messages of the thread that made it. Mono's message filters
+        /// are the whole process's, run by the thread pumping the message: other threads' windows
+        /// keep their input.
         /// </summary>
         private class InputFilter : IMessageFilter
         {
+            private readonly Thread owner = Thread.CurrentThread;
+
             public bool PreFilterMessage(ref Message m)
             {
-                return (m.Msg >= 0x100 && m.Msg <= 0x109) || (m.Msg >= 0x200 && m.Msg <= 0x20E) || (m.Msg >= 0xA0 && m.Msg <= 0xAD);
+                return Thread.CurrentThread == owner && ((m.Msg >= 0x100 && m.Msg <= 0x109) || (m.Msg >= 0x200 && m.Msg <= 0x20E) || (m.Msg >= 0xA0 && m.Msg <= 0xAD));
             }
         }
     }

@@ -382,6 +382,10 @@ namespace Security.Tests.APIFirma
                     StoreManager.preloadInfo info = StoreManager.preloadInfo.GetInstanceFromCertKey(new CertWithKey(token.cert, null));
                     Sign(Config(ModoDeSalida.modeExpressionValues.DEFAULT, OperationType.Signature, control, info), Write("doc.txt", "Datos de prueba"), control);
                     Verified(Named("doc_{f}.txt.p7b"), "CAdES-BES");
+                    token.Run("openssl cms -verify -binary -inform DER -in " + Named("doc_{f}.txt.p7b") + " -content " + Path.Combine(dir, "doc.txt") + " -CAfile cert.pem -out /dev/null");
+                    Sign(Config(ModoDeSalida.modeExpressionValues.DEFAULT, OperationType.Signature, control, info), Write("factura.xml",
+                        "<?xml version=\"1.0\"?><fe:Facturae xmlns:fe=\"http://www.facturae.gob.es/formato/Versiones/Facturaev3_2_2.xml\"/>"), control);
+                    token.Run("xmlsec1 --verify --trusted-pem cert.pem " + Named("factura_{f}.xsig"));
                 }
                 finally
                 {

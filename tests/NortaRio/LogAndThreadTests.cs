@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Threading;
+using System.Windows.Forms;
 using Org.Melrotor.MisaTo.NortaRio;
 using Xunit;
 
@@ -69,6 +71,21 @@ namespace Security.Tests.NortaRio
             Assert.True(finished);
             Assert.NotEqual(caller, worker);
             Assert.Equal(caller, notified);
+        }
+
+        [Fact]
+        public void InputLockDropsOnlyTheLockingThreadsInput()
+        {
+            // Mono's message filters see every thread's messages: a dialog of the worker must keep its keys.
+            ThreadHelper th = new ThreadHelper();
+            bool workerDropped = true, callerDropped = false;
+            th.RunLockInputEvents(delegate {
+                Message key = Message.Create(IntPtr.Zero, 0x100, IntPtr.Zero, IntPtr.Zero); // WM_KEYDOWN
+                workerDropped = Application.FilterMessage(ref key);
+                th.NotifyMainLoop(delegate { callerDropped = Application.FilterMessage(ref key); });
+            });
+            Assert.False(workerDropped);
+            Assert.True(callerDropped);
         }
     }
 }

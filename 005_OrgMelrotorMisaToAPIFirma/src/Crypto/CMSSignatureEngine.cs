@@ -298,7 +298,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 			} else if (mgr.Type == CertWithKey.certType.CERT_PKCS11) {
 				// CERT por pkcs11
 				try {
-					DigestInfo dinfoaux = new DigestInfo(new AlgorithmIdentifier(calcdHashed.digestAlg.id), calcdHashed.getHash());
+					DigestInfo dinfoaux = new DigestInfo(new AlgorithmIdentifier(calcdHashed.digestAlg.id, DerNull.Instance), calcdHashed.getHash());
 					if (pkcs11_control != null) {
 						// The token receives the encoded DigestInfo and applies PKCS#1 padding
 						// itself; its output is verified with the public key just like the CSP

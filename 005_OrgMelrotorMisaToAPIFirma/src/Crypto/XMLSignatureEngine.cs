@@ -913,7 +913,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 					 // The token is given a DER DigestInfo for raw PKCS#1 signing. Its output is
 					 // checked against the certificate's public key, and any failure ends in a
 					 // CryptographicException.
-					 DigestInfo doi = new DigestInfo(new AlgorithmIdentifier(digest.digestAlg.id), digest.getHash());
+					 DigestInfo doi = new DigestInfo(new AlgorithmIdentifier(digest.digestAlg.id, DerNull.Instance), digest.getHash());
 					 if (pkcs11_control != null)
 					 {
 						 signingOperationResult r = pkcs11_control.operations.DoPKCS1(info.Token, info.BC, doi.GetEncoded());
