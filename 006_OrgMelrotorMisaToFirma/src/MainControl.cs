@@ -105,11 +105,13 @@ namespace Org.Melrotor.MisaTo.Firma
 
         /// <summary>
         /// The list raises no change events, so the grid is bound again to show added or removed
-        /// rows.
+        /// rows; its currency manager reads the list again first, or its position may lie past
+        /// the end.
         /// </summary>
         private void refreshGrid()
         {
             gridFiles.DataSource = null;
+            ((CurrencyManager)gridFiles.BindingContext[files]).Refresh();
             gridFiles.DataSource = files;
         }
 

@@ -232,6 +232,9 @@ namespace Org.Melrotor.MisaTo.ACenter
                     break;
                 }
             }
+            // The page docks into pluginHost, which gets its size only when the window is laid out;
+            // under Mono, anchored controls first laid out in the default 200x100 host stay misplaced.
+            this.PerformLayout();
             showPage(start);
         }
 

@@ -49,6 +49,7 @@ namespace O2S.Components.PDFRender4NET
             int width = Math.Max(1, (int)(size.Width * dpi / 72f));
             int height = Math.Max(1, (int)(size.Height * dpi / 72f));
             Bitmap page = new Bitmap(width, height);
+            page.SetResolution(dpi, dpi);
             using (Graphics g = Graphics.FromImage(page))
             {
                 g.Clear(Color.White);

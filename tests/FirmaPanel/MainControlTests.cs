@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using iTextSharp.text.pdf;
@@ -11,6 +13,8 @@ using Org.Melrotor.MisaTo.API_Firma.Crypto;
 using Org.Melrotor.MisaTo.Firma;
 using Org.Melrotor.MisaTo.Firma.Properties;
 using Org.Melrotor.MisaTo.PKCS11_proxy;
+using Suite = Org.Melrotor.MisaTo.ACenter;
+using PluginInfo = Org.Melrotor.MisaTo.PluginBase.PluginConnect.PluginInfo;
 using Proc = Org.Melrotor.MisaTo.PluginBase.Delegates.Proc<string>;
 using Security.Tests.APIFirma;
 using Tsa;
@@ -200,6 +204,46 @@ namespace Security.Tests.FirmaPanel
             Assert.NotNull(new TimeStampToken(new CmsSignedData(stamp.GetAsString(PdfName.Contents).GetOriginalBytes())).TimeStampInfo);
             TimeStampResponse tsr = new TimeStampResponse(File.ReadAllBytes(Out("c_{t}.txt.tsr")));
             Assert.NotNull(tsr.TimeStampToken);
+        }
+
+        [Fact]
+        public void RemovingTheLastRowKeepsTheOthers()
+        {
+            string[] inputs = Inputs();
+            List<string> rows = OnUi(() => {
+                panel.addFiles(inputs);
+                DataGridView grid = panel.panelWork.Controls.OfType<DataGridView>().Single();
+                grid.CurrentCell = grid.Rows[2].Cells[1];
+                panel.removeSelectedFiles();
+                return grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["colNombre"].Value).ToList();
+            });
+            Assert.Equal(inputs.Take(2), rows);
+        }
+
+        [Fact]
+        public void TheSuiteShowsThePanelWholeAtItsStartSize()
+        {
+            Type program = typeof(Suite.MainSuite).Assembly.GetType("Org.Melrotor.MisaTo.ACenter.Program");
+            program.GetField("plugins").SetValue(null, new Dictionary<string, PluginInfo> { { "sign", new PluginInfo { plugin = PluginConnect.getInstance() } } });
+            ((Suite.Settings)program.GetField("settings").GetValue(null)).gconfig = Suite.GlobalConfig.getDefaultInstance();
+            // As at the suite's start, the plug-in's panel is new.
+            FieldInfo single = typeof(PluginConnect).GetField("singleForm", BindingFlags.NonPublic | BindingFlags.Static);
+            Rectangle[] r = OnUi(() => {
+                single.SetValue(null, null);
+                try
+                {
+                    Suite.MainSuite s = new Suite.MainSuite();
+                    s.setup();
+                    s.startDefaultPlugin();
+                    s.Show();
+                    Control work = PluginConnect.getInstance().getMainForm(s);
+                    Rectangle[] b = new[] { "gridFiles", "panelCert", "butStart" }.Select(n => work.Controls[n].Bounds).ToArray();
+                    s.Close();
+                    return b;
+                }
+                finally { single.SetValue(null, panel); }
+            });
+            Assert.True(r[0].Bottom <= r[1].Top && r[1].Bottom <= r[2].Top, string.Join(" ", r));
         }
 
         [Fact]

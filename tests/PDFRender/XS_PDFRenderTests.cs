@@ -33,6 +33,7 @@ namespace Security.Tests.PDFRender
             System.Drawing.Image page2 = render.getImage4Page(2);
             Assert.Equal((int)(PageSize.A5.Width * 150 / 72f), page2.Width);
             Assert.Equal((int)(PageSize.A5.Height * 150 / 72f), page2.Height);
+            Assert.Equal(150, page2.HorizontalResolution);
             render.Close();
         }
 
