@@ -49,7 +49,11 @@ namespace Security.Tests.APIFirma
         {
             RsaKeyPairGenerator g = new RsaKeyPairGenerator();
             g.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
-            AsymmetricCipherKeyPair caKey = g.GenerateKeyPair(), key = g.GenerateKeyPair(), tsaKey = g.GenerateKeyPair();
+            AsymmetricCipherKeyPair caKey = g.GenerateKeyPair(), key, tsaKey = g.GenerateKeyPair();
+            // Mono's store drops a private key one of whose parameters starts with a zero byte (its PKCS#8 is then not DER): take a key without.
+            RSAParameters keyParams;
+            do keyParams = DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)(key = g.GenerateKeyPair()).Private);
+            while (new[] { keyParams.D, keyParams.P, keyParams.Q, keyParams.DP, keyParams.DQ, keyParams.InverseQ }.Any(b => b[0] == 0));
             string caName = "CN=Firma Test CA " + Guid.NewGuid().ToString("N");
             int crlPort = TsaServer.FreePort();
             BcCert cert = Issue("CN=Juan Prueba,O=Pruebas", caName, caKey, key.Public, x =>
@@ -77,7 +81,7 @@ namespace Security.Tests.APIFirma
             Store(StoreName.Root.ToString(), s => s.Add(ca));
             keyContainer = new CspParameters { KeyContainerName = BitConverter.ToString(DigestUtilities.CalculateDigest("SHA256", cert.GetTbsCertificate())).Replace("-", "") };
             RSACryptoServiceProvider csp = new RSACryptoServiceProvider(keyContainer);
-            csp.ImportParameters(DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)key.Private));
+            csp.ImportParameters(keyParams);
             csp.PersistKeyInCsp = true;
             signer = new X509Certificate2(cert.GetEncoded());
             // The store name the signing code opens ("MY"; Mono's store folders are case-sensitive).
