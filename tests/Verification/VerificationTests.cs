@@ -259,5 +259,31 @@ namespace Security.Tests.Verification
                 File.Delete(p);
             }
         }
+
+        /// <summary>A trusted good signer whose PDF signature covers only its own revision.</summary>
+        [Fact]
+        public void PdfSignatureCoveringPartOfTheDocumentIsOnlyPartlyValid()
+        {
+            SampleFiles f = new SampleFiles(pki.ca, pki.caKey.Private, pki.good, pki.eeKey.Private);
+            string p = Path.Combine(Path.GetTempPath(), "verif-" + Guid.NewGuid().ToString("N") + ".pdf");
+            File.WriteAllBytes(p, f.SignPdf(f.SignPdf(SampleFiles.Pdf("Hola"), "adbe.pkcs7.detached"), "adbe.pkcs7.detached"));
+            X509Certificate2 root = new X509Certificate2(pki.ca.GetEncoded());
+            X509Store store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(root);
+            try
+            {
+                DatosVerificacion d = new Verifier().DoSmartVerification(p).fileResults[p].data[0];
+                Assert.Equal(Estado.correcto, d.gradoConfianza.estado);
+                Assert.Equal(Estado.correcto, d.gradoRevocacion.estado);
+                Assert.Equal(Estado.mediovalido, d.gradoGeneral.estado);
+            }
+            finally
+            {
+                store.Remove(root);
+                store.Close();
+                File.Delete(p);
+            }
+        }
     }
 }

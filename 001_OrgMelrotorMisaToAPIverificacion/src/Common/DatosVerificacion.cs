@@ -699,9 +699,10 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
                     }
                     else
                     {
-                        // When only revocation is uncertain and everything else is correcto, the
-                        // result is mediovalido. The texts stay at their "Not available" defaults.
-                        if (gradoRevocacion.estado == Estado.incierto && gradoCorrespondencia.estado == Estado.correcto && gradoIntegridad.estado == Estado.correcto && gradoConfianza.estado == Estado.correcto)
+                        // When revocation is uncertain or correspondence is only partial, and
+                        // everything else is correcto, the result is mediovalido. The texts stay
+                        // at their "Not available" defaults.
+                        if ((gradoRevocacion.estado == Estado.incierto || gradoCorrespondencia.estado == Estado.mediovalido) && (gradoCorrespondencia.estado == Estado.correcto || gradoCorrespondencia.estado == Estado.mediovalido) && gradoIntegridad.estado == Estado.correcto && gradoConfianza.estado == Estado.correcto)
                         {
                             tGeneral.estado = Estado.mediovalido;
                         }
