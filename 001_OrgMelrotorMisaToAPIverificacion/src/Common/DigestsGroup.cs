@@ -53,14 +53,19 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
 
         /// <summary>
         /// The given digest object joins the active list only if no digest of its algorithm exists
-        /// yet; otherwise it is linked to the reference but never updated by updateBlock.
+        /// yet; otherwise the reference is linked to the existing active digest of that algorithm.
         /// </summary>
         public void addDigest(DigestLinkType reference, BaseDigest digest)
         {
             // Comprobamos si ya tenemos una referencia para el algoritmo...
-            if (getDigest(digest.digestAlg) == null)
+            BaseDigest existing = getDigest(digest.digestAlg);
+            if (existing == null)
             {
                 listDigests.Add(digest);
+            }
+            else
+            {
+                digest = existing;
             }
             addDigestFinale(reference, digest);
         }
