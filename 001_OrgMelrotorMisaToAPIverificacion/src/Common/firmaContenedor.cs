@@ -591,6 +591,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
             int position = 0;
             bool stop = false;
             this.stream4Read = null;
+            myCms = new List<ICms>();
             do
             {
                 try
@@ -666,9 +667,9 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
                                 // when the token has no signatures.
                                 if (s.Length <= MAX_TSR_SIZE)
                                 {
-                                    shouldBeTimestamp = true;
                                     hasAttach = true;
                                     TimeStampResponse r1 = new TimeStampResponse(s);
+                                    shouldBeTimestamp = true;
 
                                     Utilities.tryClose(s);
                                     tsrToCms(r1);
@@ -697,9 +698,9 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
                                 if (s.Length <= MAX_TSR_SIZE)
                                 {
                                     stream4Read = s;
-                                    shouldBeTimestamp = true;
                                     hasAttach = true;
                                     TimeStampResponse r1 = new TimeStampResponse(new Base64StreamReader(s));
+                                    shouldBeTimestamp = true;
                                     Utilities.tryClose(s);
                                     tsrToCms(r1);
                                     stop = true;
