@@ -70,6 +70,11 @@ namespace Org.Melrotor.MisaTo.API_verificacion.NortaRioExp
 
         private void RunWorkerCompleted_cb(object t, RunWorkerCompletedEventArgs args)
         {
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.Message);
+                System.Environment.Exit(0);
+            }
             // After RunAndLockForm this only ends its message loop; EndRef and the finish callback
             // are not called in that case.
             if (inModalWait)
@@ -91,15 +96,16 @@ namespace Org.Melrotor.MisaTo.API_verificacion.NortaRioExp
         private void ReportProgress_cb(object t, ProgressChangedEventArgs args)
         {
             ignoreMSG = false;
+            object[] state = (object[])args.UserState;
             try
             {
-                callback_delegate.DynamicInvoke(callback_params);
+                ((Delegate)state[0]).DynamicInvoke((object[])state[1]);
             }
             catch (Exception e)
             {
                 MessageBox.Show("Error en hebra " + e.StackTrace);
             }
-            if (releaseLock)
+            if ((bool)state[2])
             {
                 this.releaseLock = false;
                 // Frees the worker waiting in NotifyLock; the release happens after the callback
@@ -253,7 +259,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.NortaRioExp
             this.callback_delegate = callback_delegate;
             this.callback_params = callback_params;
             this.releaseLock = false;
-            backWork.ReportProgress(0);
+            backWork.ReportProgress(0, new object[] { callback_delegate, callback_params, false });
         }
 
         /// <summary>
@@ -265,7 +271,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.NortaRioExp
             this.callback_delegate = callback_delegate;
             this.callback_params = callback_params;
             this.releaseLock = true;
-            backWork.ReportProgress(0);
+            backWork.ReportProgress(0, new object[] { callback_delegate, callback_params, true });
             mylock.WaitOne();
         }
     }
