@@ -282,7 +282,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion
 
             // pathFile is forced to be treated as a document only when it was also passed among
             // pathSignatures; otherwise it gets no entry in the results.
-            if (this.filesDic.ContainsKey(pathFile))
+            if (pathFile != null && this.filesDic.ContainsKey(pathFile))
                 this.filesDic[pathFile].processAsFile = true;
 
             // Verificamos el tipo (Firma o Documento)
@@ -362,7 +362,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion
             foreach (FileData2 fd in files)
             {
                 if(fd.filePath!= pathFile)
-                    if (this.filesDic.ContainsKey(pathFile))
+                    if (pathFile != null && this.filesDic.ContainsKey(pathFile))
                         this.filesDic[pathFile].AddLinkedFData(fd);
             }
 
