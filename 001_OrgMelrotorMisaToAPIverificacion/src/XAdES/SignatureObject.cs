@@ -751,7 +751,8 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES {
                         IDigest d = digest.getInternalDigest();
                         int digestSize = d.GetDigestSize();
                         // RSA-PSS uses the same digest for message and MGF1, a salt as long as the
-                        // digest, and the implicit trailer.
+                        // digest, and the implicit trailer. d already holds the canonicalised
+                        // SignedInfo; Init does not reset it, and VerifySignature finishes it.
                         verifier = new PssSigner(new RsaBlindedEngine(), d, d, digestSize, (byte)PssSigner.TrailerImplicit);
                         verifier.Init(false, param);
                         signatureOK = verifier.VerifySignature(signatureValue);
@@ -817,7 +818,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES {
             } else {
                 //Use WS-Security token reference
                 String wsPrefix = XMLUtilities.GetPrefix(origNsList, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
-                nodes = node.SelectNodes("./" + myPrefix + "KeyInfo/" + wsPrefix + ":SecurityTokenReference/" + wsPrefix + ":Reference", nsMgr);
+                nodes = wsPrefix == null ? null : node.SelectNodes("./" + myPrefix + "KeyInfo/" + wsPrefix + ":SecurityTokenReference/" + wsPrefix + ":Reference", nsMgr);
                 if (nodes != null && nodes.Count > 0) {
                     XmlNode data = nodes[0];
                     XmlAttribute att = XMLUtilities.GetGenericAttribute(data, "uri");
