@@ -494,6 +494,7 @@ namespace Org.Melrotor.MisaTo.PKCS11_proxy
                 s.FindObjectsFinal();
                 foreach (P11Object ii in objs2)
                 {
+                    try {
                     ByteArrayAttribute modulus = P11Object.ReadAttribute(s, ii.HObj, new ByteArrayAttribute(CKA.CKA_MODULUS));
                     // BigInteger(1, ...) reads the attribute as unsigned big-endian, so a modulus
                     // with its top bit set compares equal to the certificate's positive modulus.
@@ -502,6 +503,7 @@ namespace Org.Melrotor.MisaTo.PKCS11_proxy
                         MyPrivKey = (RSAPrivateKey)ii;
 						break;
                     }
+                    } catch { }
                 } 
 
                 //hay a pelo ( y clavos ), no todos los drivers informan del módulo
@@ -530,9 +532,9 @@ namespace Org.Melrotor.MisaTo.PKCS11_proxy
                 byte[] outt1 = s.Sign(data);
                 s.CloseSession();
 
-                // BitLength >> 3 rounds down, so a 2047-bit modulus gives 255 bytes; a longer
+                // (BitLength + 7) >> 3 rounds up, so a 2047-bit modulus gives 256 bytes; a longer
                 // driver result is cut to that many leading bytes.
-                int modulusLen = rsa.Modulus.BitLength >> 3;  //divide por ocho
+                int modulusLen = (rsa.Modulus.BitLength + 7) >> 3;  //divide por ocho
                 if (outt1.Length > modulusLen)
                 {
                     byte[] rensur = new byte[modulusLen];
