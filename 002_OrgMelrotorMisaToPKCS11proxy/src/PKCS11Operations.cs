@@ -94,9 +94,8 @@ namespace Org.Melrotor.MisaTo.PKCS11_proxy
             /// </summary>
             private static int globalPin = 1;
             /// <summary>
-            /// Lookup table from the static DoPin(int, ...) to a helper. Only Dispose touches it
-            /// here; no code shown adds to it, so that lookup finds only helpers placed here from
-            /// elsewhere.
+            /// Lookup table from the static DoPin(int, ...) to a helper. The constructor adds each
+            /// helper and Dispose removes it.
             /// </summary>
             private static Dictionary<int,PinHelper> pinHelpers = new Dictionary<int,PinHelper>();
             private int _npin;
@@ -113,6 +112,7 @@ namespace Org.Melrotor.MisaTo.PKCS11_proxy
             {
                 this.pinDelegate = pinDelegate;
                 this._npin = globalPin++;
+                pinHelpers[this._npin] = this;
             }
             /// <summary>
             /// Returns null when no delegate is set. Callers treat null or an empty string as the
