@@ -150,13 +150,13 @@ namespace Org.Melrotor.MisaTo.PKCS11_proxy
             return modules[nModule].priority;
         }
         /// <summary>
-        /// Always returns false, because the module's answer is discarded.
+        /// Returns the module's answer, or false if it cannot be obtained.
         /// </summary>
         public bool isPinActive(PKCS11Module.RefToken token)
         {
             try
             {
-                modules[token.idModule].isPinActive(token);
+                return modules[token.idModule].isPinActive(token);
             }
             catch(Exception e){ 
                 Log(e);
