@@ -165,6 +165,11 @@ namespace Actualizador {
         }
 
         private void check_finish(MyBackgroundWorker me) {
+            if (!isEmpty(exceptionMsg) || downloadUrl == null) {
+                MessageBox.Show(Lang.getString("An error happened during update process. Try again later."), Lang.getString("Operation failed"), MessageBoxButtons.OK);
+                label3.Text = Lang.getString("An error happened during update process. Can't complete the update process Try again later.");
+                return;
+            }
             label1.Text = Lang.getString("Update process required information obtained");
             pruebaDescarga();
         }
@@ -268,7 +273,7 @@ namespace Actualizador {
             long strLocalLenght = (long)list[1];
             long fileSize = (long)list[2];
 
-            PercentProgress = Convert.ToInt32((strLocalLenght * 100) / fileSize);
+            PercentProgress = fileSize > 0 ? Convert.ToInt32(Math.Min((strLocalLenght * 100) / fileSize, 100)) : 0;
             prgDownload.Value = PercentProgress;
             lblProgress.Text = "File: " + (i+1) + ".  " + strLocalLenght + " of " + fileSize + " (" + PercentProgress + "%)";
         }
@@ -318,7 +323,7 @@ namespace Actualizador {
 
             Exports.MoveFileEx(Path.GetTempPath() + comand, null, Exports.MoveFileFlags.MOVEFILE_DELAY_UNTIL_REBOOT);
 
-            string parametros = resolve_expression(param, Program.ht);
+            string parametros = resolve_expression(param ?? "", Program.ht);
             if (File.Exists(path)) {
                 if (Process.Start(path, parametros) == null) {
                     MessageBox.Show(Lang.getString("An error happened launching install process. Try again later."), Lang.getString("Operation failed"), MessageBoxButtons.OK);
