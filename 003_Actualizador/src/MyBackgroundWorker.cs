@@ -40,7 +40,8 @@ namespace Actualizador
             //La aplicación usa delegados
             else
                 NotifyRef(this);
-            mylock.Release(1);
+            if (args.UserState == mylock)
+                mylock.Release(1);
         }
 
         private MyBackgroundWorker() {
@@ -75,7 +76,7 @@ namespace Actualizador
 
         public void NotifyLock() {
             NotifyRef_cb = null;
-            this.ReportProgress(0);
+            this.ReportProgress(0, mylock);
             mylock.WaitOne();
         }
 
@@ -84,7 +85,7 @@ namespace Actualizador
             NotifyRef = null;
             NotifyRef_cb = cb;
             NotifyRef_obj = obj;
-            this.ReportProgress(0);
+            this.ReportProgress(0, mylock);
             mylock.WaitOne();
             NotifyRef = back_up;
         }
