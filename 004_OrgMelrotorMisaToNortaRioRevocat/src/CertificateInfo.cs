@@ -297,7 +297,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
             }
 
             //Clean validity flags
-            validity.delete(_CertValidity.CERT_NOT_YET_VALID | _CertValidity.CERT_EXPIRED | _CertValidity.CERT_PURPOSE_INVALID);
+            validity.delete(_CertValidity.OK | _CertValidity.CERT_NOT_YET_VALID | _CertValidity.CERT_EXPIRED | _CertValidity.CERT_PURPOSE_INVALID);
 
             DateTime d = refTime.ToUniversalTime();
 
