@@ -279,6 +279,10 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
                     foreach (DictionaryEntry attibEntry in atributoscoleccction)
                     {
                         DirectoryAttribute atribValue = (DirectoryAttribute)attibEntry.Value;
+                        if (!(atribValue[0] is byte[]))
+                        {
+                            continue;
+                        }
                         binaryResp = (byte[])atribValue[0];
                         try
                         {
