@@ -277,6 +277,8 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
                                 if (bc.PathLenConstraint != null)
                                     if (bc.PathLenConstraint.CompareTo(new BigInteger((i - 1).ToString())) < 0)
                                         return false;
+                            } else {
+                                return false;
                             }
                         }
                     } catch (Exception e) {
@@ -313,6 +315,9 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
 
             foreach (X509Certificate parent in allCertificates)
             {
+                if (alreadyFound != null && alreadyFound.Contains(CertSha1Id.Create(parent)))
+                    continue;
+
                 if (IsParent(x, parent, ref intregrityValid))
                 {
                     foundCert = parent;
