@@ -258,17 +258,22 @@ namespace Security.Tests.APIFirma
             Verified(Named("doc_" + Lang.getString("signed_by") + "_Juan_Prueba.txt.p7b"), "CAdES-T");
         }
 
-        [Fact]
-        public void WithoutTheTsaAndCancelIfBadTimeStampNothingIsLeft()
+        const string Factura = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<fe:Facturae xmlns:fe=\"http://www.facturae.gob.es/formato/Versiones/Facturaev3_2_2.xml\">"
+            + "<FileHeader><SchemaVersion>3.2.2</SchemaVersion></FileHeader></fe:Facturae>";
+
+        [Theory]
+        [InlineData("doc.txt", "Datos de prueba", "doc_{f}.txt.p7b")]
+        [InlineData("factura.xml", Factura, "factura_{f}.xsig")]
+        public void WithoutTheTsaAndCancelIfBadTimeStampNothingIsLeft(string input, string text, string output)
         {
             SignConfig sc = Config(ModoDeSalida.modeExpressionValues.DEFAULT, OperationType.Signature);
             sc.timeStampConfig.useTS = true;
             sc.timeStampConfig.cancelIfBadTimeStamp = true;
             sc.timeStampConfig.server = new TSAServerData("Caida", "http://127.0.0.1:" + TsaServer.FreePort() + "/tsa", "", "", false, false, true, null, "SHA256", false, true);
             Sign sign = new Sign();
-            sign.DoSign(sc, new DataToSign(Write("doc.txt", "Datos de prueba")));
+            sign.DoSign(sc, new DataToSign(Write(input, text)));
             Assert.Single(errors);
-            Assert.False(File.Exists(Named("doc_{f}.txt.p7b")));
+            Assert.False(File.Exists(Named(output)));
         }
 
         [Fact]
@@ -342,8 +347,7 @@ namespace Security.Tests.APIFirma
         public void FacturaeIsSignedAsXadesEpesOnceOnly()
         {
             SignConfig sc = Config(ModoDeSalida.modeExpressionValues.DEFAULT, OperationType.Signature);
-            Sign(sc, Write("factura.xml", "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<fe:Facturae xmlns:fe=\"http://www.facturae.gob.es/formato/Versiones/Facturaev3_2_2.xml\">"
-                + "<FileHeader><SchemaVersion>3.2.2</SchemaVersion></FileHeader></fe:Facturae>"));
+            Sign(sc, Write("factura.xml", Factura));
             string xsig = Named("factura_{f}.xsig");
             Verified(xsig, "XAdES");
 

@@ -307,10 +307,9 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 
 			XmlNode startPointer = getStartPointer(format, doc, mgr);
 			// With no start node, which happens when the data XPath matches zero or several nodes,
-			// the method returns without writing anything. The caller still reports FINISHED and
-			// OK.
+			// the method throws without writing anything.
 			if (startPointer == null) {
-				return;
+				throw new Exception("Imposible obtener el nodo de datos a firmar");
 			}
 
 			XmlAttribute attr;
@@ -730,8 +729,8 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 					cty = doc.CreateElement("etsi", "EncapsulatedTimeStamp", ETSI_URI);
 					// The timestamp covers the canonical bytes of the SignatureValue element, so
 					// it must be requested after the SignatureValue text is appended. If the
-					// time-stamp request does not return OK, EncapsulatedTimeStamp is still
-					// appended, but empty.
+					// time-stamp request does not return OK, the signature fails when
+					// cancelIfBadTimeStamp is set and is otherwise written without the timestamp.
 					byte[] signatureNode = new Canonicalization(Canonicalization.canonType.XML_COMM_C14N_20010315).DoCanonicalization(firmaNodo.SelectNodes(XMLUtilities.CompletePath(".")));
 					TimeStampEngine timeStEngine = new TimeStampEngine();
 					DataToSign dataTSR = new DataToSign(signatureNode);
@@ -739,6 +738,10 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 					TimeStampResponse response = timeStEngine.DoSignatureToTSR(sign, dataTSR, out rd);
 					if ((ResultDetailed.Result)rd == ResultDetailed.Result.OK) {
 						cty.AppendChild(doc.CreateTextNode(Convert.ToBase64String(response.TimeStampToken.GetEncoded(), Base64FormattingOptions.None)));
+					} else if (sign.timeStampConfig.cancelIfBadTimeStamp) {
+						throw new Exception("Error obteniendo el sello de tiempo");
+					} else {
+						usesTS = false;
 					}
 					propiedadesElementoFirmado.AppendChild(cty);
 				}
@@ -746,7 +749,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 				// UnsignedProperties is added to QualifyingProperties after all digests are
 				// computed. It is never covered by the SignedProperties reference, so adding it
 				// here does not invalidate the signature.
-				propiedadesElementoFirmado1.AppendChild(propiedadesElementoFirmado2);
+				if (usesTS) propiedadesElementoFirmado1.AppendChild(propiedadesElementoFirmado2);
 			}
 
 			XmlDeclaration xmldecl;
