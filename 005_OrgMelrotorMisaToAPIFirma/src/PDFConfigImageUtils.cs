@@ -177,7 +177,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
                             tp.AddImage(pdfImg, -pdfSize.Width, 0, 0, -pdfSize.Height, pdfSize.Width, pdfSize.Height);
                             break;
                         case 270:
-                            tp.AddImage(pdfImg, 0, pdfSize.Width, -pdfSize.Width, 0, pdfSize.Width, 0);
+                            tp.AddImage(pdfImg, 0, pdfSize.Height, -pdfSize.Width, 0, pdfSize.Width, 0);
                             break;
                     }
                 }
@@ -186,15 +186,11 @@ namespace Org.Melrotor.MisaTo.API_Firma
                     Org.Melrotor.MisaTo.NortaRio.fonts.FontUtil fontUtilParagraph = 
                         Org.Melrotor.MisaTo.NortaRio.fonts.FontUtil.getFontDefaultPath(
                             (Lang.getLanguage().requireExtendedFont || Org.Melrotor.MisaTo.NortaRio.fonts.FontUtil.getTextRequireExtendedFont(text)));
-                    // This expects fontUtilParagraph to be non-null, because getCodePage is called
-                    // on it unconditionally.
+                    // Without a font path iTextSharp's default font is used.
                     iTextSharp.text.pdf.BaseFont baseFont =
-                    iTextSharp.text.pdf.BaseFont.CreateFont(
-                        fontUtilParagraph != null
-                        ? fontUtilParagraph.getFontPath()
-                        : null,
-                        fontUtilParagraph.getCodePage(),
-                        true);
+                        fontUtilParagraph != null && fontUtilParagraph.getFontPath() != null
+                        ? iTextSharp.text.pdf.BaseFont.CreateFont(fontUtilParagraph.getFontPath(), fontUtilParagraph.getCodePage(), true)
+                        : iTextSharp.text.pdf.BaseFont.CreateFont();
 
                     baseFont.Subset = true;
 
