@@ -124,7 +124,8 @@ namespace Org.Melrotor.MisaTo.API_Firma {
 
 		private void make_enable()
 		{
-			cancel_disable();
+			if (disable_later) for_disable = false;
+			else cancel_disable();
 		
 			if (for_enable) return;		
 			for_enable = true;
