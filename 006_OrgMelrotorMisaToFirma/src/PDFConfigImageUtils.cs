@@ -89,9 +89,9 @@ namespace Org.Melrotor.MisaTo.Firma
 
             FontUtil fu = FontUtil.getFontDefaultPath(Lang.getLang().requireExtendedFont
                             || FontUtil.getTextRequireExtendedFont(text));
-            BaseFont unicodeFont = BaseFont.CreateFont(fu != null ? fu.getFontPath() : null,
-                            fu.getCodePage(),
-                            BaseFont.EMBEDDED);
+            BaseFont unicodeFont = fu != null && fu.getFontPath() != null
+                            ? BaseFont.CreateFont(fu.getFontPath(), fu.getCodePage(), BaseFont.EMBEDDED)
+                            : BaseFont.CreateFont();
             unicodeFont.Subset = true;
             iTextSharp.text.Font f = new iTextSharp.text.Font(unicodeFont, -1);
 
