@@ -254,14 +254,14 @@ namespace PDFVisor
         /// a la página virtual (según se establece con setPageDimensions())
         /// </summary>
         public void SetMinimumSelectionSize(Size value) {
-            if (this.min_x<0 || this.min_y<0){
+            if (value.Width<0 || value.Height<0){
                 throw new Exception("Valores negativos no permitidos");
             }
             this.min_x = value.Width;
             this.min_y = value.Height;
             //estima el tamaño mínimo mediante el factor virtual/real
-            this.min_real_x = (int)(this.min_x * (float)this.vpage_w/(float)this.page_w);
-            this.min_real_y = (int)(this.min_y * (float)this.vpage_h/(float)this.page_h);
+            this.min_real_x = this.vpage_w > 0 ? (int)(this.min_x * (float)this.page_w/(float)this.vpage_w) : this.min_x;
+            this.min_real_y = this.vpage_h > 0 ? (int)(this.min_y * (float)this.page_h/(float)this.vpage_h) : this.min_y;
         }
 
 
@@ -422,9 +422,9 @@ namespace PDFVisor
             {
                 return false;
             }
-            // The drag must span at least min_x by min_y control pixels. The press point must not
-            // lie right of the page or above it.
-            if (Math.Abs(x - push_x) < this.min_x || Math.Abs(y - push_y) < this.min_y || push_x > page_x + page_w || push_y < page_y)
+            // The drag must span at least min_real_x by min_real_y control pixels. The press point
+            // must not lie right of the page or above it.
+            if (Math.Abs(x - push_x) < this.min_real_x || Math.Abs(y - push_y) < this.min_real_y || push_x > page_x + page_w || push_y < page_y)
             {
                 return false;
             }
@@ -570,8 +570,10 @@ namespace PDFVisor
         /// </summary>
         void PdfViewControl_Resize(object sender, EventArgs e)
         {
-            // The Size property setter saves and restores the selection around this relayout.
+            // The selection is saved and restored around this relayout.
+            RelativeRectangle rr = this.getSelPosition();
             this.setPageDimensions(vpage_w, vpage_h);
+            this.setSelPosition(rr);
         }
 
         /// <summary>
