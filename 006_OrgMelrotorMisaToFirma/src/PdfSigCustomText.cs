@@ -131,7 +131,7 @@ namespace Org.Melrotor.MisaTo.Firma
                 do
                 {
                     new Macro().import(input);
-                    possibleMacro = textBoxCustomText.Text;
+                    possibleMacro = input;
                     PDFSignatureTextBuilder ptb;
                     // A clone, so setting the version for the preview leaves the caller's config
                     // unchanged.
