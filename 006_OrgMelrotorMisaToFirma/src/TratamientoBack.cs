@@ -43,26 +43,29 @@ namespace Org.Melrotor.MisaTo.Firma
         private void BackgroundWorker1_DoWork(Object sender, DoWorkEventArgs e)
         {
             // If Inicio throws, BackgroundWorker stores the exception in e.Error. Result keeps its
-            // old value (null on the first run), and Retorna is still called.
+            // old value (null on the first run), and the error is rethrown on completion instead of calling Retorna.
             Result = Inicio((Object)Param);
         }
         private void BackgroundWorker1_RunWorkerCompleted(Object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+                throw new InvalidOperationException(e.Error.Message, e.Error);
             Retorna((Object)Result);
         }
         private void BackgroundWorker1_ProgressChanged(Object sender, ProgressChangedEventArgs e)
         {
-            comunicacion(Pass);
+            Object[] estado = (Object[])e.UserState;
+            ((Comunica)estado[0])(estado[1]);
         }
         /// <summary>
-        /// Pass and comunicacion are single fields. A second Report before the first is delivered
-        /// overwrites both, so the first callback sees the later data.
+        /// Pass and comunicacion are single fields, but each report carries its own callback and
+        /// data in the progress user state, so a later Report does not change an earlier one.
         /// </summary>
         public void Report(Comunica funcion, Object O)
         {
             Pass = O;
             comunicacion = funcion;
-            BackgroundWorker1.ReportProgress(0);
+            BackgroundWorker1.ReportProgress(0, new Object[] { funcion, O });
         }
     }
 }
