@@ -60,9 +60,9 @@ namespace Org.Melrotor.MisaTo.NortaRio.Configuration
 				if (matrix_path == null)
 					InitializeMatrix();
 
-				// The key is replaced only when the current key is already in the table; if
-				// _keyRef is null, ContainsKey throws.
-				if (matrix_path.ContainsKey(_keyRef))
+				// The key is replaced only when the new key is in the table, or is null to clear
+				// it.
+				if (value == null || matrix_path.ContainsKey(value))
 					_keyRef = value; 
 			}
 		}
