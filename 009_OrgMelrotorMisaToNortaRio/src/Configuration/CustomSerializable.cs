@@ -28,7 +28,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Configuration {
         public static Object Serialize(Object o, XmlDocument doc) {
             Type t = o.GetType();
 
-            if (t.IsEnum) {
+            if (t.IsEnum && doc != null) {
                 XmlElement node = doc.CreateElement("enum");
                 XmlAttribute attr = doc.CreateAttribute("value");
                 attr.Value = Enum.GetName(t, o);
@@ -165,7 +165,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Configuration {
                 // count matches the list count.
                 foreach (Object e in (IList)o) {
                     XmlNode itemNode = doc.CreateElement("item");
-                    Object oItem = CustomSerializable.Serialize(e, doc);
+                    Object oItem = e == null ? null : CustomSerializable.Serialize(e, doc);
                     if (oItem is string) {
                         itemNode.InnerText = (string)oItem;
                     } else if (oItem is XmlNode) {
@@ -187,7 +187,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Configuration {
                         keyAttr.Value = (string)oKey;
                         itemNode.Attributes.Append(keyAttr);
 
-                        Object oItem = CustomSerializable.Serialize(e.Value, doc);
+                        Object oItem = e.Value == null ? null : CustomSerializable.Serialize(e.Value, doc);
                         if (oItem is string) {
                             itemNode.InnerText = (string)oItem;
                         } else if (oItem is XmlNode) {
@@ -406,7 +406,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Configuration {
 
                     return iDict;
                 case "enum":
-                    if (!knownType.IsEnum) {
+                    if (knownType == null || !knownType.IsEnum) {
                         return null;
                     }
                     try {
@@ -590,7 +590,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Configuration {
                     return Enum.ToObject(type, 0);
                 }
             }
-            if (staticTypes.Contains(type)) {
+            if (staticTypes.Contains(type) || type.Equals(typeof(bool))) {
                 return UnserializeAs(itemNode.InnerText, type);
             }
             if (typeof(IList).IsAssignableFrom(type)) {
