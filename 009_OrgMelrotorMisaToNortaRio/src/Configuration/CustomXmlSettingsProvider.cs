@@ -408,7 +408,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Configuration {
             // declaration.
             byte[] xml = Encoding.UTF8.GetBytes(doc.InnerXml);
             try {
-                if (this.ConfigurationPath == null) {
+                if (this.ConfigurationPath == null || this.readOnly) {
                     return;
                 }
 
