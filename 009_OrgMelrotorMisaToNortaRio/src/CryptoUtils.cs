@@ -49,13 +49,15 @@ namespace Org.Melrotor.MisaTo.NortaRio {
 				if(info.SignedAttributes != null) {
 					// The hashtable maps an OID to its Attribute, so an OID that is not in the
 					// table gives null here before AttrValues is read.
-					return ((Org.BouncyCastle.Asn1.Cms.Attribute)info.SignedAttributes.ToHashtable()[doi]).AttrValues.Count == 0 ? false : true;
+					Org.BouncyCastle.Asn1.Cms.Attribute attr = (Org.BouncyCastle.Asn1.Cms.Attribute)info.SignedAttributes.ToHashtable()[doi];
+					return attr != null && attr.AttrValues.Count != 0;
 				} else {
 					return false;
 				}
 			} else {
 				if(info.UnsignedAttributes != null) {
-					return ((Org.BouncyCastle.Asn1.Cms.Attribute)info.UnsignedAttributes.ToHashtable()[doi]).AttrValues.Count == 0 ? false : true;
+					Org.BouncyCastle.Asn1.Cms.Attribute attr = (Org.BouncyCastle.Asn1.Cms.Attribute)info.UnsignedAttributes.ToHashtable()[doi];
+					return attr != null && attr.AttrValues.Count != 0;
 				} else {
 					return false;
 				}
