@@ -415,6 +415,9 @@ namespace Org.Melrotor.MisaTo.NortaRio
                     // PSS verification needs the live engine, and the salt length is assumed to
                     // equal the hash size, e.g. 32 for SHA-256.
                     IDigest digestInternal = ((Digest)digest).getInternalDigest();
+                    if (digestInternal == null) {
+                        return false;
+                    }
                     // The salt length is assumed to equal the digest size; signatures made with a
                     // different salt length will fail to verify.
                     int nSalt = digestInternal.GetDigestSize();
