@@ -125,12 +125,12 @@ namespace Org.Melrotor.MisaTo.NortaRio
         }
 
         /// <summary>
-        /// Hashes only the raw OID, yet == can report equal for different OIDs that map to the same
-        /// digest. Such pairs land in different buckets, so hashed lookups may not find them.
+        /// Hashes the OID after mapping a signature OID to its digest OID, so instances that ==
+        /// reports equal share a hash code.
         /// </summary>
         public override int GetHashCode()
         {
-            return this.id.Id.GetHashCode();
+            return this.getEncryptionOIDAsDigestOID().GetHashCode();
         }
         public override bool Equals(Object obj)
         {
