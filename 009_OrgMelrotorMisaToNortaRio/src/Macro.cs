@@ -283,7 +283,7 @@ namespace Org.Melrotor.MisaTo.NortaRio {
 
         /// <summary>
         /// After a CS, drops one leading CRLF or LF. A fragment made only of that break adds
-        /// nothing, and skipped then keeps the value from before.
+        /// nothing, and skipped then counts the whole fragment.
         /// </summary>
         private void addStringFrag(StringBuilder sb, StringFrag stringFrag, bool skipNextLine, ref int skipped) {
             string cad = stringFrag.cad;
@@ -300,6 +300,7 @@ namespace Org.Melrotor.MisaTo.NortaRio {
                     }
                 }
                 if (cad.Length == nPos) {
+                    skipped = nPos;
                     return;
                 }
                 if (nPos > 0) {

@@ -29,6 +29,7 @@ namespace Security.Tests.NortaRio
         {
             Assert.Equal("Firma: Ana 3\r\nfin", Expand("Firma: ${NAME,\"Ana \",3}\n${CS}\nfin"));
             Assert.Equal("Firma: fin", Expand("Firma: ${EMPTY}\n${CS}\nfin"));
+            Assert.Equal("Firma: Ana 3\r\n\r\nfin", Expand("Firma: ${NAME,\"Ana \",3}\n${CS}\n${CS}\nfin"));
         }
     }
 }
