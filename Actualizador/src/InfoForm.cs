@@ -34,8 +34,8 @@ namespace Actualizador {
         public static String comand;
         public static String param;
 
-        private static String remoteDir;
-        private static String localDir;
+        private static String localPath;
+        private static String remoteUrl;
         private Stream strResponse;
         private Stream strLocal;
         private HttpWebRequest webRequest;
@@ -182,11 +182,11 @@ namespace Actualizador {
 
         public void dBack(MyBackgroundWorker me) {
             for (int i = 0; i < downloadUrl.Length; i++) {
-                localDir = downloadUrl[i];
-                remoteDir = Path.GetTempPath() + name[i];
+                remoteUrl = downloadUrl[i];
+                localPath = Path.GetTempPath() + name[i];
                 WebClient webClient = new WebClient();
                 try {
-                    webRequest = (HttpWebRequest)WebRequest.Create(localDir);
+                    webRequest = (HttpWebRequest)WebRequest.Create(remoteUrl);
                     webRequest.Proxy = Connection.defaultConnectionConfig.getWebProxy();
                     webRequest.Credentials = CredentialCache.DefaultCredentials;
 
@@ -194,7 +194,7 @@ namespace Actualizador {
                     long fileSize = webResponse.ContentLength;
 
                     strResponse = webResponse.GetResponseStream();
-                    strLocal = new FileStream(remoteDir, FileMode.Create, FileAccess.Write, FileShare.None);
+                    strLocal = new FileStream(localPath, FileMode.Create, FileAccess.Write, FileShare.None);
 
                     int bytesSize = 0;
                     byte[] downBuffer = new byte[1024*200];
@@ -237,7 +237,7 @@ namespace Actualizador {
                                     cancel = true;
                                 }
                                 webResponse.Close();
-                                webRequest = (HttpWebRequest)WebRequest.Create(localDir);
+                                webRequest = (HttpWebRequest)WebRequest.Create(remoteUrl);
                                 webRequest.Proxy = Connection.defaultConnectionConfig.getWebProxy();
                                 webRequest.Credentials = CredentialCache.DefaultCredentials;
                                 webRequest.AddRange((int)tosend, (int)fileSize - 1);
