@@ -421,7 +421,7 @@ namespace Org.Melrotor.MisaTo.NortaRio
                     // The salt length is assumed to equal the digest size; signatures made with a
                     // different salt length will fail to verify.
                     int nSalt = digestInternal.GetDigestSize();
-                    PssSigner signer = new PssSigner(new RsaBlindedEngine(), digestInternal, digestInternal, nSalt, (byte)0xbc);
+                    PssSigner signer = new PssSigner(new RsaBlindedEngine(), digestInternal, digestInternal, nSalt, PssSigner.TrailerImplicit);
                     signer.Init(false, (ICipherParameters)key);
                     return signer.VerifySignature(encryptedData);
                 } else if (key is ECPublicKeyParameters && digest is Digest) {

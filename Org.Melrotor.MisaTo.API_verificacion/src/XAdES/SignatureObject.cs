@@ -753,7 +753,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES {
                         // RSA-PSS uses the same digest for message and MGF1, a salt as long as the
                         // digest, and the implicit trailer. d already holds the canonicalised
                         // SignedInfo; Init does not reset it, and VerifySignature finishes it.
-                        verifier = new PssSigner(new RsaBlindedEngine(), d, d, digestSize, (byte)PssSigner.TrailerImplicit);
+                        verifier = new PssSigner(new RsaBlindedEngine(), d, d, digestSize, PssSigner.TrailerImplicit);
                         verifier.Init(false, param);
                         signatureOK = verifier.VerifySignature(signatureValue);
                         xmlSigner.SetMatch(signatureOK, digest, digest);
