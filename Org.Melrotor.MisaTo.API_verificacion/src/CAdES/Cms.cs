@@ -88,8 +88,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.CAdES {
 
         #region verificacion de match interna
         private void CheckInternalMatch() {
-            SignerInformationStore signers = originalCMS.GetSignerInfos();
-            CheckInternalMatch(signers);
+            CheckInternalMatch(originalCMS.GetSignerInfos());
         }
         private void CheckInternalMatch(SignerInformationStore sis) {
             foreach (SignerInformation si in sis.GetSigners()) {
@@ -396,11 +395,11 @@ namespace Org.Melrotor.MisaTo.API_verificacion.CAdES {
                         return;
                 }
                 Proc<FileDigestReference, BaseDigest, object, bool, BaseDigest> callback = new Proc<FileDigestReference, BaseDigest, object, bool, BaseDigest>(
-                   (fdr, cms, reference, isOk, cmsCompare) => {
+                   (fdr, digest, reference, isOk, digestCMP) => {
                        CmsSigner c = (CmsSigner)reference;
                        c.match.matchData = isOk;
-                       c.match.dataDigest = cms;
-                       c.match.dataDigestCMP = cmsCompare;
+                       c.match.dataDigest = digest;
+                       c.match.dataDigestCMP = digestCMP;
                    }
                    );
                 if (signers.Count > 0) {
@@ -440,8 +439,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.CAdES {
                     DigestsGroup<int> dg = new DigestsGroup<int>();
                     dg.addDigest(0, d1.digestAlg);
                     computePDFDigests(dg);
-                    bool found = dg[0].compare(d1);
-                    globalMatch = found;
+                    globalMatch = dg[0].compare(d1);
                     GlobalCmsDigest = d1;
                     GlobalCmsDigestCMP = dg[0];
                     return;
@@ -450,8 +448,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.CAdES {
                     DigestsGroup<int> dg = new DigestsGroup<int>();
                     dg.addDigest(0, d1.digestAlg);
                     computePDFDigests(dg);
-                    bool found = dg[0].compare(d1);
-                    globalMatch = found;
+                    globalMatch = dg[0].compare(d1);
                     GlobalCmsDigest = d1;
                     GlobalCmsDigestCMP = dg[0];
                     return;
@@ -490,10 +487,10 @@ namespace Org.Melrotor.MisaTo.API_verificacion.CAdES {
                 if (isTs) {
                     globalMatch = false;
                     Proc<FileDigestReference, BaseDigest, object, bool, BaseDigest> callback = new Proc<FileDigestReference, BaseDigest, object, bool, BaseDigest>(
-                        (fdr, ncms, reference, isOk, cmsCompare) => {
+                        (fdr, digest, reference, isOk, digestCMP) => {
                             Cms c = (Cms)reference;
                             c.globalMatch = isOk;
-                            c.GlobalCmsDigestCMP = cmsCompare;
+                            c.GlobalCmsDigestCMP = digestCMP;
                         });
                     FileDigestReference tsFileReference = new FileDigestReference(reference.reference.filePath);
                     MessageImprint messageImprint = tinfo.MessageImprint;

@@ -101,38 +101,37 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
         /// </summary>
         private bool CheckIfF64Valid(StreamReader sr)
         {
-            Boolean valid = false;
-            char[] reader = new char[10];
-            char pos = '\0';
+            char[] buffer = new char[10];
+            char c = '\0';
             do
             {
                 if (sr.EndOfStream)
                 {
 		    break;
                 }
-                int i = sr.Read(reader, 0, 1);
+                int i = sr.Read(buffer, 0, 1);
 		if (i == 0){
 		  return false;
 		}
-                pos = reader[0];
+                c = buffer[0];
             }
-            while ((pos == ' ') || (pos == '\t') || (pos == '\n') || (pos == '\r'));
+            while ((c == ' ') || (c == '\t') || (c == '\n') || (c == '\r'));
             // Whitespace only or an empty file counts as invalid.
             if (sr.EndOfStream)
             {
-                return valid;
+                return false;
             }
-            if (pos != '<')
+            if (c != '<')
             {
                 return false;
             }
             // Reads up to ten characters after '<'; a shorter read leaves the rest of the buffer
             // as nulls, and the first six are compared.
-            int j = sr.ReadBlock(reader, 0, reader.Length);
+            int j = sr.ReadBlock(buffer, 0, buffer.Length);
 	    if (j == 0){
 	      return false;
 	    }
-            String label = (new String(reader)).ToUpper();
+            String label = (new String(buffer)).ToUpper();
             if (label.Substring(0, 6) == "NOMFIC")
             {
                 return true;

@@ -149,8 +149,6 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
         long pem_max_line = PEM_MAX_LINE;
         const long PEM_MAX_LINE = 1000;
 
-        bool True = true;
-
         bool beforeBegin = true;
         bool beforeEnd = false;
         long lines_processed_before = 0;
@@ -255,15 +253,15 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
 
             byte c;
             int readed = 0;
-            int True = 0;
+            int next = 0;
             int readIndex = offset;
 
             do
             {
-                True = s.ReadByte();
-                if (True == -1) break;
+                next = s.ReadByte();
+                if (next == -1) break;
 
-                c = (byte)True;
+                c = (byte)next;
 
                 buffer[readIndex++] = c;
                 readed++;
@@ -373,7 +371,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
                     }
                 }
             }
-            while (True);
+            while (true);
 
             // A read that returns nothing marks the end, so the next call throws.
             if (toReturn == 0) endNotified = true;

@@ -113,10 +113,10 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
 
                 //Documento.docx vs Documento new.docx
                 //documento.docx.md5 vs documento.docx
-                List<string> psif = NortaRio.SpecialExtensions.signExtensionsWOPDF;
+                List<string> signExtensions = NortaRio.SpecialExtensions.signExtensionsWOPDF;
                 // Names that share a stem match only if they differ and the document's extension
                 // is not in the signature extension list.
-                if (nombre_m2.Equals(nombre_f2) && !nombre_f.Equals(nombre_m) && !psif.Contains(getExtension(nombre_m)))
+                if (nombre_m2.Equals(nombre_f2) && !nombre_f.Equals(nombre_m) && !signExtensions.Contains(getExtension(nombre_m)))
                 {
                     return true;
                 }

@@ -343,7 +343,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
                         }
                         SignerIdentifier SIDsd = GetSignerIdentifier((X509Certificate)chain[0]);
                         AlgorithmIdentifier aie1 = new AlgorithmIdentifier(
-                            new DerObjectIdentifier("1.3.14.3.2.26"));
+                            OiwObjectIdentifiers.IdSha1);
                         AlgorithmIdentifier aie2 = new AlgorithmIdentifier(
                             OiwObjectIdentifiers.Sha1WithRsa);
                         Asn1OctetString octetString = (Asn1OctetString)Asn1Object.FromByteArray(pdfContents.GetBytes());

@@ -160,7 +160,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES
             Stream stream = (Stream)transform.GetOutput(typeof(Stream));
             if (stream.Length > MAX_TOTAL_OBJECT) return null;
             byte[] ret = new byte[stream.Length];
-            stream.Read(ret, 0, (int)ret.Length);
+            stream.Read(ret, 0, ret.Length);
             stream.Close();
             return ret;
         }

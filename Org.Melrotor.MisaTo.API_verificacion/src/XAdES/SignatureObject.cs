@@ -154,14 +154,14 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES {
         /// </summary>
         private void GetTSInfo() {
             try {
-                String exsNS, oasisNS = "", extNS;
+                String oasisNS = "", extNS;
                 //---<Extensions> element---
                 if (this.reference.nsUtil.extensionNS.Count > 0)
                 {
                     extNS = reference.nsUtil.extensionNS[0].name + ":";
                     if (extNS == ":")
                     {
-                        exsNS = "";
+                        extNS = "";
                     }
                 }
                 //---<Oasis> element---
@@ -232,8 +232,8 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES {
                             return;
                         }
 
-                        XmlNode nHashAlgorithm = nContent.SelectSingleNode("./@MimeType", this.nsMgr);
-                        if (nHashAlgorithm != null) aFirmaCase.mimeType = nHashAlgorithm.Value;
+                        XmlNode nMimeType = nContent.SelectSingleNode("./@MimeType", this.nsMgr);
+                        if (nMimeType != null) aFirmaCase.mimeType = nMimeType.Value;
 
                         aFirmaCase.isAttachedContent = true;
                         // A MimeType starting with "hash/" means CONTENT holds a digest of an
@@ -338,7 +338,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES {
                     foreach (FileDigestReference fdr in xmlSpecialCase.lfdr) {
                         // Every file reference of the special case reports back through the same
                         // callback.
-                        fdr.callback = (Proc<FileDigestReference, NortaRio.BaseDigest, Object, bool, NortaRio.BaseDigest>)do4xmlSpecialCase;
+                        fdr.callback = do4xmlSpecialCase;
                     }
                 // The back reference lets the callback reach this signature's signer.
                 xmlSpecialCase.reference = this;
@@ -582,10 +582,10 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES {
         private void UpdateInformation() {
             XAdESMatch xm = xmlSigner.getXmlMatch();
             Proc <FileDigestReference, NortaRio.BaseDigest, Object, bool, NortaRio.BaseDigest> fdrCallBack = (
-                    FileDigestReference fdr, NortaRio.BaseDigest ncms, Object reference, bool isOk, NortaRio.BaseDigest cmsCompare) => { XAdESSigner x = ((XAdESSigner)reference); 
+                    FileDigestReference fdr, NortaRio.BaseDigest digest, Object reference, bool isOk, NortaRio.BaseDigest digestCMP) => { XAdESSigner x = ((XAdESSigner)reference); 
                 try {
                     
-                    xmlSigner.SetMatch(isOk, (Digest)ncms, (Digest)cmsCompare);
+                    xmlSigner.SetMatch(isOk, (Digest)digest, (Digest)digestCMP);
                     if (isOk) {
                         x.getXmlMatch().externalFoundObjects++;
                         XAdESMatch.AddState(ref x.getXmlMatch().externalObjects, isOk);
@@ -817,14 +817,14 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES {
                 }
             } else {
                 //Use WS-Security token reference
-                String wsPrefix = XMLUtilities.GetPrefix(origNsList, "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
+                String wsPrefix = XMLUtilities.GetPrefix(origNsList, NameSpacesUtil.wsseUri);
                 nodes = wsPrefix == null ? null : node.SelectNodes("./" + myPrefix + "KeyInfo/" + wsPrefix + ":SecurityTokenReference/" + wsPrefix + ":Reference", nsMgr);
                 if (nodes != null && nodes.Count > 0) {
                     XmlNode data = nodes[0];
                     XmlAttribute att = XMLUtilities.GetGenericAttribute(data, "uri");
                     String id = XMLUtilities.GetIdFromLocalUri(att.Value);
                     XmlNode dataRef = XMLUtilities.getNode4Uri(att.Value, data.OwnerDocument);
-                    if (dataRef.NamespaceURI == "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd") {
+                    if (dataRef.NamespaceURI == NameSpacesUtil.wsseUri) {
                         att = XMLUtilities.GetGenericAttribute(dataRef, "EncodingType", false);
                         if (att != null) {
                             // Only a Base64Binary token is parsed as a certificate.

@@ -35,7 +35,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES
         /// <summary>
         /// The first node of the set, where the transform takes its context from.
         /// </summary>
-        protected XmlNode getNodeList(XmlNodeList xnl)
+        protected XmlNode getFirstNode(XmlNodeList xnl)
         {
             if (xnl == null || xnl.Count == 0) return null;
             return xnl[0];

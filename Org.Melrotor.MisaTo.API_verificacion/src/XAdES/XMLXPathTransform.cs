@@ -74,7 +74,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES
             if (xnl.getNodeList().Count == 0)
                 return xnl;
             
-            XmlNode firstNode = getNodeList(xnl.getNodeList());
+            XmlNode firstNode = getFirstNode(xnl.getNodeList());
              
            
             XmlDsigXPathTransformAlt transformXPath = new XmlDsigXPathTransformAlt();

@@ -146,8 +146,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES.MS
             XmlWriter wr = XmlWriter.Create(sb);
 
             this[0].OwnerDocument.Save(wr);
-            byte[] buf = new UTF8Encoding(false).GetBytes(sb.ToString());
-            return buf;
+            return new UTF8Encoding(false).GetBytes(sb.ToString());
         }
     }
 }
