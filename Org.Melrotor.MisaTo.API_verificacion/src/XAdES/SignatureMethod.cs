@@ -36,7 +36,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES
 				"http://www.w3.org/2007/05/xmldsig-more#md2-rsa-MGF1",
 				new SignatureConf(
 					PkcsObjectIdentifiers.IdMgf1,
-					PkcsObjectIdentifiers.MD2, PaddingType.MFG1
+					PkcsObjectIdentifiers.MD2, PaddingType.MGF1
 					)
 			},
 			{
@@ -44,7 +44,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES
 				new SignatureConf(
 					PkcsObjectIdentifiers.IdMgf1,
 					PkcsObjectIdentifiers.MD5,
-					PaddingType.MFG1
+					PaddingType.MGF1
 					)
 			},
 			{
@@ -52,7 +52,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES
 				new SignatureConf(
 					PkcsObjectIdentifiers.IdMgf1,
 					OiwObjectIdentifiers.IdSha1,
-					PaddingType.MFG1
+					PaddingType.MGF1
 					)
 			},
 			{
@@ -60,7 +60,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES
 				new SignatureConf(
 					PkcsObjectIdentifiers.IdMgf1,
 					NistObjectIdentifiers.IdSha224,
-					PaddingType.MFG1
+					PaddingType.MGF1
 					)
 			},
 			{
@@ -68,7 +68,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES
 				new SignatureConf(
 					PkcsObjectIdentifiers.IdMgf1,
 					NistObjectIdentifiers.IdSha256,
-					PaddingType.MFG1
+					PaddingType.MGF1
 					)
 			},
 			{
@@ -76,7 +76,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES
 				new SignatureConf(
 					PkcsObjectIdentifiers.IdMgf1,
 					NistObjectIdentifiers.IdSha384,
-					PaddingType.MFG1
+					PaddingType.MGF1
 					)
 			},
 			{
@@ -84,7 +84,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES
 				new SignatureConf(
 					PkcsObjectIdentifiers.IdMgf1,
 					NistObjectIdentifiers.IdSha512,
-					PaddingType.MFG1
+					PaddingType.MGF1
 					)
 			},
 			{
@@ -191,7 +191,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES
 
 		public enum PaddingType
         {
-            PKCS1, MFG1, None
+            PKCS1, MGF1, None
         }
 
 		public enum SignatureType

@@ -746,7 +746,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.XAdES {
                         if (di.AlgorithmID.ObjectID.Id != sig.signatureConf.digestAlgorithm.Id) return; /*Not coincidences with algorithms, so not necessary to continue*/
                         signatureOK = XMLUtilities.CompareArray(digest.getHash(), di.GetDigest());
                         xmlSigner.SetMatch(signatureOK, digest, Digest.FromPrecalculatedData(di.AlgorithmID.ObjectID, di.GetDigest()));
-                    } else if (sig.signatureConf.paddingType == SignatureMethod.PaddingType.MFG1) {
+                    } else if (sig.signatureConf.paddingType == SignatureMethod.PaddingType.MGF1) {
                         ISigner verifier;
                         IDigest d = digest.getInternalDigest();
                         int digestSize = d.GetDigestSize();
