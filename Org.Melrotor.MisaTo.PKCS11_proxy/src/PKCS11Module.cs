@@ -45,12 +45,12 @@ namespace Org.Melrotor.MisaTo.PKCS11_proxy
 
         public static bool allowAlreadyInitializatedUse = false;
 
-        public class PCKS11Exception : Exception {
+        public class PKCS11Exception : Exception {
 		    public ErrorCode code;
-		    public PCKS11Exception(String Message) : base(Message) {
+		    public PKCS11Exception(String Message) : base(Message) {
 		    }
       
-		    public PCKS11Exception(String Message, ErrorCode code) : base(Message) {
+		    public PKCS11Exception(String Message, ErrorCode code) : base(Message) {
                 this.code = code;
             }
 		    public enum ErrorCode {
@@ -312,11 +312,11 @@ namespace Org.Melrotor.MisaTo.PKCS11_proxy
                     try
                     {
                         certPkcs11 objc = new certPkcs11();
-                        X509PublicKeyCertificate m = ii as X509PublicKeyCertificate;
+                        X509PublicKeyCertificate certCard = ii as X509PublicKeyCertificate;
                         X509CertificateParser certParser = new X509CertificateParser();
                         // Objects that are not X.509 certificates, or fail to parse, throw here
                         // and are skipped by the empty catch.
-                        objc.cert = certParser.ReadCertificate(m.Value.Encode());
+                        objc.cert = certParser.ReadCertificate(certCard.Value.Encode());
                         ByteArrayAttribute label = P11Object.ReadAttribute(s, ii.HObj, new ByteArrayAttribute(CKA.CKA_LABEL));
                         objc.label = label;
                         ByteArrayAttribute id = P11Object.ReadAttribute(s, ii.HObj, new ByteArrayAttribute(CKA.CKA_ID));                        
@@ -339,13 +339,13 @@ namespace Org.Melrotor.MisaTo.PKCS11_proxy
                         s.FindObjectsFinal();
                         foreach (P11Object ii in objs2)
                         {
-                            ByteArrayAttribute label = P11Object.ReadAttribute(s, ii.HObj, new ByteArrayAttribute(CKA.CKA_ID));
+                            ByteArrayAttribute keyId = P11Object.ReadAttribute(s, ii.HObj, new ByteArrayAttribute(CKA.CKA_ID));
                             foreach (KeyValuePair<X509Certificate, certPkcs11> cert in ret)
                             {
                                 // Each certificate is paired with at most one private key; the
                                 // first certificate whose CKA_ID equals the key's CKA_ID wins, and
                                 // later keys with the same id are ignored.
-                                if (!temp.ContainsKey(cert.Key) && CryptoUtils.CompareArray(label.Value, cert.Value.id.Value))
+                                if (!temp.ContainsKey(cert.Key) && CryptoUtils.CompareArray(keyId.Value, cert.Value.id.Value))
                                 {
                                     temp.Add(cert.Key, cert.Value);
 									break;
@@ -537,9 +537,9 @@ namespace Org.Melrotor.MisaTo.PKCS11_proxy
                 int modulusLen = (rsa.Modulus.BitLength + 7) >> 3;  //divide por ocho
                 if (outt1.Length > modulusLen)
                 {
-                    byte[] rensur = new byte[modulusLen];
-                    Array.Copy(outt1, 0, rensur, 0, modulusLen);
-                    outt1 = rensur;
+                    byte[] truncated = new byte[modulusLen];
+                    Array.Copy(outt1, 0, truncated, 0, modulusLen);
+                    outt1 = truncated;
                 }
 
 

@@ -89,11 +89,11 @@ namespace Org.Melrotor.MisaTo.PKCS11_proxy
                     {
                         return bres;
                     }
-                    Dictionary<X509Certificate, PKCS11Module.certPkcs11> cez = (Dictionary<X509Certificate, PKCS11Module.certPkcs11>)bres.data;
-                    if (cez != null && cez.Count > 0)
+                    Dictionary<X509Certificate, PKCS11Module.certPkcs11> certs = (Dictionary<X509Certificate, PKCS11Module.certPkcs11>)bres.data;
+                    if (certs != null && certs.Count > 0)
                     {
                         List<byte[]> _ret = new List<byte[]>();
-                        foreach (KeyValuePair<X509Certificate, PKCS11Module.certPkcs11> entry in cez)
+                        foreach (KeyValuePair<X509Certificate, PKCS11Module.certPkcs11> entry in certs)
                         {
                             // Certificates are sent as DER bytes because the Bouncy Castle objects
                             // are not passed across the boundary.
