@@ -751,15 +751,14 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
                     GeneralName[] names = ((GeneralNames)dp.DistributionPointName.Name).GetNames();
                     for (int j = 0; j < names.Length; j++)
                     {
-                        // GeneralName tag 6 is uniformResourceIdentifier, added as a CRL to
-                        // download.
-                        if (names[j].TagNo == 6)
+                        // A URI is added as a CRL to download.
+                        if (names[j].TagNo == GeneralName.UniformResourceIdentifier)
                         {
                             DerStringBase dbs = (DerStringBase)names[j].Name;
 
                             listHTTPCRL.Add(new CRLRevocationInfo(dbs.GetString()));
                         }
-                        else if (names[j].TagNo == 4)
+                        else if (names[j].TagNo == GeneralName.DirectoryName)
                         {
                             String derName = X509Name.GetInstance(names[j].Name).ToString();
                             listLDAPCRL.Add(new CRLRevocationInfo(derName, true));

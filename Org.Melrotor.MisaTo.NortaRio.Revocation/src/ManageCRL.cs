@@ -72,8 +72,8 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
             }
             // Load all revoked certificates
             X509CrlEntry[] certscrl = new X509CrlEntry[crl.GetRevokedCertificates().Count];           
-            IEnumerable alias = (IEnumerable)crl.GetRevokedCertificates();
-            IEnumerator ien = alias.GetEnumerator();
+            IEnumerable revokedEntries = crl.GetRevokedCertificates();
+            IEnumerator ien = revokedEntries.GetEnumerator();
             int x = 0;
             while (ien.MoveNext())
             {

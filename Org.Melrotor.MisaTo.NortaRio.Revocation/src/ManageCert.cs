@@ -511,7 +511,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
                     CertificateInfo ci;
                     if (i == 0)
                     {
-                        ci = ci = new CertificateInfo(mainCert, parentCert, mcc.ChainElements[i].Certificate, this.certificateWithKey,_checker);
+                        ci = new CertificateInfo(mainCert, parentCert, mcc.ChainElements[i].Certificate, this.certificateWithKey,_checker);
                     }
                     else
                     {
@@ -1218,7 +1218,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
 
                 Org.BouncyCastle.Asn1.Cms.Attribute att = new Org.BouncyCastle.Asn1.Cms.Attribute(
                     CryptoUtils.OID.getDOI("revocationInfoArchival"),
-                    new DerSet((Asn1Encodable)seq.ToAsn1Object()));
+                    new DerSet(seq.ToAsn1Object()));
                 return att;
             }
             catch (Exception ex)
@@ -1318,7 +1318,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
 
                 Org.BouncyCastle.Asn1.Cms.Attribute att = new Org.BouncyCastle.Asn1.Cms.Attribute(
                     CryptoUtils.OID.getDOI("certificateRefs"),
-                    new DerSet((Org.BouncyCastle.Asn1.Asn1Encodable)v.ToAsn1Object()));
+                    new DerSet(v.ToAsn1Object()));
                 return att;
             }
             catch (Exception)
@@ -1382,7 +1382,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
 
                 Org.BouncyCastle.Asn1.Cms.Attribute att = new Org.BouncyCastle.Asn1.Cms.Attribute(
                     CryptoUtils.OID.getDOI("revocationRefs"),
-                    new DerSet((Org.BouncyCastle.Asn1.Asn1Encodable)v.ToAsn1Object()));
+                    new DerSet(v.ToAsn1Object()));
                 return att;
             }
             catch (Exception)
@@ -1407,7 +1407,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
 
                 Org.BouncyCastle.Asn1.Cms.Attribute att = new Org.BouncyCastle.Asn1.Cms.Attribute(
                     CryptoUtils.OID.getDOI("certificateValues"),
-                    new DerSet((Org.BouncyCastle.Asn1.Asn1Encodable)v.ToAsn1Object()));
+                    new DerSet(v.ToAsn1Object()));
                 return att;
             }
             catch (Exception)
@@ -1471,7 +1471,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
 
                 Org.BouncyCastle.Asn1.Cms.Attribute att = new Org.BouncyCastle.Asn1.Cms.Attribute(
                     CryptoUtils.OID.getDOI("revocationValues"),
-                    new DerSet((Org.BouncyCastle.Asn1.Asn1Encodable)v.ToAsn1Object()));
+                    new DerSet(v.ToAsn1Object()));
                 return att;
             }
             catch (Exception)

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Org.Melrotor.MisaTo.NortaRio.Revocation;
 using Org.BouncyCastle.Ocsp;
-using OcspRespGenerator = Org.BouncyCastle.Ocsp.OCSPRespGenerator;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.X509;
 using Org.BouncyCastle.Asn1.X509;
@@ -230,7 +229,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
             // We verify basic status OK status
             switch (r.Status)
             {
-                case OcspRespGenerator.Successful:  // Both are correct. We verify the response
+                case OCSPRespGenerator.Successful:  // Both are correct. We verify the response
                     // Basic verifications
                     // Response value verification
                     ri.serverInfo = ServerRevocationInformation.ok; 
@@ -356,23 +355,23 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
                     }
                     break;
 
-                case OcspRespGenerator.MalformedRequest: // Malformed request
+                case OCSPRespGenerator.MalformedRequest: // Malformed request
                     ri.serverInfo = ServerRevocationInformation.compromised_data;
                     break;
 
-                case OcspRespGenerator.InternalError: // Internal error
+                case OCSPRespGenerator.InternalError: // Internal error
                     ri.serverInfo = ServerRevocationInformation.server_unknown;
                     break;
 
-                case OcspRespGenerator.TryLater:                    
+                case OCSPRespGenerator.TryLater:                    
                     ri.serverInfo = ServerRevocationInformation.overloaded_server;
                     break;
 
-                case OcspRespGenerator.SigRequired: // Signature required
+                case OCSPRespGenerator.SigRequired: // Signature required
                     ri.serverInfo = ServerRevocationInformation.bad_authenticated_server;
                     break;
 
-                case OcspRespGenerator.Unauthorized: // Unauthorized                    
+                case OCSPRespGenerator.Unauthorized: // Unauthorized                    
                     ri.serverInfo = ServerRevocationInformation.bad_authenticated_server;
                     break;
 

@@ -2,7 +2,6 @@ using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.Ocsp;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Ocsp;
-using OcspRespGenerator = Org.BouncyCastle.Ocsp.OCSPRespGenerator;
 using Org.BouncyCastle.X509;
 using System;
 
@@ -64,7 +63,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Revocation
             Org.BouncyCastle.Ocsp.CertificateID cID = new Org.BouncyCastle.Ocsp.CertificateID(CertID);
 
             String pk = Convert.ToBase64String(Org.BouncyCastle.X509.SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(info.father.GetPublicKey()).PublicKeyData.GetBytes());
-            Org.BouncyCastle.Ocsp.OcspResp r = new OcspResp(new OcspResponse(new OcspResponseStatus(OcspRespGenerator.Successful),
+            Org.BouncyCastle.Ocsp.OcspResp r = new OcspResp(new OcspResponse(new OcspResponseStatus(OCSPRespGenerator.Successful),
                 new ResponseBytes(OcspObjectIdentifiers.PkixOcspBasic, new DerOctetString(resp.ToAsn1Object()))));
 
                     
