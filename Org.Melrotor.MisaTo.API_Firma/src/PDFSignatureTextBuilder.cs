@@ -353,22 +353,22 @@ namespace Org.Melrotor.MisaTo.API_Firma
                     string labelToAppend = null;
 
                     bool addToReplacedEl = true;
-                    bool allowShort = false;
+                    bool complete = false;
                     switch (elem.name)
                     {
                         case "CA":
                             {
                                 toAppend = myref.nameRootCA;
-                                allowShort = false;
+                                complete = false;
                                 // Parameter 1 equal to 1 sets the flag that is passed as complete,
                                 // so it asks for the full DN rather than the simple name.
                                 if (elem.parameters.Count >= 2 && elem.parameters[1].isInt() && elem.parameters[1].getValueAsInt() == 1)
                                 {
-                                    allowShort = true;
+                                    complete = true;
                                 }
                                 if (Org.Melrotor.MisaTo.NortaRio.Utils.isEmpty(toAppend))
                                 {
-                                    toAppend = myref.getNameCAFromMgr(allowShort);
+                                    toAppend = myref.getNameCAFromMgr(complete);
                                 }
                                 labelToAppend = Lang.getString("Certificate root CA") + ": ";
                             }
@@ -376,14 +376,14 @@ namespace Org.Melrotor.MisaTo.API_Firma
                         case "ISSUER":
                             {
                                 toAppend = myref.nameIssuerCA;
-                                allowShort = false;
+                                complete = false;
                                 if (elem.parameters.Count >= 2 && elem.parameters[1].isInt() && elem.parameters[1].getValueAsInt() == 1)
                                 {
-                                    allowShort = true;
+                                    complete = true;
                                 }
                                 if (Org.Melrotor.MisaTo.NortaRio.Utils.isEmpty(toAppend))
                                 {
-                                    toAppend = myref.getNameCAIssuerFromMgr(allowShort);
+                                    toAppend = myref.getNameCAIssuerFromMgr(complete);
                                 }
                                 labelToAppend = Lang.getString("Certificate issuer CA") + ": ";
                             }
@@ -487,14 +487,14 @@ namespace Org.Melrotor.MisaTo.API_Firma
                         case "SIGNER":
                             {
                                 toAppend = myref.nameCert;
-                                allowShort = false;
+                                complete = false;
                                 if (elem.parameters.Count >= 2 && elem.parameters[1].isInt() && elem.parameters[1].getValueAsInt() == 1)
                                 {
-                                    allowShort = true;
+                                    complete = true;
                                 }
                                 if (Org.Melrotor.MisaTo.NortaRio.Utils.isEmpty(toAppend))
                                 {
-                                    toAppend = myref.getNameCertFromMgr(allowShort);
+                                    toAppend = myref.getNameCertFromMgr(complete);
                                 }
                                 labelToAppend = Lang.getString("Digitally signed by") + ": ";
                             }

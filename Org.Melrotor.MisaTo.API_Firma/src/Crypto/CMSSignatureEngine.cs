@@ -332,15 +332,15 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 		/// </summary>
 		private byte[] cryptHashCng(string algName, byte[] hash, X509Certificate2 x509Certificate2) {
 			try {
-				Assembly GetSimAss = Assembly.LoadFrom(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\CryptoCNG.dll");
-				var cngKey = GetSimAss.GetType("Security.Cryptography.X509Certificates.X509Certificate2ExtensionMethods").GetMethod("GetCngPrivateKey", BindingFlags.Static | BindingFlags.Public, null, new[] { typeof(X509Certificate2) }, null).Invoke(null, new[] { x509Certificate2 });
+				Assembly cryptoCngAssembly = Assembly.LoadFrom(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\CryptoCNG.dll");
+				var cngKey = cryptoCngAssembly.GetType("Security.Cryptography.X509Certificates.X509Certificate2ExtensionMethods").GetMethod("GetCngPrivateKey", BindingFlags.Static | BindingFlags.Public, null, new[] { typeof(X509Certificate2) }, null).Invoke(null, new[] { x509Certificate2 });
 				if (cngKey == null) {
 					return null;
 				}
 				Type systemcngKey = null;
 				// CngKey and CngAlgorithm are looked up in the assemblies CryptoCNG.dll
 				// references, since the CNG constructor and SignHash need those exact types.
-				foreach (var cada in GetSimAss.GetReferencedAssemblies()) {
+				foreach (var cada in cryptoCngAssembly.GetReferencedAssemblies()) {
 					systemcngKey = Assembly.Load(cada).GetType("System.Security.Cryptography.CngKey");
 					if (systemcngKey != null) {
 						break;
@@ -348,10 +348,10 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 				}
 			
 
-				var RSAcng = GetSimAss.GetType("Security.Cryptography.RSACng").GetConstructor(BindingFlags.Instance | BindingFlags.Public, null, new[] { systemcngKey}, null).Invoke(new[]  { cngKey });
+				var RSAcng = cryptoCngAssembly.GetType("Security.Cryptography.RSACng").GetConstructor(BindingFlags.Instance | BindingFlags.Public, null, new[] { systemcngKey}, null).Invoke(new[]  { cngKey });
 
 				Type systemCngAlgoritm = null;
-				foreach (var cada in GetSimAss.GetReferencedAssemblies()) {
+				foreach (var cada in cryptoCngAssembly.GetReferencedAssemblies()) {
 					systemCngAlgoritm = Assembly.Load(cada).GetType("System.Security.Cryptography.CngAlgorithm");
 					if (systemCngAlgoritm != null) {
 						break;
@@ -362,8 +362,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 
 				
 
-				var ghhh = (byte[])(RSAcng.GetType().GetMethod("SignHash", BindingFlags.Instance | BindingFlags.Public, null, new[] { hash.GetType(), systemCngAlgoritm }, null).Invoke(RSAcng, new object[] { hash, auxAlg }));
-				return ghhh;
+				return (byte[])(RSAcng.GetType().GetMethod("SignHash", BindingFlags.Instance | BindingFlags.Public, null, new[] { hash.GetType(), systemCngAlgoritm }, null).Invoke(RSAcng, new object[] { hash, auxAlg }));
 			} catch (Exception) {
 			}
 			return null;
@@ -472,22 +471,22 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 					{
 						X509Certificate signcert = mgr.BC;
 
-						string oidAux = sign.signAlgorithm;
+						string digestName = sign.signAlgorithm;
 
 						// SHA-1 uses the ESS SigningCertificate attribute; every other algorithm
 						// uses SigningCertificateV2, which carries the algorithm identifier.
-						if (oidAux == "SHA1") {
-							Digest dest = Digest.FromData(DigestAlgorithm.FromName(oidAux), signcert.GetEncoded());
+						if (digestName == "SHA1") {
+							Digest dest = Digest.FromData(DigestAlgorithm.FromName(digestName), signcert.GetEncoded());
 							IssuerSerial ise = new IssuerSerial(new GeneralNames(new GeneralName(PrincipalUtilities.GetIssuerX509Principal(signcert))), new DerInteger(signcert.SerialNumber));
 							Org.BouncyCastle.Asn1.Ess.SigningCertificate sc = new Org.BouncyCastle.Asn1.Ess.SigningCertificate(new Org.BouncyCastle.Asn1.Ess.EssCertID(dest.getHash(), ise));
 
 							Attribute aa = new Attribute(CryptoUtils.OID.getDOI("signingCertificate"), new DerSet(sc.ToAsn1Object()));
 							firmados.Add(CryptoUtils.OID.getDOI("signingCertificate"), aa);
 						}else {
-							Digest dest = Digest.FromData(DigestAlgorithm.FromName(oidAux), signcert.GetEncoded());
+							Digest dest = Digest.FromData(DigestAlgorithm.FromName(digestName), signcert.GetEncoded());
 							IssuerSerial ise = new IssuerSerial(new GeneralNames(new GeneralName(PrincipalUtilities.GetIssuerX509Principal(signcert))), new DerInteger(signcert.SerialNumber));
 
-							Org.BouncyCastle.Asn1.Ess.EssCertIDv2 essAux = new Org.BouncyCastle.Asn1.Ess.EssCertIDv2( new AlgorithmIdentifier(CryptoUtils.getDigestOid(oidAux)), dest.getHash(), ise);
+							Org.BouncyCastle.Asn1.Ess.EssCertIDv2 essAux = new Org.BouncyCastle.Asn1.Ess.EssCertIDv2( new AlgorithmIdentifier(CryptoUtils.getDigestOid(digestName)), dest.getHash(), ise);
 							Org.BouncyCastle.Asn1.Ess.SigningCertificateV2 sigV2 = new Org.BouncyCastle.Asn1.Ess.SigningCertificateV2(new Org.BouncyCastle.Asn1.Ess.EssCertIDv2[] { essAux });
 
 							Attribute aa = new Attribute(CryptoUtils.OID.getDOI("signingCertificateV2"), new DerSet(sigV2.ToAsn1Object()));
@@ -684,7 +683,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 					}
 
 					CmsProcessable payload = null;
-					bool detachedAux = true;
+					bool encapsulate = true;
 					if (!data.IsStream()) {
 						payload = new CmsProcessableByteArray(data.GetData());
 					} else {
@@ -696,7 +695,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 							// A stream without useDigestAsContent gives a null payload; the
 							// content is written separately by DoSignatureToFile through the
 							// streaming generator.
-							detachedAux = false;
+							encapsulate = false;
 						}
 					}
 
@@ -707,7 +706,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 						.Build(new CryptHashSignatureFactory(del, encryptOID, encAlg.id.Id, signedAttr == null), mgr.BC));
 					sData.AddCertificates(x509Chain);
 
-					CmsSignedData inputData = sData.Generate(payload, detachedAux);
+					CmsSignedData inputData = sData.Generate(payload, encapsulate);
 
 					if (sign.timeStampConfig.useTS) {
 						CmsSignedData stamped = incrustTS(inputData, sign, out result);

@@ -165,11 +165,11 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
 
                 if (conf.showStampSign)
                 {
-                    string samePart;
+                    string signerName;
                     if (doTS) {
-                        samePart = string.Empty;
+                        signerName = string.Empty;
                     } else {
-                        samePart = CryptoUtils.getSimpleName(sign.certConfig.mgr.GetCertificateBC().SubjectDN.ToString(true, X509Name.DefaultSymbols));
+                        signerName = CryptoUtils.getSimpleName(sign.certConfig.mgr.GetCertificateBC().SubjectDN.ToString(true, X509Name.DefaultSymbols));
                     }
                     int reasonLen = NortaRio.Utils.isEmpty(conf.reason) ? 0 : conf.reason.Length;
                     int locationLen = NortaRio.Utils.isEmpty(conf.location) ? 0 : conf.location.Length;
@@ -223,7 +223,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
 
 
 
-                    int maxStrLen = Max(samePart.Length, 10, reasonLen, locationLen);
+                    int maxStrLen = Max(signerName.Length, 10, reasonLen, locationLen);
                     float llx = (float)(50f * scaleFactorWidth);
                     float lly = (float)(30f * scaleFactorHeight);
                     float urx = (float)(300f * scaleFactorWidth);
@@ -339,7 +339,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                         stb.setCustomMacro(conf.customText);
                         stb.setLocation(conf.location);
                         stb.setMgr(sign.certConfig.mgr);
-                        stb.setNameCert(samePart);
+                        stb.setNameCert(signerName);
                         stb.setReason(conf.reason);
                         stb.setSignConfig(sign);
                         stb.setType(conf.hasCustomText ? PDFSignatureTextBuilder.Type.CUSTOM : PDFSignatureTextBuilder.Type.DEFAULT);

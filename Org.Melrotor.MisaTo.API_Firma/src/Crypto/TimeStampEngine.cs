@@ -169,15 +169,15 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                 sign.change_status(data.FileName, status.PROCESSING);
 
                 // Obtenemos el sello de tiempo
-                TimeStampResponse tmpVar = DoSignatureToTSR(sign, data, out rd);
+                TimeStampResponse tsResponse = DoSignatureToTSR(sign, data, out rd);
                 // The output stream is closed whether or not the timestamp was obtained.
                 ios.Close("outfile");
                 if (rd == ResultDetailed.Result.OK)
                 {
                     // FileMode.Create overwrites any existing file at this path.
                     Stream fs = ios.Open("signfile", FileMode.Create);
-                    byte[] stream = tmpVar.GetEncoded();
-                    fs.Write(stream, 0, stream.Length);
+                    byte[] encoded = tsResponse.GetEncoded();
+                    fs.Write(encoded, 0, encoded.Length);
                     fs.Close();
                     sign.change_status(data.FileName, status.FINISHED);
                     ios.CloseAll();

@@ -831,7 +831,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 
 				signedBytes = null;
 				Exception oldEx = null;
-				bool selfsign = true;
+				bool isRsa = true;
 				try {
 					if (info.MS.PrivateKey is RSACryptoServiceProvider) {
 						RSACryptoServiceProvider key = (RSACryptoServiceProvider)info.MS.PrivateKey;
@@ -881,8 +881,8 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 				}
 				if (signedBytes != null) {
 					try {
-						// selfsign is always true here, so the DSA branch is never taken.
-						if (selfsign) {
+						// isRsa is always true here, so the DSA branch is never taken.
+						if (isRsa) {
 							IBufferedCipher cipher = CipherUtilities.GetCipher("RSA//PKCS1Padding");
 							cipher.Init(false, info.BC.GetPublicKey());
 							// The signature is returned only when the recovered DigestInfo matches
@@ -922,13 +922,13 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 						 signingOperationResult r = pkcs11_control.operations.DoPKCS1(info.Token, info.BC, doi.GetEncoded());
 						 if (r.result == signingOperationResult.enumResult.OK && r.data is byte[])
 						 {
-							 byte[] hash = (byte[])r.data;
+							 byte[] signature = (byte[])r.data;
 
 							 IBufferedCipher cipher2 = CipherUtilities.GetCipher("RSA//PKCS1Padding");
 							 cipher2.Init(false, info.BC.GetPublicKey());
-							 if (Digest.FromDigestInfo(cipher2.DoFinal(hash)).compare(digest))
+							 if (Digest.FromDigestInfo(cipher2.DoFinal(signature)).compare(digest))
 							 {
-								 return hash;
+								 return signature;
 							 }
 						 }
 					 }
