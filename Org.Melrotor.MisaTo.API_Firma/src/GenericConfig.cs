@@ -48,7 +48,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
 			{
 				if (NortaRio.Utils.isEmpty(pathCarpetaSalida))
 				{
-					exprSalida = CustomPath.FromCustomString("MD:MisaTo");
+					exprSalida = CustomPath.FromCustomString(defaultPathCarpetaSalida);
 				}
 				else if (exprSalida == null)
 				{
@@ -65,7 +65,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
 				string r = value;
 				if (NortaRio.Utils.isEmpty(r))
 				{
-					r = (string)CustomPath.FromCustomString("MD:MisaTo");
+					r = (string)CustomPath.FromCustomString(defaultPathCarpetaSalida);
 				}
 				// Stores the compressed form, so a later read re-expands it rather than returning
 				// the exact string that was set.
@@ -82,7 +82,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
 			{
 				if (NortaRio.Utils.isEmpty(pathRegistroSalida))
 				{
-					exprRegistroSalida = CustomPath.FromCustomString("MD:MisaTo.csv");
+					exprRegistroSalida = CustomPath.FromCustomString(defaultPathRegistroSalida);
 				}
 				else if (exprRegistroSalida == null)
 				{
@@ -98,7 +98,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
 			{
 				if (NortaRio.Utils.isEmpty(value))
 				{
-					pathRegistroSalida = CustomPath.CalculateCompressedPath("MD:MisaTo.csv");
+					pathRegistroSalida = CustomPath.CalculateCompressedPath(defaultPathRegistroSalida);
 				}
 				else
 				{
@@ -144,8 +144,8 @@ namespace Org.Melrotor.MisaTo.API_Firma
 		{
 			modoDeSalida = new ModoDeSalida(doDefaultInitialization: true);
 			useXsig_FacturaE = true;
-			PathCarpetaSalida = (string)CustomPath.FromCustomString("MD:MisaTo");
-			PathRegistroSalida = (string)CustomPath.FromCustomString("MD:MisaTo.csv");
+			PathCarpetaSalida = (string)CustomPath.FromCustomString(defaultPathCarpetaSalida);
+			PathRegistroSalida = (string)CustomPath.FromCustomString(defaultPathRegistroSalida);
 			enableLogFirma = true;
 		}
 
@@ -163,11 +163,11 @@ namespace Org.Melrotor.MisaTo.API_Firma
 			{
 				if (PathCarpetaSalida == null)
 				{
-					PathCarpetaSalida = (string)CustomPath.FromCustomString("MD:MisaTo");
+					PathCarpetaSalida = (string)CustomPath.FromCustomString(defaultPathCarpetaSalida);
 				}
 				if (PathRegistroSalida == null)
 				{
-					PathRegistroSalida = (string)CustomPath.FromCustomString("MD:MisaTo.csv");
+					PathRegistroSalida = (string)CustomPath.FromCustomString(defaultPathRegistroSalida);
 				}
 			}
 		}

@@ -36,8 +36,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
         {
             try
             {
-                iTextSharp.text.Image ii = (iTextSharp.text.Image)iTextSharp.text.Image.GetInstance(imagePath);
-                imgDirect = ii;
+                imgDirect = iTextSharp.text.Image.GetInstance(imagePath);
                 return true;
             }
             catch
@@ -162,8 +161,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
                         // The imported page is turned back by the page rotation. Each case below
                         // then supplies the matching transform so the page fills the template
                         // upright; rotations outside 0, 90, 180 and 270 draw nothing.
-                        int ritateAngle = 360 - orientation;
-                        pdfImg.RotationDegrees = ritateAngle;
+                        pdfImg.RotationDegrees = 360 - orientation;
                     }
                     switch (orientation)
                     {
@@ -342,7 +340,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
             if (config.textInImg == true)
             {
                 CoordinateRectangle coordinateRectangle = new CoordinateRectangle();
-                coordinateRectangle.mode = 0;
+                coordinateRectangle.mode = CoordinateRectangle.modeExpressionValues.MODE_PERCENT;
                 // The page size fields are fixed at 400. Rendering in getPdfImage reads only x, y,
                 // w and h, as percentages.
                 coordinateRectangle.page_height = 400;

@@ -253,10 +253,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 								// RSA signature. The DigestInfo is always labelled SHA-256,
 								// whatever algorithm produced calcdHashed.
 								bc.Init(true, par2);
-								var aux = dinfoaux.GetEncoded();
-								var dec = bc.DoFinal(aux);
-
-								hashSigned = dec;
+								hashSigned = bc.DoFinal(dinfoaux.GetEncoded());
 							}
 						} catch {
 						}
@@ -520,7 +517,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 						firmados.Add(doidAux, attrAux);
 					}
 
-					// 062 - politica
+					// Compromiso del firmante.
 					// Solo lo agregamos cuando la política está activa.
 					if (sign.policyConfig != null && sign.policyConfig.enableCommitment && sign.policyConfig.signerCommit != SignerCommitments.Undefined) {
 						CommitmentTypeIndication cti = null;
@@ -556,7 +553,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 						firmados.Add(CryptoUtils.OID.getDOI("commitmentType"), aux);
 					}
 
-					// 065
+					// Política de firma.
 					if (sign.policyConfig != null &&
 						sign.policyConfig.enablePolicy &&
 						sign.policyConfig.policyData != null) {
@@ -589,7 +586,6 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 							firmados.Add(CryptoUtils.OID.getDOI("idSigningPolicy"), attrRetAux);
 						}
 
-						// 084
 						// added if implicit polycies and data
 						if (sign.signatureType != SignatureType.PDFSignature) {
 							DerObjectIdentifier denOidAux0 = CryptoUtils.OID.getDOI("data");

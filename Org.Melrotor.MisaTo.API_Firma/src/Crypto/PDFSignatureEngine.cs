@@ -521,7 +521,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                 // For adbe.pkcs7.sha1 the data signed is the digest of the byte ranges; for the
                 // other subfilters it is the range stream itself.
                 if (pkcs7sha1) {
-                    BaseDigest basedigest = (BaseDigest)SignatureEngine.GetDigestFromData(sign, s, null, DigestAlgorithm.FromName("SHA1"));
+                    BaseDigest basedigest = SignatureEngine.GetDigestFromData(sign, s, null, DigestAlgorithm.FromName("SHA1"));
 				    ds = new DataToSign(basedigest.getHash());
                 } else {
                     ds = new DataToSign(s); 
@@ -551,13 +551,13 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                     pkcs7Cms = cse.DoSignatureToCms(sign, ds, out result, pdfCMSDetachedAttachDigest);
                     // A failed result leaves pkcs7 null; the check just after returns before pkcs7
                     // is used.
-                    if ((ResultDetailed.Result)result != ResultDetailed.Result.FAIL) {
+                    if (result != ResultDetailed.Result.FAIL) {
                         lastHashCrypted = cse.lastHashCrypted;
                         pkcs7 = pkcs7Cms.GetEncoded();
                     }
                 }
 
-				if ((ResultDetailed.Result)result == ResultDetailed.Result.FAIL) {
+				if (result == ResultDetailed.Result.FAIL) {
                     sign.change_status(data.FileName, Org.Melrotor.MisaTo.API_Firma.status.ERROR, result.info);
 					data.outStreams.EraseAllOpen();
 					return result;
@@ -605,7 +605,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                 data.outStreams.Close("outfile");
 				data.outStreams.CloseAll();
 
-                return (ResultDetailed)ResultDetailed.Result.OK;
+                return ResultDetailed.Result.OK;
 
             }
             catch (SignException e)
@@ -1091,7 +1091,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
 
             // The VRI entry is keyed by the uppercase hex digest of the signature contents and
             // lists only the data added in this pass.
-            vri.Put(new PdfName(NortaRio.Utils.ToHex(hash)), (PdfObject)stpi.AddToBody(vrivalue, false).IndirectReference);
+            vri.Put(new PdfName(NortaRio.Utils.ToHex(hash)), stpi.AddToBody(vrivalue, false).IndirectReference);
             dss.Put(new PdfName("VRI"), stpi.AddToBody(vri, false).IndirectReference);
             if (addcrl) { dss.Put(new PdfName("CRLs"), stpi.AddToBody(crl, false).IndirectReference); }
             if (addocsp) { dss.Put(new PdfName("OCSPs"), stpi.AddToBody(ocsp, false).IndirectReference); }

@@ -736,7 +736,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto {
 					DataToSign dataTSR = new DataToSign(signatureNode);
 					ResultDetailed rd;
 					TimeStampResponse response = timeStEngine.DoSignatureToTSR(sign, dataTSR, out rd);
-					if ((ResultDetailed.Result)rd == ResultDetailed.Result.OK) {
+					if (rd == ResultDetailed.Result.OK) {
 						cty.AppendChild(doc.CreateTextNode(Convert.ToBase64String(response.TimeStampToken.GetEncoded(), Base64FormattingOptions.None)));
 					} else if (sign.timeStampConfig.cancelIfBadTimeStamp) {
 						throw new Exception("Error obteniendo el sello de tiempo");
