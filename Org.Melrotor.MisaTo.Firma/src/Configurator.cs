@@ -115,13 +115,13 @@ namespace Org.Melrotor.MisaTo.Firma {
          }
 
          if(SignConfig.restrictions!=null) {
-            // A restriction level of 30 or more removes the node before the tree is built, so its
+            // A restriction level of HIDDEN or more removes the node before the tree is built, so its
             // panel is never listed, initialised or shown.
-            if((int)SignConfig.restrictions.modoDeSalida>=30) {
+            if(SignConfig.restrictions.modoDeSalida>=RestrictionType.HIDDEN) {
                RemoveNode(tablaNodos,"modeOut");
             }
 
-            if((int)SignConfig.restrictions.pathCarpetaSalida>=30) {
+            if(SignConfig.restrictions.pathCarpetaSalida>=RestrictionType.HIDDEN) {
                RemoveNode(tablaNodos,"dirOut");
             }
          }

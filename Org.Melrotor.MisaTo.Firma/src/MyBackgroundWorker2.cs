@@ -248,12 +248,12 @@ namespace Org.Melrotor.MisaTo.Firma
         /// generación de control de trabajo
         /// </summary>
         /// <param name="dowork"></param>
-        /// <param name="runwork"></param>
-        public MyBackgroundWorker2(MyBackStartDelegate dowork, MyBackEndDelegate runwork)
+        /// <param name="endwork"></param>
+        public MyBackgroundWorker2(MyBackStartDelegate dowork, MyBackEndDelegate endwork)
         {
             Setup_MyBackgroundWorker2();
             this.StartRef = dowork;
-            this.EndRef = runwork;
+            this.EndRef = endwork;
         }
 
         /// <summary>

@@ -69,8 +69,8 @@ namespace Org.Melrotor.MisaTo.Firma
             // One page the size of the signature with zero margins, so template coordinates match
             // the page.
             Document document = new Document(new iTextSharp.text.Rectangle((float)signatureWidth, (float)signatureHeight));
-            System.IO.MemoryStream type = new System.IO.MemoryStream();
-            PdfWriter writer = PdfWriter.GetInstance(document, type);
+            System.IO.MemoryStream pdfStream = new System.IO.MemoryStream();
+            PdfWriter writer = PdfWriter.GetInstance(document, pdfStream);
             document.SetMargins(0f, 0f, 0f, 0f);
             document.SetMarginMirroring(false);
             document.Open();
@@ -93,11 +93,11 @@ namespace Org.Melrotor.MisaTo.Firma
                             ? BaseFont.CreateFont(fu.getFontPath(), fu.getCodePage(), BaseFont.EMBEDDED)
                             : BaseFont.CreateFont();
             unicodeFont.Subset = true;
-            iTextSharp.text.Font f = new iTextSharp.text.Font(unicodeFont, -1);
+            iTextSharp.text.Font f = new iTextSharp.text.Font(unicodeFont, iTextSharp.text.Font.UNDEFINED);
 
             float fontSize = f.Size;
             float leading = 40f;
-            int runDirection = 1;
+            int runDirection = PdfWriter.RUN_DIRECTION_NO_BIDI;
             CoordinateRectangle coordsUsuario = new CoordinateRectangle();
 
             coordsUsuario.page_height = signatureHeight;
@@ -127,14 +127,14 @@ namespace Org.Melrotor.MisaTo.Firma
                 (float)(signatureHeight * coordsUsuario.y / 100d),
                 (float)(signatureWidth * (coordsUsuario.x + coordsUsuario.w) / 100d),
                 (float)(signatureHeight * (coordsUsuario.y + coordsUsuario.h) / 100d),
-            (float)fontSize, Element.ALIGN_LEFT);
+            fontSize, Element.ALIGN_LEFT);
             ct.Go();
             document.Add(iTextSharp.text.Image.GetInstance(tmpl));
             // The document must be closed before ToArray, or the PDF bytes are incomplete.
             document.Close();
             writer.Close();
-            byte[] pdfData = type.ToArray();
-            type.Dispose();
+            byte[] pdfData = pdfStream.ToArray();
+            pdfStream.Dispose();
 
             System.IO.MemoryStream msSignature = new System.IO.MemoryStream(pdfData);
             XS_PDFRender pdfRender = new XS_PDFRender(msSignature, null);

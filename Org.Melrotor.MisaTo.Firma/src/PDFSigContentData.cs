@@ -178,8 +178,7 @@ namespace Org.Melrotor.MisaTo.Firma
             this.pdfConfUtils = pdfConfUtils;
             if (this.setTextInImage)
             {
-                System.Drawing.Image imageResult = pdfConfUtils.getImageBitmap();
-                this.imgSignature = imageResult;
+                this.imgSignature = pdfConfUtils.getImageBitmap();
             }
             else if (onlyImage)
             {

@@ -183,7 +183,7 @@ namespace Org.Melrotor.MisaTo.Firma
 			bool checkBoxIncDateEnabled = false;
 			
 			bool jsCheckBoxTextInImageEnabled = true;
-			bool isBtOjKEnabled = true;
+			bool acceptEnabled = true;
 			
 			bool checkBoxTextInImageEnabled = false;
 			bool isPsvEnabled = false;
@@ -203,7 +203,7 @@ namespace Org.Melrotor.MisaTo.Firma
 				isDcpEnabled = false;
 				
 				if (!imageIsActive) {
-					isBtOjKEnabled = false;
+					acceptEnabled = false;
 				}
 			}
 			
@@ -219,7 +219,7 @@ namespace Org.Melrotor.MisaTo.Firma
 			// Accept stays disabled while text inside the image is enabled but no area has been
 			// marked.
 			if (isPsvEnabled && config.positionTextInImage == null) {
-				isBtOjKEnabled = false;
+				acceptEnabled = false;
 			}
 				
 						
@@ -229,7 +229,7 @@ namespace Org.Melrotor.MisaTo.Firma
 			
 								
 			checkBoxTextInImage.Enabled = checkBoxTextInImageEnabled;
-			buttonAccept.Enabled = isBtOjKEnabled;
+			buttonAccept.Enabled = acceptEnabled;
 			
 			buttonImageRemove.Enabled = imageIsActive;
 			

@@ -86,8 +86,7 @@ namespace Org.Melrotor.MisaTo.Firma
 
         public override string getTitle()
         {
-            string title = Lang.getString("SIGN");
-            return title;
+            return Lang.getString("SIGN");
         }
 
         public override string getPluginName() {

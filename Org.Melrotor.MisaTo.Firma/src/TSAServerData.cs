@@ -218,7 +218,7 @@ namespace Org.Melrotor.MisaTo.Firma
                 }
             }
 
-            // Este constructor es el correcto en esta fase, con el array dinámico seria el primero.
+            // Toma los servidores del diccionario, salvo los del sistema.
             public GrupoServidores(Dictionary<string, TSAServerData> servidores)
                 : this()
             {

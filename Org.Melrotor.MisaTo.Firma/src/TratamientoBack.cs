@@ -44,13 +44,13 @@ namespace Org.Melrotor.MisaTo.Firma
         {
             // If Inicio throws, BackgroundWorker stores the exception in e.Error. Result keeps its
             // old value (null on the first run), and the error is rethrown on completion instead of calling Retorna.
-            Result = Inicio((Object)Param);
+            Result = Inicio(Param);
         }
         private void BackgroundWorker1_RunWorkerCompleted(Object sender, RunWorkerCompletedEventArgs e)
         {
             if (e.Error != null)
                 throw new InvalidOperationException(e.Error.Message, e.Error);
-            Retorna((Object)Result);
+            Retorna(Result);
         }
         private void BackgroundWorker1_ProgressChanged(Object sender, ProgressChangedEventArgs e)
         {

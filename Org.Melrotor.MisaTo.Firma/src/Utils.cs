@@ -96,8 +96,8 @@ namespace Org.Melrotor.MisaTo.Firma
                 if (sc.certConfig.cancelIfNoRevocation)
                 { flags |= ManageCert._ChainFlagsEnum.CERT_TEMP_FAIL | ManageCert._ChainFlagsEnum.CERT_PERM_FAIL | ManageCert._ChainFlagsEnum.OTHER_TEMP_FAIL | ManageCert._ChainFlagsEnum.OTHER_PERM_FAIL; }
                 ManageCert._ChainFlagsEnum flagscheck;
-                if (fc.onlineChecksOnCertSel) { flagscheck = (ManageCert._ChainFlagsEnum)0x3FFFFFFF; }//ALL without chainins errors. necesary to allow incomplete chains
-                else { flagscheck = (ManageCert._ChainFlagsEnum)0xFFF; } //only trust store
+                if (fc.onlineChecksOnCertSel) { flagscheck = ManageCert._ChainFlagsEnum.ALL; }//ALL without chainins errors. necesary to allow incomplete chains
+                else { flagscheck = ManageCert._ChainFlagsEnum.ALL_OFFLINE; } //only trust store
                 valida = store.checkCert(flags, flagscheck, f);
             }
             else
@@ -116,12 +116,11 @@ namespace Org.Melrotor.MisaTo.Firma
         /// </summary>
         public static string makeValidName(string name)
         {
-            string valid = "";
-            string prohibited = " .";
+            string toUnderscore = " .";
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < name.Length; i++)
             {
-                if (prohibited.Contains(name[i].ToString()))
+                if (toUnderscore.Contains(name[i].ToString()))
                 {
                     sb.Append('_');
                 }
@@ -130,8 +129,7 @@ namespace Org.Melrotor.MisaTo.Firma
                     sb.Append(name[i]);
                 }
             }
-            valid = sb.ToString();
-            return valid;
+            return sb.ToString();
         }
         /// <summary>
         /// A missing infoCert falls back to empty preload info. Each call builds a new StoreManager

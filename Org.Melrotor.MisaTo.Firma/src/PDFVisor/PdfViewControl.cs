@@ -81,7 +81,7 @@ namespace PDFVisor
                 cr.lor_sig = false;
                 cr.dou_page = false;
                 cr.dou_sig = false;
-                cr.mode = 0;//establecemos como modo fijo
+                cr.mode = CoordinateRectangle.modeExpressionValues.MODE_PERCENT;//establecemos como modo fijo
                 return new RelativeRectangle(){
                     x = cr.x,
                     y = cr.y,
@@ -291,11 +291,11 @@ namespace PDFVisor
             //calculamos el área útil (dimensiones y espacio horizontal)
             //De esta forma se adaptará la página según el espacio central.
             
-            float labelsize = (float)pos_clip_w/(float)pos_clip_h;
+            float areaRatio = (float)pos_clip_w/(float)pos_clip_h;
             float ratio = (float)w/(float)h;
             // Example: a 595x842 page in that 202x204 area has ratio 0.7067 < 0.990. That gives
             // page_h 204, page_w 144, page_y 11 and page_x 11 + 29 = 40.
-            if (ratio<labelsize){ //La página es más alta que el área destinada, se toma como ancho el espacio proporcional de la página
+            if (ratio<areaRatio){ //La página es más alta que el área destinada, se toma como ancho el espacio proporcional de la página
                 this.page_h = pos_clip_h; //el alto es el total
                 this.page_w = (int)Math.Truncate((double)( pos_clip_h * ratio )); //picamos el ancho según ratio
                 this.page_y = pos_clip_y;//situamos y según espacio superior vertical
