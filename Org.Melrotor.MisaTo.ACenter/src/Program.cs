@@ -380,8 +380,8 @@ namespace Org.Melrotor.MisaTo.ACenter {
 					if (getImage != null) themeImage = getImage(); 
 					if (getUrl   != null) themeUrl   = getUrl();
 					// Noticias
-					string datosNoticias=null;
-					if(getNewsTitle!=null) datosNoticias=getNewsTitle();
+					string tituloNoticias=null;
+					if(getNewsTitle!=null) tituloNoticias=getNewsTitle();
 					List<Dictionary<string,string>> noticias=null;
 					
 					noticias=getNews();
@@ -389,7 +389,7 @@ namespace Org.Melrotor.MisaTo.ACenter {
 					if(noticias.Count>0){
 						pluginThemeDefNews = new DatosNoticias();
 						pluginThemeDefNews.Datos=noticias;
-						pluginThemeDefNews.Titulo=datosNoticias;
+						pluginThemeDefNews.Titulo=tituloNoticias;
 						themeActive = true;
 					}
 					}catch{}
@@ -492,7 +492,7 @@ namespace Org.Melrotor.MisaTo.ACenter {
 		pkcs11Control.LoadConfigModules(settings.gconfig.enabledP11?settings.gconfig.libreriasP11:null);
 
 		
-		// PKCS#11 AND CONFIG PATH CONFIGURATION MERGED
+		// The sign plug-in gets the PKCS#11 control and the theme's paths.
 		if(Program.plugins.ContainsKey("sign")) {
 			Program.plugins["sign"].plugin.setProperty("setPKCS11", pkcs11Control);
 			
@@ -609,13 +609,13 @@ namespace Org.Melrotor.MisaTo.ACenter {
 				  if (setting.ContainsKey(item.Key))
 				  {
 					  // The target type is the runtime type of the property's current value.
-					  Type tioperty = item.Value.GetValue(global::MisaTo.Properties.Settings.Default, null).GetType();
+					  Type propertyType = item.Value.GetValue(global::MisaTo.Properties.Settings.Default, null).GetType();
 					  string value = setting[item.Key].ValueXml.InnerXml;
 					 
 					  // Conversión de tipos
 					  object cvalue = null;
 					  try {
-						cvalue = UnserializeBaseType(value, tioperty);
+						cvalue = UnserializeBaseType(value, propertyType);
 					  }catch{}
 										  
 					  // When conversion fails, the key is still recorded, with a null value.
@@ -627,12 +627,12 @@ namespace Org.Melrotor.MisaTo.ACenter {
 				{
 				  if (setting.ContainsKey(item.Key))
 				  {
-					  Type tioperty = item.Value.GetValue(Org.Melrotor.MisaTo.ACenter.Properties.Settings.Default, null).GetType();
+					  Type propertyType = item.Value.GetValue(Org.Melrotor.MisaTo.ACenter.Properties.Settings.Default, null).GetType();
 					  string value = setting[item.Key].ValueXml.InnerXml;
 					  
 					  object cvalue = null;
 					  try {
-						cvalue = UnserializeBaseType(value, tioperty);
+						cvalue = UnserializeBaseType(value, propertyType);
 						
 						item.Value.SetValue(Org.Melrotor.MisaTo.ACenter.Properties.Settings.Default, cvalue, null);
 					  }catch{}
@@ -698,8 +698,7 @@ namespace Org.Melrotor.MisaTo.ACenter {
 			  case "Boolean":
 			  case "bool":
 			  	{
-				  	string value = cadena.ToLower();
-				  	switch(value) {
+				  	switch(cadena.ToLower()) {
 					  	case "false":
 							return false;
 						case "true":

@@ -144,14 +144,14 @@ namespace Org.Melrotor.MisaTo.NortaRio
                 if(mode != modeType.CUSTOM_PROXY)
                     return;
 
-                String htmlhost = null;
+                String proxyHost = null;
                 String httpport = null;
                 Int32 translatedPort = 80;
-                String htmluser = null;
-                String htmlpass = null;
+                String proxyUser = null;
+                String proxyPass = null;
                 if (parameters.Length > 1 && !Utils.isEmpty(parameters[1]))
                 {
-                    htmlhost = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(parameters[1]));
+                    proxyHost = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(parameters[1]));
                 }
                 if (parameters.Length > 2 && !Utils.isEmpty(parameters[2]))
                 {
@@ -159,24 +159,24 @@ namespace Org.Melrotor.MisaTo.NortaRio
                 }
                 if (parameters.Length > 3 && !Utils.isEmpty(parameters[3]))
                 {
-                    htmluser = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(parameters[3]));
+                    proxyUser = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(parameters[3]));
                 }
                 if (parameters.Length > 4 && !Utils.isEmpty(parameters[4]))
                 {
-                    htmlpass = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(parameters[4]));
+                    proxyPass = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(parameters[4]));
                 }
                 if (!Int32.TryParse(httpport, out translatedPort))
                 {
                     translatedPort = 80;
                 }
 
-                host = htmlhost;
+                host = proxyHost;
                 port = translatedPort;
-                if (!Utils.isEmpty(htmluser) || !Utils.isEmpty(htmlpass))
+                if (!Utils.isEmpty(proxyUser) || !Utils.isEmpty(proxyPass))
                 {
                     withAuth = true;
-                    user = htmluser == null ? "" : htmluser;
-                    password = htmlpass == null ? "" : htmlpass;
+                    user = proxyUser == null ? "" : proxyUser;
+                    password = proxyPass == null ? "" : proxyPass;
                 }
                 else
                 {

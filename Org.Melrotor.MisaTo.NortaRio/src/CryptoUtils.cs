@@ -153,7 +153,7 @@ namespace Org.Melrotor.MisaTo.NortaRio {
 			if(attrib == null || attrib.Count == 0)
 				return null;
 			try {
-				return (SigningCertificate)SigningCertificate.GetInstance((object)attrib[0]);
+				return SigningCertificate.GetInstance(attrib[0]);
 			} catch {
 			}
 			return null;
@@ -168,7 +168,7 @@ namespace Org.Melrotor.MisaTo.NortaRio {
 			if(attrib == null || attrib.Count == 0)
 				return null;
 			try {
-				return (SigningCertificateV2)SigningCertificateV2.GetInstance((object)attrib[0]);
+				return SigningCertificateV2.GetInstance(attrib[0]);
 			} catch {
 			}
 			return null;
@@ -600,16 +600,16 @@ namespace Org.Melrotor.MisaTo.NortaRio {
 		{
 			List<DerObjectIdentifier> list = new List<DerObjectIdentifier>();
 			list.Add(X509Name.EmailAddress);
-			List<String> oidsUrl = new List<String>();
-			oidsUrl.Add("2.16.724.1.3.5.6.1.9");
-			oidsUrl.Add("2.16.724.1.3.5.6.2.9");
-			oidsUrl.Add("2.16.724.1.3.5.7.1.9");
-			oidsUrl.Add("2.16.724.1.3.5.7.2.9");
-			oidsUrl.Add("2.16.724.1.3.5.4.1.9");
-			oidsUrl.Add("2.16.724.1.3.5.4.2.9");
-			oidsUrl.Add("2.16.724.1.3.5.3.1.9");
-			oidsUrl.Add("2.16.724.1.3.5.3.2.9");
-			foreach (String str in oidsUrl)
+			List<String> emailOids = new List<String>();
+			emailOids.Add("2.16.724.1.3.5.6.1.9");
+			emailOids.Add("2.16.724.1.3.5.6.2.9");
+			emailOids.Add("2.16.724.1.3.5.7.1.9");
+			emailOids.Add("2.16.724.1.3.5.7.2.9");
+			emailOids.Add("2.16.724.1.3.5.4.1.9");
+			emailOids.Add("2.16.724.1.3.5.4.2.9");
+			emailOids.Add("2.16.724.1.3.5.3.1.9");
+			emailOids.Add("2.16.724.1.3.5.3.2.9");
+			foreach (String str in emailOids)
 			{
 				list.Add(new DerObjectIdentifier(str));
 			}

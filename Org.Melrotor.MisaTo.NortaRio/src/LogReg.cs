@@ -34,8 +34,7 @@ namespace Org.Melrotor.MisaTo.NortaRio
             //Retrieves this user's \Personal directory.
             String docs = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             char s = System.IO.Path.DirectorySeparatorChar;
-            String logFileName = docs + s + "MisaTo.log";
-            return logFileName;
+            return docs + s + "MisaTo.log";
         }
         
         private static string getPath()

@@ -224,7 +224,7 @@ namespace Org.Melrotor.MisaTo.NortaRio.Configuration {
         }
 
         /// <summary>
-        /// Fija la ruta del archivo de configuración al ConfiguiationProvider que
+        /// Fija la ruta del archivo de configuración al CustomXmlSettingsProvider que
         /// se haya pasado.
         /// </summary>
         /// <param name="csp">provider</param>
