@@ -495,14 +495,14 @@ namespace Org.Melrotor.MisaTo.PKCS11_proxy
                 foreach (P11Object ii in objs2)
                 {
                     try {
-                    ByteArrayAttribute modulus = P11Object.ReadAttribute(s, ii.HObj, new ByteArrayAttribute(CKA.CKA_MODULUS));
-                    // BigInteger(1, ...) reads the attribute as unsigned big-endian, so a modulus
-                    // with its top bit set compares equal to the certificate's positive modulus.
-                    if (new BigInteger(1, modulus.Value).CompareTo(rsa.Modulus) == 0)
-                    {
-                        MyPrivKey = (RSAPrivateKey)ii;
-						break;
-                    }
+                        ByteArrayAttribute modulus = P11Object.ReadAttribute(s, ii.HObj, new ByteArrayAttribute(CKA.CKA_MODULUS));
+                        // BigInteger(1, ...) reads the attribute as unsigned big-endian, so a modulus
+                        // with its top bit set compares equal to the certificate's positive modulus.
+                        if (new BigInteger(1, modulus.Value).CompareTo(rsa.Modulus) == 0)
+                        {
+                            MyPrivKey = (RSAPrivateKey)ii;
+                            break;
+                        }
                     } catch { }
                 } 
 
