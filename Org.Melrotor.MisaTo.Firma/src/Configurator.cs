@@ -115,8 +115,8 @@ namespace Org.Melrotor.MisaTo.Firma {
          }
 
          if(SignConfig.restrictions!=null) {
-            // A restriction level of HIDDEN or more removes the node before the tree is built, so its
-            // panel is never listed, initialised or shown.
+            // A restriction level of HIDDEN or more removes the node before the tree is built, so
+            // its panel is never listed, initialised or shown.
             if(SignConfig.restrictions.modoDeSalida>=RestrictionType.HIDDEN) {
                RemoveNode(tablaNodos,"modeOut");
             }

@@ -42,8 +42,8 @@ namespace Org.Melrotor.MisaTo.Firma
         }
         private void BackgroundWorker1_DoWork(Object sender, DoWorkEventArgs e)
         {
-            // If Inicio throws, BackgroundWorker stores the exception in e.Error. Result keeps its
-            // old value (null on the first run), and the error is rethrown on completion instead of calling Retorna.
+            // If Inicio throws, BackgroundWorker stores the exception in e.Error, and the completion
+            // handler rethrows it instead of calling Retorna with the old Result.
             Result = Inicio(Param);
         }
         private void BackgroundWorker1_RunWorkerCompleted(Object sender, RunWorkerCompletedEventArgs e)

@@ -702,7 +702,7 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
                         // When revocation is uncertain or correspondence is only partial, and
                         // everything else is correcto, the result is mediovalido. The texts stay
                         // at their "Not available" defaults.
-                        if ((gradoRevocacion.estado == Estado.incierto || gradoCorrespondencia.estado == Estado.mediovalido) && (gradoCorrespondencia.estado == Estado.correcto || gradoCorrespondencia.estado == Estado.mediovalido) && gradoIntegridad.estado == Estado.correcto && gradoConfianza.estado == Estado.correcto)
+                        if (((gradoRevocacion.estado == Estado.incierto && gradoCorrespondencia.estado == Estado.correcto) || gradoCorrespondencia.estado == Estado.mediovalido) && gradoIntegridad.estado == Estado.correcto && gradoConfianza.estado == Estado.correcto)
                         {
                             tGeneral.estado = Estado.mediovalido;
                         }

@@ -58,16 +58,13 @@ namespace Org.Melrotor.MisaTo.API_verificacion.Common
         public void addDigest(DigestLinkType reference, BaseDigest digest)
         {
             // Comprobamos si ya tenemos una referencia para el algoritmo...
-            BaseDigest existing = getDigest(digest.digestAlg);
-            if (existing == null)
+            BaseDigest d = getDigest(digest.digestAlg);
+            if (d == null)
             {
-                listDigests.Add(digest);
+                d = digest;
+                listDigests.Add(d);
             }
-            else
-            {
-                digest = existing;
-            }
-            addDigestFinale(reference, digest);
+            addDigestFinale(reference, d);
         }
 
         /// <summary>
