@@ -69,7 +69,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
 
                 default:
                 case sigPage.Position.SPECIFIC:
-                    // pageSpecific is never below 1 because of its setter. So the only clamp
+                    // pageSpecific is never below 1 because of its accessors. So the only clamp
                     // needed here is against the page count.
                     if (pageSpecific <= numberOfPages) return pageSpecific;
                     else return numberOfPages;    
@@ -172,7 +172,7 @@ namespace Org.Melrotor.MisaTo.API_Firma
                 if (value < 1) _PDF_pageSpecific = 1;
                 else _PDF_pageSpecific = value;
             }
-            get { return _PDF_pageSpecific; }
+            get { if (_PDF_pageSpecific < 1) return 1; else return _PDF_pageSpecific; }
         }
         [CustomSerializable]
         private string _PDF_imagePath;

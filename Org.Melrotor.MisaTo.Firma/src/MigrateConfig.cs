@@ -79,6 +79,9 @@ namespace Org.Melrotor.MisaTo.Firma
                 // Any exception from here or from deserialization is swallowed. Entries added
                 // before the failure are kept, and an empty group is created if none were added.
                 Principal.MigrateTimeStamp();
+                // User servers already in this configuration, such as the single V1 server that
+                // MigrateTimeStamp put there, stay; the group drops the system ones.
+                llista.AddRange(fc.TSAServers.getListaServidores().Values);
                 foreach (API_Firma.TSAServerData dd in API_Firma.TSAServerData.MyDeSerialize(s.tsaValues))
                 {
                     // System entries are not migrated, only user-added servers.

@@ -66,7 +66,7 @@ namespace Org.Melrotor.MisaTo.Firma
                 catch (Exception e)
                 {
                     // A failure in delegate_entry shows its message and ends the whole process
-                    // with exit code 0. Failures in StartRef are not caught here.
+                    // with exit code 0. Failures in StartRef are shown by the completion callback.
                     MessageBox.Show(e.Message);
                     Environment.Exit(0);
                 }
@@ -103,6 +103,12 @@ namespace Org.Melrotor.MisaTo.Firma
         /// <param name="args">Argumentos de trabajo</param>
         private void RunWorkerCompleted_cb(object t, RunWorkerCompletedEventArgs args)
         {   
+            // A failure of the start delegate is shown; the completion then goes on, so the
+            // caller's end delegate still restores its form.
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.Message);
+            }
             // During a modal wait, clearing the flag ends the RunAndLockForm loop, and neither
             // EndRef nor delegate_finish is called.
             if (this.inModalWait){

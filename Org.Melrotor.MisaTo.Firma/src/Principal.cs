@@ -39,7 +39,8 @@ namespace Org.Melrotor.MisaTo.Firma
 
         /// <summary>
         /// Turns the old single-server TSA settings into the user's TSA list of the firma
-        /// configuration, only while migrateTSA is set; it is cleared afterwards.
+        /// configuration, only while migrateTSA is set; it is cleared once a URL is migrated, so
+        /// V1 settings that arrive later are still taken.
         /// </summary>
         public static void MigrateTimeStamp()
         {
@@ -75,8 +76,8 @@ namespace Org.Melrotor.MisaTo.Firma
                         FirmaConfiguration fc = Settings.Default.FirmaConfiguration ?? FirmaConfiguration.getDefaultInstance();
                         fc.TSAServers = new TSAServerData.GrupoServidores(list);
                         Settings.Default.FirmaConfiguration = fc;
+                        Settings.Default.migrateTSA = false;
                     }
-                    Settings.Default.migrateTSA = false;
                 }
             }
             catch (Exception ex)

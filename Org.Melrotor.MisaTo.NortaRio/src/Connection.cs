@@ -18,14 +18,9 @@ namespace Org.Melrotor.MisaTo.NortaRio
             get {
                 return _SSLChecksDisabled;
             }
+            // Only this class's requests take the callback; the rest of the process keeps its checks.
             set {
-                if (value && !_SSLChecksDisabled) {
-                    _SSLChecksDisabled = value;
-                    ServicePointManager.ServerCertificateValidationCallback += _ConnectionCertificateValidationCallback;
-                } else if (_SSLChecksDisabled && !value) {
-                    _SSLChecksDisabled = value;
-                    ServicePointManager.ServerCertificateValidationCallback -= _ConnectionCertificateValidationCallback;
-                }
+                _SSLChecksDisabled = value;
             }
         }
 
@@ -88,6 +83,8 @@ namespace Org.Melrotor.MisaTo.NortaRio
             }
 
             HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create(url);
+            if (_SSLChecksDisabled)
+                http.ServerCertificateValidationCallback = _ConnectionCertificateValidationCallback;
             if (data != null)
                 data.request = http;
             http.Method = "POST";
@@ -175,6 +172,8 @@ namespace Org.Melrotor.MisaTo.NortaRio
             }
 
             HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create(url);
+            if (_SSLChecksDisabled)
+                http.ServerCertificateValidationCallback = _ConnectionCertificateValidationCallback;
             http.Method = "GET";
             http.KeepAlive = false;
             http.Timeout = TimeOut;

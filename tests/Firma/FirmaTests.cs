@@ -111,6 +111,8 @@ namespace Security.Tests.Firma
         {
             // A first start: the plug-in has no configuration yet when the host migrates.
             Settings.Default.Configuration = null;
+            // As the host does on a first start, the upgrade runs before the V1 values arrive.
+            ((Delegates.Proc)plugin.getProperty("upgradeConfig"))();
             Delegate migrate = (Delegate)plugin.getProperty("migrateV1");
             migrate.DynamicInvoke("servURL", "http://127.0.0.1:3180/tsa");
             migrate.DynamicInvoke("useTimeStamp", true);
@@ -126,6 +128,7 @@ namespace Security.Tests.Firma
             Assert.True(Settings.Default.useTimeStamp);
             Assert.Equal(12, Settings.Default.timeCacheR);
             Assert.Equal("/tmp/salida-v1", Settings.Default.Configuration.signConfig.genericConfig.PathCarpetaSalida);
+            Assert.True(Settings.Default.FirmaConfiguration.TSAServers.getListaServidores().ContainsKey("TSA - 127.0.0.1"));
         }
 
         [Fact]

@@ -1,8 +1,12 @@
+using System;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
+using Org.BouncyCastle.Pkcs;
 using Org.Melrotor.MisaTo.NortaRio;
 using Xunit;
 
@@ -63,6 +67,47 @@ namespace Security.Tests.NortaRio
             t.Join();
             proxy.Stop();
             Assert.Equal("GET http://tsa.firma.invalid/x HTTP/1.1", requestLine);
+        }
+
+        [Fact]
+        public void DisabledCertificateChecksCoverOnlyTheConnectionsOwnRequests()
+        {
+            Org.BouncyCastle.Crypto.AsymmetricKeyParameter key;
+            Org.BouncyCastle.X509.X509Certificate cert;
+            Tsa.TsaServer.MakeIdentity(out key, out cert);
+            Pkcs12Store p12 = new Pkcs12StoreBuilder().Build();
+            p12.SetKeyEntry("tls", new AsymmetricKeyEntry(key), new[] { new X509CertificateEntry(cert) });
+            MemoryStream pfx = new MemoryStream();
+            p12.Save(pfx, "clave".ToCharArray(), new Org.BouncyCastle.Security.SecureRandom());
+            X509Certificate2 serverCert = new X509Certificate2(pfx.ToArray(), "clave", X509KeyStorageFlags.Exportable);
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            Thread t = new Thread(() => {
+                while (true) {
+                    using (TcpClient c = server.AcceptTcpClient()) {
+                        try {
+                            SslStream ssl = new SslStream(c.GetStream());
+                            ssl.AuthenticateAsServer(serverCert);
+                            StreamReader rd = new StreamReader(ssl);
+                            while (rd.ReadLine().Length > 0) { }
+                            byte[] r = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: 2\r\n\r\nok");
+                            ssl.Write(r, 0, r.Length);
+                            ssl.Close();
+                        } catch (Exception) { }
+                    }
+                }
+            }) { IsBackground = true };
+            t.Start();
+            string url = "https://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/";
+            Connection.disableCertificateChecks = true;
+            try {
+                Assert.Equal("ok", Encoding.UTF8.GetString(new Connection().DoGet(url)));
+                // Any other request of the process still checks the server's certificate.
+                Assert.Throws<WebException>(() => WebRequest.Create(url).GetResponse());
+            } finally {
+                Connection.disableCertificateChecks = false;
+                server.Stop();
+            }
         }
     }
 }

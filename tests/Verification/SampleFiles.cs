@@ -137,8 +137,9 @@ namespace Security.Tests.Verification
         /// <summary>
         /// Appends a signature to the PDF with the given subfilter: adbe.pkcs7.detached (a detached
         /// CMS), ETSI.RFC3161 (a document timestamp) or adbe.x509.rsa_sha1 (a bare PKCS#1 value).
+        /// With corrupt, a byte of the CMS's signature value is flipped.
         /// </summary>
-        public byte[] SignPdf(byte[] pdf, string subFilter)
+        public byte[] SignPdf(byte[] pdf, string subFilter, bool corrupt = false)
         {
             PdfReader reader = new PdfReader(pdf);
             MemoryStream ms = new MemoryStream();
@@ -181,6 +182,10 @@ namespace Security.Tests.Verification
             else
             {
                 cms = Cades(range.ToArray(), false);
+            }
+            if (corrupt)
+            {
+                cms[cms.Length - 20] ^= 0xff;
             }
             byte[] padded = new byte[size];
             Array.Copy(cms, padded, cms.Length);

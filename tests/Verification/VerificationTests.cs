@@ -162,6 +162,14 @@ namespace Security.Tests.Verification
         }
 
         [Fact]
+        public void PdfWithACorruptedSignatureValueFailsIntegrity()
+        {
+            string p = Write("rota.pdf", f.SignPdf(SampleFiles.Pdf("Hola"), "adbe.pkcs7.detached", true));
+            DatosVerificacion d = Only(new Verifier().DoSmartVerification(p).fileResults[p], typeResult.Document, 1).data[0];
+            Assert.Equal(Estado.invalido, d.gradoIntegridad.estado);
+        }
+
+        [Fact]
         public void PdfWithTwoSignaturesGivesBoth()
         {
             byte[] pdf = f.SignPdf(f.SignPdf(SampleFiles.Pdf("Hola"), "adbe.pkcs7.detached"), "adbe.pkcs7.detached");

@@ -187,8 +187,7 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                             break;
                         case PdfConfig.sigPage.Position.SPECIFIC:
                             vpage = conf.pageSpecific;
-                            // A specific page past the end falls back to the last page; values
-                            // below 1 are passed through unchanged.
+                            // A specific page past the end falls back to the last page.
                             if (vpage > reader.NumberOfPages)
                             {
                                 vpage = reader.NumberOfPages;
@@ -247,14 +246,10 @@ namespace Org.Melrotor.MisaTo.API_Firma.Crypto
                     {
                         try
                         {
-                            // The image helper and its text configuration are created once per
-                            // engine instance and then reused for later files, including their
-                            // date and centering.
-                            if (pdfConfUtils == null)
-                            {
-                                pdfConfUtils = new PDFConfigImageUtils();
-                                pdfConfUtils.importTxtConfiguration(conf, sigDate, isCentered, sign);
-                            }
+                            // The image helper, its text and its rendering are made again for
+                            // each file, with that file's date and centering.
+                            pdfConfUtils = new PDFConfigImageUtils();
+                            pdfConfUtils.importTxtConfiguration(conf, sigDate, isCentered, sign);
 
                             pdfConfUtils.loadImage(conf.imagePath);
                             Image im = pdfConfUtils.getPdfImage(stp);

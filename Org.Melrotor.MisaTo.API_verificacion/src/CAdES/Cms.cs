@@ -455,11 +455,16 @@ namespace Org.Melrotor.MisaTo.API_verificacion.CAdES {
                 } else {
                     DigestsGroup<CmsSigner> dg = new DigestsGroup<CmsSigner>();
                     foreach (CmsSigner c in signers) {
-                        dg.addDigest(c, c.match.dataDigest.digestAlg);
+                        if (c.match.dataDigest != null)
+                            dg.addDigest(c, c.match.dataDigest.digestAlg);
                     }
                     computePDFDigests(dg);
                     globalMatch = true;
                     foreach (CmsSigner cs in signers) {
+                        if (cs.match.dataDigest == null) {
+                            globalMatch = false;
+                            continue;
+                        }
                         bool ok = cs.match.dataDigest.compare(dg[cs]);
                         cs.match.matchData = ok;
                         cs.match.dataDigestCMP = dg[cs];
