@@ -82,8 +82,9 @@ namespace Security.Tests.NortaRio
             X509Certificate2 serverCert = new X509Certificate2(pfx.ToArray(), "clave", X509KeyStorageFlags.Exportable);
             TcpListener server = new TcpListener(IPAddress.Loopback, 0);
             server.Start();
+            // Two requests: Connection's, then the plain one whose handshake fails.
             Thread t = new Thread(() => {
-                while (true) {
+                for (int i = 0; i < 2; i++) {
                     using (TcpClient c = server.AcceptTcpClient()) {
                         try {
                             SslStream ssl = new SslStream(c.GetStream());
@@ -104,6 +105,7 @@ namespace Security.Tests.NortaRio
                 Assert.Equal("ok", Encoding.UTF8.GetString(new Connection().DoGet(url)));
                 // Any other request of the process still checks the server's certificate.
                 Assert.Throws<WebException>(() => WebRequest.Create(url).GetResponse());
+                t.Join();
             } finally {
                 Connection.disableCertificateChecks = false;
                 server.Stop();
